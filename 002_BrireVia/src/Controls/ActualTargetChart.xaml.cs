@@ -1,0 +1,33 @@
+namespace BrireVia.Controls
+{
+    using TelvoNex.Helpers.Base;
+    using System.Collections.Generic;
+    using System.Windows.Controls;
+
+    public partial class ActualTargetChart : NsUserControlBase
+    {
+        public ActualTargetChart()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Clearing ItemsSource first makes the list rebuild even when the same list instance is
+        /// passed again after its contents changed, because a plain List raises no change
+        /// notifications.
+        /// </summary>
+        public void SetData(List<BarsChartDataClass> items)
+        {
+            this.chartsList.ItemsSource = null;
+            this.chartsList.ItemsSource = items;
+        }
+
+        /// <summary>
+        /// Sets the heading shown above the list.
+        /// </summary>
+        public void SetChartLabel(string text)
+        {
+            this.chartLabel.Content = text;
+        }
+    }
+}

@@ -1,0 +1,371 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TelvoNex.Helpers.Base;
+using Telerik.Windows.Controls;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+
+using TELNOTIA;
+using SYVORA;
+using SOLVALIN.xDocControl;
+using System.Windows.Interop;
+
+namespace BrireVia.MainViewControls
+{
+    /// <summary>
+    /// Interaction logic for CommentsForPm.xaml
+    /// </summary>
+    public partial class CommentsForPm : NsUserControlBase, IViewControl
+    {
+        private bool _initControlCalled = false;
+
+        public CommentsForPm()
+        {
+            InitializeComponent();
+            Global.OpenDocForPMCommentEvent += new OpenDocForPMCommentHandler(Global_OpenDocForPMCommentEvent);
+            Global.RefreshPMCommentEvent += new RefreshPMCommentsHandler(Global_RefreshPMCommentEvent);
+            this.Loaded += new RoutedEventHandler(CommentsForPm_Loaded);
+            TelvoNex.HelpProvider.Help.SetKeyword(this, "aktualkoment");
+        }
+
+        private void CommentsForPm_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded can fire again when the control is re-added to the visual tree, so the first
+            // load happens only once. Later reloads come through RefreshPMCommentEvent or after a
+            // comment is resolved.
+            if (_initControlCalled)
+                return;
+            _initControlCalled = true;
+            UpdateData();
+        }
+
+        private void Global_RefreshPMCommentEvent()
+        {
+            UpdateData();
+        }
+
+        /// <summary>
+        /// The same list comes back. If no parent with a matching Guid is found, the comment is not
+        /// added anywhere.
+        /// </summary>
+        private List<xDocComment> AddCommentToParent(xDocComment comm, List<xDocComment> commColl)
+        {
+            foreach (var c in commColl)
+            {
+                if (c.Guid == comm.ParentGuid)
+                {
+                    c.ChildComment.Add(comm);
+                    return commColl;
+                }
+                else
+                {
+                    bool result = AddCommentToChildInDocument(c, comm);
+                    if (result)
+                        return commColl;
+                }
+            }
+            return commColl;
+        }
+
+        private bool AddCommentToChildInDocument(xDocComment comment, xDocComment comm)
+        {
+            if (comment.ChildComment != null && comment.ChildComment.Any())
+            {
+                // Only the first child at each level is followed. A parent that sits under a later
+                // sibling is not found, and the method returns false.
+                if (comment.ChildComment[0].Guid == comm.ParentGuid)
+                {
+                    comment.ChildComment[0].ChildComment.Add(comm);
+                    return true;
+                }
+                else
+                    return AddCommentToChildInDocument(comment.ChildComment[0], comm);
+            }
+            else
+                return false;
+        }
+
+        private ObservableCollection<xDocPartTopic> xDoc_BuildTopicTree(int partId)
+        {
+            ObservableCollection<xDocPartTopic> root = new ObservableCollection<xDocPartTopic>();
+
+            var entityPartCheck = new SmartDbContext(false);
+            var part = entityPartCheck.PriemoneParts.FirstOrDefault(t => t.ID == partId);
+            // A part without a topic tree gets one here. The project group's root node is created
+            // first if needed (number "0"), then a node for the part (number "1") is added under
+            // it, and everything is saved before the children are read.
+            if (part.TopicTreeID == null)
+            {
+                var projPart = entityPartCheck.Priemones.FirstOrDefault(t => t.id == part.grupe_ID);
+                if (projPart.TopicTreeID == null)
+                {
+                    projPart.TopicTree = new TopicTree()
+                    {
+                        GuidID = Guid.NewGuid().ToString(),
+                        TopicTitle = projPart.Title,
+                        TopicNumber = "0",
+                        ParentID = null
+                    };
+                }
+
+                TopicTree newPart = new TopicTree()
+                {
+                    GuidID = Guid.NewGuid().ToString(),
+                    TopicTitle = part.part_title,
+                    TopicNumber = "1"
+                };
+                projPart.TopicTree.TopicTree1.Add(newPart);
+
+                part.TopicTree = newPart;
+                entityPartCheck.SaveChanges();
+            }
+            // Sorting strips the dots and compares the rest as a number. For example, "1.2"
+            // becomes 12 and "1.10" becomes 110. Int64.Parse throws if a TopicNumber is empty or
+            // holds anything other than digits and dots. A part tree created just above has no
+            // children, so the result is empty.
+            root = x_Doc_GetChildren(part.TopicTree.TopicTree1.OrderBy(t => Int64.Parse(t.TopicNumber.Replace(".", ""))).ToList());
+
+            return root;
+        }
+
+        private ObservableCollection<xDocPartTopic> x_Doc_GetChildren(IEnumerable<TopicTree> childs)
+        {
+            ObservableCollection<xDocPartTopic> root = new ObservableCollection<xDocPartTopic>();
+            Guid t;
+            foreach (var child in childs)
+            {
+                // A GuidID that does not parse becomes Guid.Empty, so one bad row does not stop
+                // the whole tree from being built.
+                if (!Guid.TryParse(child.GuidID, out t))
+                    t = new Guid();
+                xDocPartTopic item = new xDocPartTopic()
+                {
+                    DepthLevel = GetChildDepth(1, child),
+                    TopicHeader = child.TopicTitle,
+                    Number = child.TopicNumber,
+                    ID = child.ID,
+                    GUID = t,
+                    PartsTopics = x_Doc_GetChildren(child.TopicTree1.OrderBy(c => Int64.Parse(c.TopicNumber.Replace(".", ""))).ToList())
+                };
+                root.Add(item);
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// Offline, the user and role come from the work user marked IsCurrent for the part in the
+        /// local database. Online, the user's id and name come from the session, and the role comes
+        /// from the part's CurrentOwnerRole. Any field that cannot be found keeps its default
+        /// value, and an error is logged.
+        /// </summary>
+        private xDocUser CurrentUser(int partId)
+        {
+            xDocUser user = new xDocUser();
+            if (Global.IsOffline)
+            {
+                SmartLdbContext ldb = new SmartLdbContext();
+
+                var currentWU = ldb.WorkUsers.FirstOrDefault(t => t.PartID == partId && t.IsCurrent);
+
+                // This list of all work users for the part is not read in this method.
+                var wUsers = ldb.WorkUsers.Where(t => t.PartID == partId).ToList();
+                if (currentWU != null)
+                {
+                    user.Id = currentWU.UserID;
+                    user.Name = currentWU.Name;
+                    user.RoleId = currentWU.RoleCode;
+                    user.RoleName = currentWU.RoleName;
+                }
+                else
+                {
+                    TelvoNex.Log.WriteLog(TelvoNex.LogLevel.Error, "CommentsForPm.CurrentUser(...)", "No work user for part id " + partId + " found in local DB");
+                }
+            }
+            else
+            {
+                user.Id = TelvoNex.SystemInfo.NsUserInfo.Id;
+                user.Name = TelvoNex.SystemInfo.NsUserInfo.UserFullName;
+
+                SmartDbContext ent = new SmartDbContext(false);
+
+                var currentRoleCode = ent.PriemoneParts.FirstOrDefault(t => t.ID == partId);
+                if (currentRoleCode != null)
+                {
+                    user.RoleId = currentRoleCode.CurrentOwnerRole;
+
+                    var userRole = ent.OwnerRoles.FirstOrDefault(t => t.Code == currentRoleCode.CurrentOwnerRole);
+                    if (userRole != null)
+                        user.RoleName = userRole.TitleLT;
+                    else
+                    {
+                        TelvoNex.Log.WriteLog(TelvoNex.LogLevel.Error, "CommentsForPm.CurrentUser(...)", "No owner role for part id " + partId + " found");
+                    }
+                }
+                else
+                {
+                    TelvoNex.Log.WriteLog(TelvoNex.LogLevel.Error, "CommentsForPm.CurrentUser(...)", "No current role code for part id " + partId + " found");
+                }
+
+            }
+
+            return user;
+        }
+
+        private List<SOLVALIN.xDocContentItem> BuildTopicTree(int partId)
+        {
+            List<SOLVALIN.xDocContentItem> root = new List<SOLVALIN.xDocContentItem>();
+
+            var entityPartCheck = new SmartDbContext(false);
+            var part = entityPartCheck.PriemoneParts.FirstOrDefault(t => t.ID == partId);
+            // This is the same lazy creation of the topic tree as in xDoc_BuildTopicTree, but the
+            // children are kept in database order instead of being sorted by TopicNumber.
+            if (part.TopicTreeID == null)
+            {
+                var projPart = entityPartCheck.Priemones.Where(t => t.id == part.grupe_ID).FirstOrDefault();
+                if (projPart.TopicTreeID == null)
+                {
+                    projPart.TopicTree = new TopicTree()
+                    {
+                        GuidID = Guid.NewGuid().ToString(),
+                        TopicTitle = projPart.Title,
+                        TopicNumber = "0",
+                        ParentID = null
+                    };
+                }
+
+                TopicTree newPart = new TopicTree()
+                {
+                    GuidID = Guid.NewGuid().ToString(),
+                    TopicTitle = part.part_title,
+                    TopicNumber = "1"
+                };
+                projPart.TopicTree.TopicTree1.Add(newPart);
+
+                part.TopicTree = newPart;
+                entityPartCheck.SaveChanges();
+            }
+
+            root = GetChildren(part.TopicTree.TopicTree1);
+
+            return root;
+        }
+
+        /// <summary>
+        /// Walks up the parent links, adding one per step. For example, part node -&gt; project
+        /// group root -&gt; no parent gives 2 when called with level 1.
+        /// </summary>
+        private int GetChildDepth(int level, TopicTree tree)
+        {
+            if (tree.TopicTree2 != null)
+                return GetChildDepth(level + 1, tree.TopicTree2);
+            return level;
+        }
+
+        private List<SOLVALIN.xDocContentItem> GetChildren(IEnumerable<TopicTree> childs)
+        {
+            List<SOLVALIN.xDocContentItem> root = new List<SOLVALIN.xDocContentItem>();
+            foreach (var child in childs)
+            {
+                SOLVALIN.xDocContentItem item = new SOLVALIN.xDocContentItem()
+                {
+                    DepthLevel = GetChildDepth(1, child),
+                    Title = child.TopicTitle,
+                    Number = child.TopicNumber,
+                    Id = child.ID,
+                    GuidId = child.GuidID,
+                    ChildsList = GetChildren(child.TopicTree1)
+                };
+                root.Add(item);
+            }
+            return root;
+        }
+
+        public string ControlId
+        { get; set; }
+
+        private void UpdateData()
+        {
+            var commentList = new List<CommentItem>();
+            var entity = new SmartDbContext(false);
+
+            var userId = TelvoNex.SystemInfo.NsUserInfo.Id;
+            // Only projects where the signed-in user is flagged as project manager are included,
+            // and one comment query runs for each of them.
+            var userProjects = entity.j_project_users.Where(t => t.User_ID == userId && t.IsProjectManager == true);
+            var userProjectsId = userProjects.Select(t => t.project_ID).ToList();
+            foreach (var projectId in userProjectsId)
+            {
+                // Comments marked IsDeleted are left out by joining with Comments, so only the
+                // rows from ListCommentsForPMs are kept.
+                var comments = entity.ListCommentsForPMs
+                    .Join(entity.Comments, t => t.CommentId, m => m.ID, (t, m) => new { t, m })
+                    .Where(fff =>
+                        fff.t.ProjectId == projectId &&
+                        fff.m.IsDeleted == false).Select(t => t.t).ToList();
+                                   
+                foreach (var c in comments)
+                {
+                    CommentItem ci = new CommentItem()
+                    {
+                        CommentId = c.CommentId,
+                        CommentAuthor = c.UserFullName,
+                        ProjectId = c.ProjectId,
+                        CommentText = c.CommentsText,
+                        ProjectTitle = c.ProjectTitle,
+                        GroupTitle = c.GroupTitle,
+                        ImpTitle = c.ImplementationTitle,
+                        PartTitle = c.PartTitle,
+                        PartId = c.PartId ?? 0
+                    };
+                    commentList.Add(ci);
+                }
+            }      
+            // The source is cleared first so the grid rebinds to the new list instead of keeping
+            // the old items.
+            CommentsGrid.ItemsSource = null;
+            CommentsGrid.ItemsSource = commentList;
+        }
+
+        public Telerik.Windows.Controls.RadRibbonTab TabControl
+        {
+            get
+            {
+                // This view adds no ribbon tab.
+                return null;
+            }
+        }
+
+        public bool NeedToSave
+        {
+            // Always false, so this view never reports unsaved changes.
+            get { return false; }
+        }
+
+        public void DoSave()
+        {
+            throw new NotImplementedException();
+        }
+
+        private void resolvedBtn_Click(object sender, RoutedEventArgs e)
+        {
+            // The button sits inside a grid row, so its DataContext is the row's CommentItem. Any
+            // other DataContext is ignored.
+            var comment = ((System.Windows.Controls.Button)sender).DataContext as CommentItem;
+            if (comment != null)
+            {
+                var entity = new SmartDbContext(false);
+                var c = entity.Comments.FirstOrDefault(t => t.ID == comment.CommentId);
+                if (c != null)
+                {
+                    // Setting the flag and saving is followed by a full reload, so the list
+                    // reflects whatever the database now returns for this user's projects.
+                    c.PMResolved = true;
+                    entity.SaveChanges();
+                    UpdateData();
+                }
+            }
+        }
+    }
+}

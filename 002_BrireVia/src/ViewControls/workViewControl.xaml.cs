@@ -1,0 +1,598 @@
+using BrireVia.ViewControlHandling;
+using Galvetix.Base.Utils;
+using Galvetix.Telerik.Extensions.RadRichTextBox;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.Data.SqlTypes;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Security.Policy;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Win32;
+using BrireVia.CustomControls;
+using BrireVia.Forms;
+using BrireVia.ViewControlHandling.Views;
+using BrireVia.ViewControls.ControlData;
+using BrireVia.ViewControls.DataContext;
+using BrireVia.ViewControls.HandlingModels;
+using BrireVia.WpfExtensions;
+using NsDALC.logic;
+using SOLVALIN.xDocControl;
+using SYVORA;
+using SYVORA.Connectors;
+using SYVORA.Enums;
+using SYVORA.Querys;
+using SYVORA.Querys.Containers;
+using SYVORA.Tables;
+using TelvoNex;
+using TelvoNex.Helpers.Base;
+using TelvoNex.SyvoRaResults;
+using TelvoNex.Secureity;
+using TelvoNex.SystemInfo;
+using TelvoNex.Xaml;
+using TelvoNex.Xaml.Layers;
+using TelvoNex.Xaml.Media;
+using NSVCDAL.logic;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+using Telerik.Windows.Controls.RibbonView;
+using Telerik.Windows.Controls.RichTextBoxUI;
+using Telerik.Windows.Controls.RichTextBoxUI.ColorPickers;
+using Telerik.Windows.Controls.RichTextBoxUI.Dialogs;
+using Telerik.Windows.Controls.TreeView;
+using Telerik.Windows.Data;
+using Telerik.Windows.Documents;
+using Telerik.Windows.Documents.FormatProviders;
+using Telerik.Windows.Documents.FormatProviders.Html;
+using Telerik.Windows.Documents.FormatProviders.Pdf;
+using Telerik.Windows.Documents.FormatProviders.Rtf;
+using Telerik.Windows.Documents.FormatProviders.Txt;
+using Telerik.Windows.Documents.FormatProviders.Xaml;
+using Telerik.Windows.Documents.Model;
+using Telerik.Windows.Documents.TableOfContent;
+using Telerik.Windows.Documents.UI.Extensibility;
+using Telerik.Windows.Documents.UI.Layers;
+using Telerik.Windows.Documents.UI.TableOfContent;
+using Telerik.Windows.Documents.Layout;
+using Telerik.Windows.Documents.Proofing;
+using Telerik.Windows.Documents.RichTextBoxCommands;
+using Range = Telerik.Windows.Documents.Model.Range;
+
+namespace BrireVia.ViewControls
+{
+    public partial class WorkViewControl : NsUserControlBase, IViewControl
+    {
+        private RadRichTextBox _lastActiveEditor;
+        private xDoc _document;
+        private RadDocumentEditor _documentEditor;
+        private CustomLayersBuilder _customLayersBuilder;
+        private NsXamlFormatProvider _xamlProvider;
+        private RadRibbonTab _tab = new RadRibbonTab();
+        private readonly bool _isReadOnly;
+        private bool _needToSave;
+        private string _controlId;
+        private Dictionary<string, string> _preprocImages = new Dictionary<string, string>();
+        private Dictionary<string, string> _postprocImages = new Dictionary<string, string>();
+        private xDocComment _commentToJumpTo;
+        private List<xDocComment> _tempComentsList;
+
+        private CancellationTokenSource _controlTaskTokenSource;
+        
+        private readonly NsRadRibbonToggleButton _boldBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _italicBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _underlineBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _strikeBtn = new NsRadRibbonToggleButton();
+        private readonly HighlightColorPicker _highlightColorBtn = new HighlightColorPicker();
+        private readonly HighlightColorPicker _textColorBtn = new HighlightColorPicker();
+        private readonly NsRadRibbonToggleButton _l2RBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _r2LBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _alJustifyBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _alRightBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _alCenterBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _alLeftBtn = new NsRadRibbonToggleButton();
+        private readonly NsRadRibbonToggleButton _shFormattingBtn = new NsRadRibbonToggleButton();
+
+        private readonly RadRibbonComboBox _fontComboBox = new RadRibbonComboBox();
+        private readonly RadRibbonComboBox _fontSizeComboBox = new RadRibbonComboBox();
+
+        private List<string> _flatTopicItems = new List<string>();
+        private List<string> _flatTopicItems2 = new List<string>();
+
+        private int _commentUsedId = -50;
+        
+        private Dictionary<int, string> _commentTreeExpandBackLog = new Dictionary<int, string>();
+
+        private bool _loadSuccess { get; set; } = false;
+        public bool LoadSuccess
+        {
+            get{return _loadSuccess;}
+        }
+
+        private bool _isStyleChangeInitBySelection;
+
+        private string docFolderPath
+        {
+            get
+            {
+                // The documents folder sits next to the executing assembly, as "<assembly
+                // dir>\Documents\<VcClientCode>".
+                var codebase = Assembly.GetExecutingAssembly().Location;
+                string localPath = Path.GetDirectoryName(codebase);
+                return $"{localPath}\\{"Documents"}\\{NsUserInfo.VcClientCode}";
+            }
+        }
+
+        private MediaSelectionForm _mediaSelectionWindowOpen;
+
+        public WorkViewControl(xDoc document, bool isReadOnly = false, int? jumpToComment = null)
+        {
+            try
+            {
+                // The MEF catalog must be set before InitializeComponent creates the
+                // RadRichTextBox from XAML, because the editor composes its format providers,
+                // toolbars, context menu and dialogs from RadCompositionInitializer.Catalog.
+                LoadFormatProviders();
+
+                InitializeComponent();
+            }
+            catch (Exception e)
+            {
+                Log.WriteLog(LogLevel.Error, "WorkViewControl()",$"Error initializing component: {e.Message}");
+                _loadSuccess = false;
+            }
+
+            try
+            {
+                _isReadOnly = isReadOnly;
+                // An editable document starts out flagged as needing a save. A read-only one is
+                // never flagged here.
+                _needToSave = !_isReadOnly;
+                _document = document;
+                // This cast only works because LoadFormatProviders registered NsXamlFormatProvider
+                // as the provider for "xaml". If another provider is registered, the cast throws
+                // and the general catch below leaves LoadSuccess false.
+                _xamlProvider = (NsXamlFormatProvider) DocumentFormatProvidersManager.GetProviderByExtension("xaml");
+                // DocumentDir and DocumentGuid are set on the shared provider before
+                // ImportDocument, so the import resolves files for this document.
+                _xamlProvider.DocumentDir = docFolderPath;
+                _xamlProvider.DocumentGuid = _document.FileGuid.ToString();
+
+                ImportDocument();
+
+                GlobalStopwatch.RestartStopwatch();
+                // The layout is updated before the editor is built, so RadDocumentEditor wraps the
+                // document that ImportDocument loaded. The editor holds that Document instance, so
+                // replacing radRichTextBox.Document later would leave it editing the old one.
+                radRichTextBox.UpdateEditorLayout();
+                _documentEditor = new RadDocumentEditor(radRichTextBox.Document);
+                GlobalStopwatch.LogEventTime("Document load into box");
+                
+                CreateTab();
+                InitCommentsTab();
+                // DefaultDocumentLayoutSettings uses _documentEditor, so it has to run after the
+                // editor is created.
+                DefaultControllSettings();
+                DefaultDocumentLayoutSettings();
+                AddDocumentLayers();
+
+                radRichTextBox.SelectionChanged += radRichTextBox_SelectionChanged;
+                radRichTextBox.CurrentEditingStyleChanged += radRichTextBox_CurrentEditingStyleChanged;
+                // This handler is attached to the caret of the Document loaded now. A document
+                // swapped in later would not raise it.
+                radRichTextBox.Document.CaretPosition.PositionChanged += radRichTextBox_CaretPositionChanged;
+                radRichTextBox.DocumentContentChanged += radRichTextBox_DocumentContentChanged;
+                radRichTextBox.CommandExecuting += radRichTextBox_CommandExecuting;
+                radRichTextBox.CommandExecuted += radRichTextBox_CommandExecuted;
+                radRichTextBox.PreviewEditorKeyDown += radRichTextBox_PreviewEditorKeyDown;
+
+                radRichTextBox.Loaded += radRichTextBox_Loaded;
+
+                Global.SaveAllUnsavedEvent += Global_SaveAllUnsavedEvent;
+
+                CreatePeriodicalTasks();
+                
+                AddDebugTools();
+                
+                _lastActiveEditor = radRichTextBox;
+
+                // This reads _tempComentsList, so it must run after the comment list is filled. If
+                // a comment id is given while the list is null, the NullReferenceException lands
+                // in the general catch and LoadSuccess stays false.
+                JumpToCommentHandler(jumpToComment);
+
+                HelpProvider.Help.SetKeyword(this, "tekstdok");
+
+                _loadSuccess = true;
+
+                this.Unloaded += workViewControl_Unloaded;
+
+                // Clean up unused memory if any
+                GC.Collect();
+            }
+            catch (InvalidOperationException e)
+            {
+                Log.WriteLog(LogLevel.Error, "WorkViewControl()",
+                    $"{e.Message}", e);
+                _loadSuccess = false;
+                
+            }
+            catch (Exception e)
+            {
+                Log.WriteLog(LogLevel.Error, "WorkViewControl()",
+                    $"{e.Message}", e);
+                _loadSuccess = false;
+            }
+        }
+
+        private void AddDebugTools()
+        {
+            AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(HandleKeyDownEvent));
+        }
+        
+        private void HandleKeyDownEvent(object sender, KeyEventArgs e)
+        {
+            // Ctrl+Shift+F12 toggles the XAML source view and the main menu. The Control-only mask
+            // below also matches this combination, so both blocks run on Ctrl+Shift+F12.
+            if ((e.Key == Key.F12) && ((Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == (ModifierKeys.Control | ModifierKeys.Shift))) 
+            {
+                // A new XamlDataProvider is built on each toggle, so it serializes the document's
+                // current state through the same custom XAML provider.
+                xamlDataProvider = new XamlDataProvider { FormatProvider = (ITextBasedDocumentFormatProvider)_xamlProvider };
+
+                xamlContentContainer.Visibility = xamlContentContainer.Visibility == Visibility.Collapsed
+                    ? Visibility.Visible
+                    : Visibility.Collapsed;
+                radRichTextBoxMainMenu.Visibility = (radRichTextBoxMainMenu.Visibility == Visibility.Collapsed)
+                    ? Visibility.Visible : Visibility.Collapsed;
+            }
+            
+            if ((e.Key == Key.F12) && ((Keyboard.Modifiers & (ModifierKeys.Control)) == (ModifierKeys.Control)))
+            {
+                // This assumes the ribbon group to toggle is the last item of the tab. If the last
+                // item is not a RadRibbonGroup, the key does nothing.
+                if (_tab.Items.GetItemAt(_tab.Items.Count-1) is RadRibbonGroup grp)
+                {
+                    switch (grp.Visibility)
+                    {
+                        case Visibility.Collapsed:{grp.Visibility = Visibility.Visible;}break;
+                        case Visibility.Hidden:{grp.Visibility = Visibility.Visible;}break;
+                        case Visibility.Visible:{grp.Visibility = Visibility.Collapsed;}break;
+                        default:{grp.Visibility = Visibility.Collapsed;}break;
+                    }
+                }
+            }
+        }
+
+        private void LoadFormatProviders()
+        {
+            // Load the specified Telerik IFormatProvider-s
+            RadCompositionInitializer.Catalog = new TypeCatalog(new List<Type>
+            {
+                // Custom XAML format provider
+                typeof(NsXamlFormatProvider),
+                // RTF format provider
+                typeof(RtfFormatProvider),
+                // DOCX format provider
+                typeof(Telerik.Windows.Documents.FormatProviders.OpenXml.Docx.DocxFormatProvider),
+                // PDF format provider
+                typeof(PdfFormatProvider),
+                // HTML format provider
+                typeof(HtmlFormatProvider),
+                // TXT format provider
+                typeof(TxtFormatProvider),
+
+                // Default Mini ToolBar
+                typeof(SelectionMiniToolBar),
+                // Default Image Mini ToolBar
+                typeof(ImageMiniToolBar),
+                // Default Context Menu
+                typeof(Telerik.Windows.Controls.RichTextBoxUI.ContextMenu),
+
+                // English (United States) dictionary
+                typeof(RadEn_USDictionary),
+
+                // Default Dialogs
+                typeof(AddNewBibliographicSourceDialog),
+                typeof(ChangeEditingPermissionsDialog),
+                typeof(EditCustomDictionaryDialog),
+                typeof(FindReplaceDialog),
+                typeof(FloatingBlockPropertiesDialog),
+                typeof(FontPropertiesDialog),
+                typeof(ImageEditorDialog),
+                typeof(InsertCaptionDialog),
+                typeof(InsertCrossReferenceWindow),
+                typeof(InsertDateTimeDialog),
+                typeof(InsertTableDialog),
+                typeof(InsertTableOfContentsDialog),
+                typeof(ManageBibliographicSourcesDialog),
+                typeof(ManageBookmarksDialog),
+                typeof(ManageStylesDialog),
+                typeof(NotesDialog),
+                typeof(ProtectDocumentDialog),
+                typeof(RadInsertHyperlinkDialog),
+                typeof(RadInsertSymbolDialog),
+                typeof(RadParagraphPropertiesDialog),
+                typeof(SetNumberingValueDialog),
+                typeof(SpellCheckingDialog),
+                typeof(StyleFormattingPropertiesDialog),
+                typeof(TableBordersDialog),
+                typeof(TablePropertiesDialog),
+                typeof(TabStopsPropertiesDialog),
+                typeof(UnprotectDocumentDialog),
+                typeof(WatermarkSettingsDialog),
+            });
+
+            // RTF provider config
+            RtfFormatProvider rtfFormatProvider = (RtfFormatProvider)DocumentFormatProvidersManager.GetProviderByExtension("rtf");
+            RtfImportSettings rtfImportSettings = new RtfImportSettings();
+            // Hooked here so every RTF import through the shared provider goes through the Baltic
+            // font substitution.
+            rtfImportSettings.FontSubstituting += rtfImportSettings_FontSubstituting;
+            rtfFormatProvider.ImportSettings = rtfImportSettings;
+        }
+
+        private string GetImageExtension(ImageInline image)
+        {
+            // An image with no extension, or a null image, is treated as PNG.
+            if (image == null || image.Extension.IsNullOrEmpty()) return "png";
+            return image.Extension;
+        }
+
+        private void DefaultControllSettings()
+        {
+            // The built-in Save command is removed so Ctrl+S reaches
+            // radRichTextBox_PreviewEditorKeyDown, which calls this control's own Save.
+            radRichTextBox.RegisteredApplicationCommands.Remove(ApplicationCommands.Save);
+            radRichTextBox.IsImageMiniToolBarEnabled = false;
+            
+            // Default Text Settings
+            radRichTextBox.Document.Style.SetPropertyValue(Span.FontFamilyProperty, new System.Windows.Media.FontFamily("Times New Roman"));
+            radRichTextBox.Document.Style.SetPropertyValue(Span.FontSizeProperty,
+                double.Parse(TelvoNex.DocumentHelpers.GetDocumentFontSizes()["12"]));
+
+            // Read-only mode locks both the editor and every topic and comment button. The toolbar
+            // buttons are not touched here.
+            if (_isReadOnly)
+            {
+                radRichTextBox.IsReadOnly = true;
+                topicAddBtn.IsEnabled = false;
+                topicEditBtn.IsEnabled = false;
+                topicDeleteBtn.IsEnabled = false;
+
+                commentAddBtn.IsEnabled = false;
+                commentEditBtn.IsEnabled = false;
+                commentRespondBtn.IsEnabled = false;
+                commentDeleteBtn.IsEnabled = false;
+            }
+
+            defaultFontFamily.IsEnabledChanged += defaultFontFamily_IsEnabledChanged;
+            defaultFontSize.IsEnabledChanged += defaultFontSize_IsEnabledChanged;
+            defaultHighlightColor.IsEnabledChanged += defaultHighlightColor_IsEnabledChanged;
+            defaultTextColor.IsEnabledChanged += defaultTextColor_IsEnabledChanged;
+
+            SetSpellCheckingSettings();
+        }
+
+        private void SetSpellCheckingSettings()
+        {
+            radRichTextBox.IsSpellCheckingEnabled = false;
+        }
+
+        private void LoadDictionary(Stream tdfFileStream, CultureInfo culture)
+        {
+            Telerik.Windows.Documents.Proofing.RadDictionary dictionary = new Telerik.Windows.Documents.Proofing.RadDictionary();
+            dictionary.Load(tdfFileStream);
+            radRichTextBox.SpellChecker.AddDictionary(dictionary, culture);
+        }
+
+        private void SetTrackChangesSettings()
+        {
+            radRichTextBox.IsTrackChangesEnabled = _document.IsTrackChangesEnabled;
+        }
+
+        private void AddDocumentLayers()
+        {
+            _customLayersBuilder = new CustomLayersBuilder
+            {
+                DocumentMediaPath = _document.MediaPath,
+                BadImagesLayer = true,
+                KeywordAnotationLayer = true, 
+                CommentAnotationLayer = true,
+            };
+            radRichTextBox.UILayersBuilder = _customLayersBuilder;
+        }
+
+        private void RecreateUi()
+        {
+            // RecreateUI is only called once a presenter exists. Before the first layout, the call
+            // does nothing.
+            if (radRichTextBox.ActiveEditorPresenter != null)
+            {
+                radRichTextBox.ActiveEditorPresenter.RecreateUI();
+                radRichTextBox.UpdateEditorLayout();
+            }
+        }
+        
+        public void DoSave()
+        { 
+            Save();
+        }
+        
+        private void radRichTextBox_PreviewEditorKeyDown(object sender, PreviewEditorKeyEventArgs e)
+        {
+            // Only the left Ctrl key is checked, so right Ctrl+S does not save from inside the
+            // editor.
+            if (Keyboard.IsKeyDown(Key.LeftCtrl))
+            {
+                switch (e.Key)
+                {
+                    case Key.S:
+                        Save();
+                        // This stops the editor from also handling Ctrl+S after the save has run.
+                        e.SuppressDefaultAction = true;
+                        break;
+                }
+            }
+        }
+
+        private void rtfImportSettings_FontSubstituting(object sender, FontSubstitutingEventArgs e)
+        {
+            if (e.OriginalFontName.Contains("Baltic"))
+            {
+                // For example, "Arial Baltic" maps to "Arial". A name that contains "Baltic"
+                // without a leading space keeps its original family name.
+                e.SubstitutionFontFamily = new FontFamily(e.OriginalFontName.Replace(" Baltic", ""));
+            }
+        }
+
+        /// <summary>
+        ///     Set default document settings. Page margins, and page selector statistics.
+        /// </summary>
+        private void DefaultDocumentLayoutSettings()
+        {
+            DefaultDocumentPageMargins();
+            DefaultDocumentFormatingButtonValues();
+            SetDocumentPageStatistics();
+        }
+
+        private void DefaultDocumentPageMargins()
+        {
+            // One value sets all four sides. At WPF's 96 units per inch, 48 is a half-inch margin.
+            Padding pageMargin = new Padding(48);
+            _documentEditor.ChangeSectionPageMargin(pageMargin);
+            // Both the declared and the actual margin are set, so the page layout uses 48 right
+            // away instead of waiting for a relayout.
+            _documentEditor.ChangeSectionActualPageMargin(pageMargin);
+        }
+
+        private void DefaultDocumentFormatingButtonValues()
+        {
+            _fontComboBox.SelectedValue = defaultFontFamily.SelectedValue;
+            string fontSizeTag = defaultFontSize.SelectedValue != null
+                ? ((RadRibbonComboBoxItem)(defaultFontSize.SelectedValue)).Tag.ToString()
+                : null;
+            // If the default size has no selection or its tag does not parse, fontSize stays 0 and
+            // the lookup gets 0.
+            double.TryParse(fontSizeTag, out var fontSize);
+            _fontSizeComboBox.SelectedValue = GetFontSizeRadRibbonComboBoxItemByTag(fontSize);
+            _highlightColorBtn.SelectedColor = defaultHighlightColor.SelectedColor;
+            _textColorBtn.SelectedColor = defaultTextColor.SelectedColor;
+        }
+
+        private void SetDocumentPageStatistics()
+        {
+            int currentVisiblePageVal = radRichTextBox.CurrentVisiblePage;
+            int pageCountVal = radRichTextBox.GetStatisticsInfo().PagesCount;
+            // CurrentVisiblePage is read once at load; the scroll handler attached in
+            // radRichTextBox_Loaded is where later changes arrive.
+            pagesStatisticsLabel.Content = $"Page {currentVisiblePageVal} of {pageCountVal}";
+        }
+
+        private void JumpToCommentHandler(int? jumpToComment)
+        {
+            if (jumpToComment != null)
+            {
+                // The int comment id is compared with the int? argument, so only an exact id match
+                // is found. If nothing matches, no jump is scheduled.
+                var tempComment = _tempComentsList.FirstOrDefault(c => c.CommentID == jumpToComment);
+
+                if (tempComment != null)
+                {
+                    _commentToJumpTo = tempComment;
+                    // The jump is deferred to Loaded because the editor has no layout to scroll to
+                    // while the constructor is still running.
+                    radRichTextBox.Loaded += OnDocumentLoadedFocusComment;
+                }
+            }
+        }
+        
+        private void radRichTextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            // VerticalScrollBar exists only after the template is applied, so it is looked up in
+            // Loaded and may still be null.
+            if (radRichTextBox.VerticalScrollBar != null)
+                radRichTextBox.VerticalScrollBar.ValueChanged += radRichTextBox_VerticalScrollBar_ValueChanged;
+        }
+
+        private void CreatePeriodicalTasks()
+        {
+            _controlTaskTokenSource = new CancellationTokenSource();
+            // The returned task is not awaited. Each wait uses the two-minute interval. Cancelling
+            // _controlTaskTokenSource makes Task.Delay throw TaskCanceledException, which ends the
+            // loop inside that task.
+            DoPeriodicWorkAsync(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(2));
+        }
+
+        private async Task DoPeriodicWorkAsync(TimeSpan dueTime, TimeSpan interval)
+        {
+            while (true)
+            {
+                // Started from the constructor on the UI thread, this await resumes on the WPF
+                // dispatcher, so RefreshDocumentLockStatus runs on the UI thread.
+                await Task.Delay(interval, _controlTaskTokenSource.Token);
+                
+                RefreshDocumentLockStatus();
+            }
+        }
+        
+        public string ControlId
+        {
+            get => _controlId;
+            set
+            {
+                _controlId = value;
+                // The tab's Tag mirrors the id, so code that only holds the ribbon tab can find
+                // this control.
+                _tab.Tag = value;
+            }
+        }
+
+        public RadRibbonTab TabControl
+        {
+            get
+            {
+                // The header is rebuilt on every get, so a changed title shows the next time the
+                // tab is read. Without a document it shows "[Naujas darbas]", and read-only mode
+                // adds a suffix.
+                _tab.Header = _document != null ? _document.Title : "[Naujas darbas]";
+                if (_isReadOnly)
+                    _tab.Header = _tab.Header + "(tik skaitymas)";
+
+                return _tab;
+            }
+        }
+
+        public bool NeedToSave
+        {
+            get { return _needToSave; }
+        }
+
+        private void UpdateSavingLabel(string txt)
+        {
+            Task.Run(() =>
+            {
+                // The label is a UI element, so the background task has to marshal its update back
+                // through the label's dispatcher.
+                savingLabel.Dispatcher.Invoke(() =>
+                {
+                    savingLabel.Content = txt;
+                });
+            });
+
+            savingLabel.Refresh();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galvetix.Base.Command
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

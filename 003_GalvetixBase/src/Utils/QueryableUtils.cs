@@ -1,0 +1,6 @@
+namespace Galvetix.Base.Utils
+{
+    public class QueryableUtils
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace SOLVALIN.Workflow
+{
+    /// <summary>
+    /// Unknown is last, so an unset value defaults to ProjectManager.
+    /// </summary>
+    public enum OwnerRolesEnum
+    {
+        ProjectManager,
+        Author,
+        SubjectExpert,
+        Editor,
+        LanguageExpert,
+        Unknown
+    }
+}

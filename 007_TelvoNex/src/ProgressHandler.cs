@@ -1,0 +1,7 @@
+namespace TelvoNex
+{
+    /// <summary>
+    /// Receives a percentage and the name of the file.
+    /// </summary>
+    public delegate void ProgressHandler(int progress, string fileName);
+}
