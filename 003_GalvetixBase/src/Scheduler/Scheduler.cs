@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Galvetix.Base.Exceptions;
 using Galvetix.Base.Utils;
@@ -20,14 +21,14 @@ namespace Galvetix.Base.Scheduler
     {
         #region Base Operations
 
-        public static void Start()
+        public static async Task Start()
         {
             try
             {
                 // Jobs can be added before or after this call, but none fire until the scheduler
                 // is started.
-                var sched = StdSchedulerFactory.GetDefaultScheduler();
-                sched.Start();
+                var sched = await StdSchedulerFactory.GetDefaultScheduler();
+                await sched.Start();
             }
             catch (Exception e)
             {
@@ -35,14 +36,14 @@ namespace Galvetix.Base.Scheduler
             }
         }
 
-        public static void Close()
+        public static async Task Close()
         {
             try
             {
-                var sched = StdSchedulerFactory.GetDefaultScheduler();
+                var sched = await StdSchedulerFactory.GetDefaultScheduler();
                 // A scheduler that never started is not shut down.
                 if (sched.IsStarted)
-                    sched.Shutdown();
+                    await sched.Shutdown();
             }
             catch (Exception e)
             {
@@ -50,13 +51,13 @@ namespace Galvetix.Base.Scheduler
             }
         }
 
-        public static void Clear()
+        public static async Task Clear()
         {
             try
             {
-                var sched = StdSchedulerFactory.GetDefaultScheduler();
+                var sched = await StdSchedulerFactory.GetDefaultScheduler();
                 // Removes every job, trigger and calendar in all groups.
-                sched.Clear();
+                await sched.Clear();
             }
             catch (Exception e)
             {
@@ -64,17 +65,17 @@ namespace Galvetix.Base.Scheduler
             }
         }
 
-        public static void ClearByTriggerGroup(string groupName)
+        public static async Task ClearByTriggerGroup(string groupName)
         {
             try
             {
-                var scheduler = StdSchedulerFactory.GetDefaultScheduler();
+                var scheduler = await StdSchedulerFactory.GetDefaultScheduler();
 
                 // GroupContains matches job groups by substring, so "main" also deletes jobs in
                 // "mainGroup". AddJob gives job and trigger one group name, and DeleteJob removes
                 // a job's triggers with it.
                 var matcher = GroupMatcher<JobKey>.GroupContains(groupName);
-                var jobKeys = scheduler.GetJobKeys(matcher);
+                var jobKeys = await scheduler.GetJobKeys(matcher);
 
                 if (jobKeys.IsNullOrEmpty())
                     return;
@@ -84,7 +85,7 @@ namespace Galvetix.Base.Scheduler
                     if (jobKey == null)
                         continue;
 
-                    scheduler.DeleteJob(jobKey);
+                    await scheduler.DeleteJob(jobKey);
                 }
             }
             catch (Exception e)
@@ -93,12 +94,12 @@ namespace Galvetix.Base.Scheduler
             }
         }
 
-        public static void PauseAll()
+        public static async Task PauseAll()
         {
             try
             {
-                var sched = StdSchedulerFactory.GetDefaultScheduler();
-                sched.PauseAll();
+                var sched = await StdSchedulerFactory.GetDefaultScheduler();
+                await sched.PauseAll();
             }
             catch (Exception e)
             {
@@ -106,16 +107,16 @@ namespace Galvetix.Base.Scheduler
             }
         }
 
-        public static void ResumeAll()
+        public static async Task ResumeAll()
         {
             try
             {
-                var sched = StdSchedulerFactory.GetDefaultScheduler();
-                sched.ResumeAll();
+                var sched = await StdSchedulerFactory.GetDefaultScheduler();
+                await sched.ResumeAll();
             }
             catch (Exception e)
             {
-                throw new AppException("Failed to pause Quartz", e);
+                throw new AppException("Failed to resume all Quartz", e);
             }
         }
 
@@ -128,11 +129,11 @@ namespace Galvetix.Base.Scheduler
         /// parameterless constructor, and only the public property values reach it, stored as JSON
         /// strings in the JobDataMap.
         /// </summary>
-        public static void AddJob<T>(T job, DateTime startDate, string jobGroup = "mainGroup") where T : SchedulerJobBase, new()
+        public static async Task AddJob<T>(T job, DateTime startDate, string jobGroup = "mainGroup") where T : SchedulerJobBase, new()
         {
             try
             {
-                var scheduler = StdSchedulerFactory.GetDefaultScheduler();
+                var scheduler = await StdSchedulerFactory.GetDefaultScheduler();
 
                 // A new GUID names both trigger and job, so adding the same job type many times
                 // never collides on a key.
@@ -151,7 +152,7 @@ namespace Galvetix.Base.Scheduler
                     .Build();
 
                 // Schedule
-                scheduler.ScheduleJob(jobDetail, trigger);
+                await scheduler.ScheduleJob(jobDetail, trigger);
             }
             catch (Exception e)
             {
@@ -167,11 +168,11 @@ namespace Galvetix.Base.Scheduler
         /// Repeats every intervalSeconds from startDate until the job is deleted; intervalSeconds
         /// must be positive.
         /// </summary>
-        public static void AddJob<T>(T job, DateTime startDate, int intervalSeconds, string jobGroup = "mainGroup") where T : SchedulerJobBase, new()
+        public static async Task AddJob<T>(T job, DateTime startDate, int intervalSeconds, string jobGroup = "mainGroup") where T : SchedulerJobBase, new()
         {
             try
             {
-                var scheduler = StdSchedulerFactory.GetDefaultScheduler();
+                var scheduler = await StdSchedulerFactory.GetDefaultScheduler();
 
                 var guid = Guid.NewGuid().ToString();
 
@@ -191,7 +192,7 @@ namespace Galvetix.Base.Scheduler
                     .Build();
 
                 // Schedule
-                scheduler.ScheduleJob(jobDetail, trigger);
+                await scheduler.ScheduleJob(jobDetail, trigger);
             }
             catch (Exception e)
             {
@@ -236,7 +237,7 @@ namespace Galvetix.Base.Scheduler
         /// <summary>
         /// Work to be done
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             // Only JobExecutionException is caught and dropped, so Quartz never sees it; any other
             // exception propagates to Quartz.
@@ -251,6 +252,7 @@ namespace Galvetix.Base.Scheduler
             catch (JobExecutionException)
             {
             }
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Galvetix.Base.Utils
 {
-    public class ExpressionExtractor
+    public static class ExpressionExtractor
     {
         /// <summary>
         /// Accepts x =&gt; x.Prop, or a boxing conversion around it for value-type properties.
@@ -52,7 +52,7 @@ namespace Galvetix.Base.Utils
         /// <summary>
         /// Builds a dotted path such as "A.B.C" for x =&gt; x.A.B.C, without the parameter name.
         /// </summary>
-        public static string GetFullPropertyName<T, T1>(Expression<Func<T, T1>> selector)
+        public static string GetFullPropertyName<T, T1>(this Expression<Func<T, T1>> selector)
         {
             if (selector.Body is MemberExpression)
             {
@@ -105,7 +105,7 @@ namespace Galvetix.Base.Utils
         /// <summary>
         /// Compiles the expression on every call, which is costly in loops.
         /// </summary>
-        public static T GetPropertyValue<T>(Expression<Func<T>> exp)
+        public static T GetPropertyValue<T>(this Expression<Func<T>> exp)
         {
             T val = (T)exp.Compile().DynamicInvoke();
             return val;
@@ -114,7 +114,7 @@ namespace Galvetix.Base.Utils
         /// <summary>
         /// Drops the first node, which is the captured variable or closure field.
         /// </summary>
-        public static string GetFullPropertyName<T>(Expression<Func<T>> propertyNameExp)
+        public static string GetFullPropertyName<T>(this Expression<Func<T>> propertyNameExp)
         {
             if (propertyNameExp.Body is UnaryExpression)
             {

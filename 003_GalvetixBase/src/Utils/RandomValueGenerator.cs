@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Galvetix.Base.Model;
 
 namespace Galvetix.Base.Utils
 {

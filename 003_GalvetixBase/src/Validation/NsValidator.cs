@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.IO;
-using Galvetix.Base.Resources;
 
 namespace Galvetix.Base.Validation
 {

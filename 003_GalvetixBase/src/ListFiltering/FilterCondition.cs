@@ -1,0 +1,12 @@
+namespace Galvetix.Base.ListFiltering
+{
+    /// <summary>
+    /// One filter on a field: the field, how to compare, and the value compared with.
+    /// </summary>
+    public class FilterCondition
+    {
+        public string FieldName { get; set; }
+        public Condition Condition { get; set; }
+        public object Value { get; set; }
+    }
+}
