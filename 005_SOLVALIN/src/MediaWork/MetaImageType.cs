@@ -9,6 +9,7 @@ namespace SOLVALIN.MediaWork
         Audio,
         Video,
         Presentation,
-        Other
+        Other,
+        Link
     }
 }

@@ -1,5 +1,3 @@
-using Galvetix.Base.Dtos;
-
 namespace SOLVALIN.MediaWork
 {
     /// <summary>

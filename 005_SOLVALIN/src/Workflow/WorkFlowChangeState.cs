@@ -1,6 +1,3 @@
-using SOLVALIN.EntityFramework;
-using CallaRo.Helper.IO;
-
 namespace SOLVALIN.Workflow
 {
     /// <summary>
