@@ -56,6 +56,14 @@ namespace Galvetix.Base.Utils
                 collection.Remove(value);
         }
 
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException on an empty list.
+        /// </summary>
+        public static void RemoveLast<T>(this List<T> collection)
+        {
+            collection.RemoveAt(collection.Count - 1);
+        }
+
         public static bool IsNullOrEmpty<T>(this IList<T> collection)
         {
             if (collection == null || collection.Count == 0)

@@ -253,7 +253,7 @@ namespace Galvetix.Base.Validation
         /// </summary>
         public StringValidator LengthIsNotGreater(int len)
         {
-            return this.Check(string.IsNullOrEmpty(value) || !(value.Length > len), string.Format(this.GetErrorMsg("TextIsToLong"), len));
+            return this.Check(string.IsNullOrEmpty(value) || !(value.Length > len), string.Format(this.GetErrorMsg("TextIsToLong"), propertyName, len));
         }
 
         /// <summary>
@@ -370,13 +370,13 @@ namespace Galvetix.Base.Validation
         /// </summary>
         public virtual IntValidator IsBetween(int minLength, int maxLength)
         {
-            return this.Check(ValidationRules.IsBetween(this.value, true, true, minLength, maxLength), string.Format(GetErrorMsg("MustBeBetween"),
+            return this.Check(ValidationRules.IsBetween(this.value, true, true, minLength, maxLength), string.Format(GetErrorMsg("MustBeBetween"), propertyName,
                                 minLength, maxLength));
         }
 
         public virtual IntValidator IsBetween(bool checkMinLength, bool checkMaxLength, int minLength, int maxLength)
         {
-            return this.Check(ValidationRules.IsBetween(this.value, checkMinLength, checkMaxLength, minLength, maxLength), string.Format(GetErrorMsg("MustBeBetween"),
+            return this.Check(ValidationRules.IsBetween(this.value, checkMinLength, checkMaxLength, minLength, maxLength), string.Format(GetErrorMsg("MustBeBetween"), propertyName,
                                 minLength, maxLength));
         }
 
@@ -403,7 +403,7 @@ namespace Galvetix.Base.Validation
 
         public IntValidator Greater(Int32 i)
         {
-            return Check(this.value > i, String.Format(GetErrorMsg("MustBeGreater"), i));
+            return Check(this.value > i, String.Format(GetErrorMsg("MustBeGreater"), propertyName, i));
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Galvetix.Base.Validation
         /// </summary>
         public IntValidator Greater(Int32 i, string valueName)
         {
-            return Check(this.value > i, String.Format(GetErrorMsg("MustBeGreater"), valueName));
+            return Check(this.value > i, String.Format(GetErrorMsg("MustBeGreater"), propertyName, valueName));
         }
 
         public IntValidator IsGreaterThan(int rightValue)
@@ -500,7 +500,7 @@ namespace Galvetix.Base.Validation
 
         public virtual DoubleValidator Greater(Double value)
         {
-            return Check<DoubleValidator>(this.value > value, String.Format(GetErrorMsg("MustBeGreater"), value));
+            return Check<DoubleValidator>(this.value > value, String.Format(GetErrorMsg("MustBeGreater"), propertyName, value));
         }
     }
 
@@ -539,7 +539,7 @@ namespace Galvetix.Base.Validation
         public virtual DateTimeValidator GreaterOrEqual(DateTime datetime)
         {
             bool isValid = value >= datetime;
-            return Check<DateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(datetime.ToLocalIfNot()));
+            return Check<DateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(propertyName, datetime.ToLocalIfNot()));
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace Galvetix.Base.Validation
         public virtual DateTimeValidator GreaterOrEqualTime(DateTime datetime)
         {
             bool isValid = value >= datetime;
-            return Check<DateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(datetime.ToLocalIfNot().TimeOfDay));
+            return Check<DateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(propertyName, datetime.ToLocalIfNot().TimeOfDay));
         }
 
         public virtual DateTimeValidator DateHasValue()
@@ -559,12 +559,12 @@ namespace Galvetix.Base.Validation
 
         public virtual DateTimeValidator IsGreaterThan(DateTime rightValue)
         {
-            return Check<DateTimeValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(rightValue.ToLocalIfNot()));
+            return Check<DateTimeValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(propertyName, rightValue.ToLocalIfNot()));
         }
 
         public virtual DateTimeValidator IsLessThan(DateTime rightVal)
         {
-            return Check<DateTimeValidator>(value < rightVal, GetErrorMsg("MustBeLess").FormatString(rightVal.ToLocalIfNot()));
+            return Check<DateTimeValidator>(value < rightVal, GetErrorMsg("MustBeLess").FormatString(propertyName, rightVal.ToLocalIfNot()));
         }
 
         public virtual DateTimeValidator IsToday()
@@ -587,22 +587,22 @@ namespace Galvetix.Base.Validation
 
         public virtual DecimalValidator IsGreaterThan(decimal rightValue)
         {
-            return Check<DecimalValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(rightValue));
+            return Check<DecimalValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(propertyName, rightValue));
         }
 
         public virtual DecimalValidator IsEqualOrGreater(decimal rightValue)
         {
-            return Check<DecimalValidator>(value >= rightValue, GetErrorMsg("MustBeEqualOrGreater").FormatString(rightValue));
+            return Check<DecimalValidator>(value >= rightValue, GetErrorMsg("MustBeEqualOrGreater").FormatString(propertyName, rightValue));
         }
 
         public virtual DecimalValidator IsLessOrEqualThan(decimal rightValue)
         {
-            return Check<DecimalValidator>(value <= rightValue, GetErrorMsg("MustBeLessOrEqual").FormatString(rightValue));
+            return Check<DecimalValidator>(value <= rightValue, GetErrorMsg("MustBeLessOrEqual").FormatString(propertyName, rightValue));
         }
 
         public virtual DecimalValidator IsBetween(decimal minLength, decimal maxLength)
         {
-            return Check<DecimalValidator>(value >= minLength && value <= maxLength, string.Format(GetErrorMsg("MustBeBetween"),
+            return Check<DecimalValidator>(value >= minLength && value <= maxLength, string.Format(GetErrorMsg("MustBeBetween"), propertyName,
                                 minLength, maxLength));
         }
 
@@ -646,7 +646,7 @@ namespace Galvetix.Base.Validation
                 resEnt.SetIsValid(false);
                 // The bound is shown with up to two decimals, e.g. 2.5 as "2.5" and 3 as "3"; a
                 // null bound is shown as "0".
-                resEnt.WithErrorMessage(string.Format(GetErrorMsg("MustBeGreater"), rightValue.HasValue ? rightValue.Value.ToString("0.##") : "0"));
+                resEnt.WithErrorMessage(string.Format(GetErrorMsg("MustBeGreater"), propertyName, rightValue.HasValue ? rightValue.Value.ToString("0.##") : "0"));
             }
             return resEnt;
         }
@@ -665,12 +665,12 @@ namespace Galvetix.Base.Validation
 
         public virtual LongValidator IsGreaterThan(long rightValue)
         {
-            return Check<LongValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(rightValue));
+            return Check<LongValidator>(value > rightValue, GetErrorMsg("MustBeGreater").FormatString(propertyName, rightValue));
         }
 
         public virtual LongValidator IsBetween(long minLength, long maxLength)
         {
-            return Check<LongValidator>(value >= minLength && value <= maxLength, string.Format(GetErrorMsg("MustBeBetween"),
+            return Check<LongValidator>(value >= minLength && value <= maxLength, string.Format(GetErrorMsg("MustBeBetween"), propertyName,
                                 minLength, maxLength));
         }
     }
@@ -703,7 +703,7 @@ namespace Galvetix.Base.Validation
             {
                 resEnt.SetIsValid(false);
                 // The bound is shown without decimals, and a null bound is shown as "0".
-                resEnt.WithErrorMessage(string.Format(GetErrorMsg("MustBeGreater"), rightValue.HasValue ? rightValue.Value.ToString("0") : "0"));
+                resEnt.WithErrorMessage(string.Format(GetErrorMsg("MustBeGreater"), propertyName, rightValue.HasValue ? rightValue.Value.ToString("0") : "0"));
             }
             return resEnt;
         }
@@ -802,7 +802,7 @@ namespace Galvetix.Base.Validation
             // A null bound always passes. With a bound set, a null value fails.
             if (datetime.HasValue)
                 isValid = value.HasValue && datetime.HasValue && value.GetValueOrDefault() >= datetime.GetValueOrDefault() ;
-            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(datetime.ToLocalIfNot()));
+            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(propertyName, datetime.ToLocalIfNot()));
         }
 
         public virtual NullableDateTimeValidator GreaterOrEqualTime(DateTime? datetime)
@@ -812,7 +812,7 @@ namespace Galvetix.Base.Validation
                 isValid = value.HasValue && datetime.HasValue && value.GetValueOrDefault() >= datetime.GetValueOrDefault();
             // The message can only be shown when datetime has a value, so the default time of day
             // never reaches it.
-            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(datetime.ToLocalIfNot().GetValueOrDefault().TimeOfDay));
+            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(propertyName, datetime.ToLocalIfNot().GetValueOrDefault().TimeOfDay));
         }
 
 
@@ -821,7 +821,7 @@ namespace Galvetix.Base.Validation
             // Null passes. A set value must not be earlier than midnight today, taken from
             // DateTimeExtension.Now.
             bool isValid = !value.HasValue || value.GetValueOrDefault() >= DateTimeExtension.Now.Date;
-            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(DateTimeExtension.Now.Date));
+            return Check<NullableDateTimeValidator>(isValid, GetErrorMsg("MustBeGreater").FormatString(propertyName, DateTimeExtension.Now.Date));
         }
 
         public NullableDateTimeValidator IsNotModified(DateTime? oldValue)
