@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace BrireVia.CustomControls
+{
+    /// <summary>
+    /// The program's text box.
+    /// </summary>
+    public class NsTextBox : TextBox
+    {
+    }
+}
