@@ -338,7 +338,7 @@ namespace BrireVia
             var result = _viewControls.FirstOrDefault(t => t.ControlId == controlId);
 
             if (result == null)
-                Log.WriteLog(LogLevel.Warn, "BrireVia.Global.GetCustomViewControl(...)",
+                Log.WriteLog(LogLevel.Warning, "BrireVia.Global.GetCustomViewControl(...)",
                 "Control with ID " + controlId + " not found");
 
             return result;

@@ -17,6 +17,7 @@ using BrireVia.WpfExtensions;
 using BrireVia.CustomControls;
 using SYVORA;
 using TelvoNex;
+using HelpProvider = TelvoNex.HelpProvider;
 using TelvoNex.Forms.NsForms;
 using TelvoNex.Helpers.Base;
 using TelvoNex.NsScreen;

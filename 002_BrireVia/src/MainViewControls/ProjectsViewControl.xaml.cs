@@ -132,7 +132,7 @@ namespace BrireVia.MainViewControls
                 Log.WriteLog(LogLevel.Debug, "BrireVia.MainViewControls.ProjectsViewControl.GetSelectedProject()", string.Format("Selected project is {0}", ret.Title));
                 }
             else {
-                Log.WriteLog(LogLevel.Warn, "BrireVia.MainViewControls.ProjectsViewControl.GetSelectedProject()", "There are no selected projects");
+                Log.WriteLog(LogLevel.Warning, "BrireVia.MainViewControls.ProjectsViewControl.GetSelectedProject()", "There are no selected projects");
                 }
             return ret;
             }

@@ -39,7 +39,7 @@ namespace BrireVia.ViewControls
             _db = new SmartDbContext(false);
             _subControls = new Dictionary<string, NsUserControlBase>();
 
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", string.Format("ProjectViewControl created with project ID {0}", projectId));
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", string.Format("ProjectViewControl created with project ID {0}", projectId));
 
             try
             {
@@ -49,7 +49,7 @@ namespace BrireVia.ViewControls
                 // loading below fails.
                 Global.SaveAllUnsavedEvent += Global_SaveAllUnsavedEvent;
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Reseting ribbon states");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Reseting ribbon states");
                 ResetRibbonStates();
 
                 // Project ID 0 means a new project. Any other ID either loads that project or,
@@ -146,19 +146,19 @@ namespace BrireVia.ViewControls
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Getting project from DB");
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Getting project from DB");
                         _entityProject = _db.Projects.FirstOrDefault(t => t.ID == projectId);
                     }
 
                 }
                 else
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Creating new project");
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Creating new project");
                     // A new project starts with its start date and planned finish date set to now.
                     _entityProject = new Project { start_date = DateTime.Now, plan_finish_date = DateTime.Now };
                 }
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Setting title");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Setting title");
                 // An empty title means a new project. It is marked unsaved and shows a placeholder
                 // header.
                 if (string.IsNullOrEmpty(_entityProject.Title))
@@ -179,18 +179,18 @@ namespace BrireVia.ViewControls
                     }
                 }
                 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Creating tab");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Creating tab");
                 CreateTab();
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Refreshing learning parts");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Refreshing learning parts");
                 // The group list must be bound before subviews and panels open. The LearningParts
                 // panel reads its items when it becomes visible.
                 RefreshLearningParts();
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Loading subviews");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Loading subviews");
                 LoadSubViews();
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Calling for global RefreshPartsEvent");
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Calling for global RefreshPartsEvent");
                 Global.RefreshPartsEvent += Global_RefreshPartsEvent;
             }
             catch (Exception ex)
@@ -198,7 +198,7 @@ namespace BrireVia.ViewControls
                 Log.WriteLog(LogLevel.Error, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)", "Error creating ProjectViewControl", ex);
             }
 
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ProjectViewControl(...)",
                          "Cretion complete");
 
             // Subscribed outside the try block, so group list refreshes are still received when
@@ -218,7 +218,7 @@ namespace BrireVia.ViewControls
 
         private void RefreshLearningParts()
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningParts()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningParts()",
                          "Refreshing learning parts");
             try
             {
@@ -251,7 +251,7 @@ namespace BrireVia.ViewControls
         /// </summary>
         public void ResetRibbonStates()
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.ResetRibbonStates()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.ResetRibbonStates()",
                          "Refreshing ribbon states");
 
             try
@@ -270,29 +270,29 @@ namespace BrireVia.ViewControls
 
         private void LoadSubViews()
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()","Loading subviews");
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()","Loading subviews");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Creating members control");
                 // The subviews receive the project by reference. They share this view's entity, so
                 // their edits go straight into the tracked graph.
                 var members = new Members(ref _entityProject, _ribbonBtnsState);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Adding members control to list");
                 // These keys must match the panel Tag values in the XAML.
                 _subControls.Add("Members", members);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Getting languages list");
                 var languages = _db.KL_Languages.ToList();
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Creating project info control");
                 var info = new ProjectInfo(ref _entityProject, languages);
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Setting NeedToSave binding to projects info control");
                 var binding = new Binding
                                   {
@@ -302,15 +302,15 @@ namespace BrireVia.ViewControls
                                   };
                 info.SetBinding(ProjectInfo.IsChangedProperty, binding);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Adding project info control to list");
                 _subControls.Add("ProjectInfo", info);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Creating ProjectPlan control");
                 var plan = new ProjectPlan(ref _entityProject);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                              "Adding ProjectPlan control to list");
 
                 var binding2 = new Binding
@@ -327,13 +327,13 @@ namespace BrireVia.ViewControls
                 Log.WriteLog(LogLevel.Error, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()", "Failed to load subview", ex);
             }
 
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.LoadSubViews()",
                         "Loading subviews finished");
         }
 
         private void UpdateRibbonButtonsGroup(string id, bool value)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.UpdateRibbonButtonsGroup(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.UpdateRibbonButtonsGroup(...)",
                         string.Format("Updating ribbon's group of buttons. ID {0}, Value {1}", id, value));
             try
             {
@@ -364,7 +364,7 @@ namespace BrireVia.ViewControls
                 Log.WriteLog(LogLevel.Error, "BrireVia.ViewControls.ProjectViewControl.UpdateRibbonButtonsGroup(...)", "Failed to update ribbon", ex);
             }
 
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.UpdateRibbonButtonsGroup(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.UpdateRibbonButtonsGroup(...)",
                         "Updating ribbon completed");
         }
 
@@ -394,10 +394,10 @@ namespace BrireVia.ViewControls
         {
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating tab");
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating project info buttons");
                 var infoGroup = new RadRibbonGroup { Header = "Projekto informacija" };
                 var lateWorksBtn = new RadRibbonButton
@@ -411,7 +411,7 @@ namespace BrireVia.ViewControls
                 infoGroup.Items.Add(lateWorksBtn);
                 infoGroup.SetBinding(IsEnabledProperty, GetStateBinding("Project_ProjectInfoGroup_IsEnabled"));
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating members buttons");
                 var membersGroup = new RadRibbonGroup
                                        {
@@ -457,7 +457,7 @@ namespace BrireVia.ViewControls
                 membersGroup.SetBinding(IsEnabledProperty, GetStateBinding("Project_MembersGroup_IsEnabled"));
                 _tab.Items.Add(membersGroup);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating implementation groups buttons");
                 var groupsGroup = new RadRibbonGroup
                                       {
@@ -506,7 +506,7 @@ namespace BrireVia.ViewControls
                 groupsGroup.SetBinding(IsEnabledProperty, GetStateBinding("Project_LearningPartsGroup_IsEnabled"));
                 _tab.Items.Add(groupsGroup);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating learning implementations buttons");
                 var learningImpGroup = new RadRibbonGroup
                                            {
@@ -555,7 +555,7 @@ namespace BrireVia.ViewControls
                 learningImpGroup.SetBinding(IsEnabledProperty, GetStateBinding("Project_LearningPartsGroup_IsEnabled"));
                 _tab.Items.Add(learningImpGroup);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating parts buttons");
                 var partsGroup = new RadRibbonGroup
                                      {
@@ -626,7 +626,7 @@ namespace BrireVia.ViewControls
                 partsGroup.SetBinding(IsEnabledProperty, GetStateBinding("Project_LearningPartsGroup_IsEnabled"));
                 _tab.Items.Add(partsGroup);
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                              "Creating action buttons");
                 var actionsGroup = new RadRibbonGroup
                                        {
@@ -671,7 +671,7 @@ namespace BrireVia.ViewControls
                              "Error creating buttons", ex);
             }
 
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.CreateTab()",
                          "Buttons creation comleted");
         }
 
@@ -695,7 +695,7 @@ namespace BrireVia.ViewControls
         {
             get
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.TabControl",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.TabControl",
                              "Setting binding for tab");
                 var binding = new Binding
                                   {
@@ -748,7 +748,7 @@ namespace BrireVia.ViewControls
         /// </summary>
         public void DoSave()
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
                          "Saving project to DB");
             try
             {
@@ -757,19 +757,19 @@ namespace BrireVia.ViewControls
                     var userId = NsUserInfo.Id;
                     _entityProject.Owner = userId;
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
                                  "Project is new, adding to DB");
                     _db.Projects.Add(_entityProject);
                 } 
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
                              "Writing to DB");
                 _db.SaveChanges();
                 // Cleared only after a successful write. On any exception the flag stays set and
                 // the error is only logged.
                 NeedToSave = false;
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.DoSave()",
                              "Refreshing data");
                 // Other open views are refreshed only after a successful save, so they see the
                 // stored IDs.
@@ -796,26 +796,26 @@ namespace BrireVia.ViewControls
         /// </summary>
         private void menuStackPanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                         "Changing project part view");
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                             "Getting selected panel");
                 var selectedPanel = sender as StackPanel;
                 if(null != selectedPanel)
                 {
                     if(selectedPanel.IsVisible)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                     "Processing panel");
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                     string.Format("Panel tag is {0}", selectedPanel.Tag));
 
                         if (selectedPanel.Tag.Equals("LearningParts"))
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                         "This is learning parts");
 
                             // The first time the panel opens, the first group is selected, and the
@@ -824,37 +824,37 @@ namespace BrireVia.ViewControls
                             if (null == learningPartsListBox.SelectedItem
                                 && learningPartsListBox.Items.Count > 0)
                             {
-                                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                             "Select first sub view as its first time run");
                                 learningPartsListBox.SelectedItem = learningPartsListBox.Items[0];
                             }
                             else
                             {
-                                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                             "Show sub view");
                                 learningPartsListBox_SelectionChanged(learningPartsListBox, null);
                             }
                         }
                         else
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                         "It's not learning part, clear learnint implementation view");
                             // Leaving the groups panel drops the view. The next visit builds a new
                             // one.
                             _learningImpView = null;
                         }
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                     "Getting sub view id");
                         var selectedItem = selectedPanel.Tag as string;
                         if(null != selectedItem)
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                         string.Format("Sub view ID {0}", selectedItem));
 
                             if(_subControls.ContainsKey(selectedItem))
                             {
-                                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                             "Openning sub view");
 
                                 // The plan view is refreshed every time it is opened, so it
@@ -876,7 +876,7 @@ namespace BrireVia.ViewControls
                             }
                             else
                             {
-                                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                             "Sub view not found in a list");
                             }
 
@@ -893,7 +893,7 @@ namespace BrireVia.ViewControls
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                     "Panel is hidden");
                     }
                 }
@@ -913,7 +913,7 @@ namespace BrireVia.ViewControls
 
         private void saveBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.saveBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.saveBtn_Click(...)",
                         "Starting save");
 
             DoSave();
@@ -924,7 +924,7 @@ namespace BrireVia.ViewControls
 
         private void closeBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.closeBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.closeBtn_Click(...)",
                         string.Format("Calling global close event for control {0}", _controlId));
 
             // The project is taken off the open list before the view is closed. Unsaved changes
@@ -936,16 +936,16 @@ namespace BrireVia.ViewControls
         #region Projects handlers
         private void addMemberBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                         "Adding new member");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                             "Creating new user object");
                 var newUser = new j_project_users();
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                             "Getting list of users");
                 var users = _db.Users.ToList();
 
@@ -964,13 +964,13 @@ namespace BrireVia.ViewControls
                     }
                 }
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                             "Creating and openning AddEditMember form");
                 var addMember = new AddEditMember(ref newUser, ref allowedUsers, false);
                 addMember.ShowDialog();
                 if(addMember.NeedToSave)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                                 "Checking if user is already added");
                     // The check is against all memberships, deleted ones included. Re-adding a
                     // removed user revives the old row instead of creating a second row for the
@@ -978,13 +978,13 @@ namespace BrireVia.ViewControls
                     var targetUser = _entityProject.j_project_users.FirstOrDefault(t => t.User_ID == newUser.User.ID);
                     if (null == targetUser)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                                     "Adding new user");
                         _entityProject.j_project_users.Add(newUser);
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                                     "Updating existing user");
                         targetUser.IsDeleted = newUser.IsDeleted;
                         targetUser.IsProjectManager = newUser.IsProjectManager;
@@ -994,7 +994,7 @@ namespace BrireVia.ViewControls
                         targetUser.IsLanguageExpert = newUser.IsLanguageExpert;
                     }
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                                 "Refreshing data");
                     var members = _subControls["Members"] as Members;
                     // The members view is given the project again so it re-reads the changed
@@ -1005,7 +1005,7 @@ namespace BrireVia.ViewControls
                 }
                 else
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addMemberBtn_Click(...)",
                                 "User decide discard changes");
                 }
             }
@@ -1018,12 +1018,12 @@ namespace BrireVia.ViewControls
 
         private void removeMemberBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                         "Removing member");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                             "Getting selected member");
                 var membersView = _subControls["Members"] as Members;
 
@@ -1033,21 +1033,21 @@ namespace BrireVia.ViewControls
                     if(MessageBox.Show(string.Format("Ar tikrai norite pašalinti dalyvį {0}", currentMember.User.Full_name), 
                                     "Dėmesio", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                     "Getting member ro delete");
                         var user = _entityProject.j_project_users.FirstOrDefault(t => t.id == currentMember.id);
                         if(null != user)
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                         string.Format("Deleting user ID {0}", user.User.ID));
 
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                         "Setting IsDelete flag to true");
                             // Members are soft-deleted. The row stays in the project and is hidden
                             // by filtering on IsDeleted.
                             user.IsDeleted = true;
 
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                         "Refreshing data");
 
                             
@@ -1059,7 +1059,7 @@ namespace BrireVia.ViewControls
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                     "User decided nor to delete member");
                     }
                 }
@@ -1078,12 +1078,12 @@ namespace BrireVia.ViewControls
 
         private void editMemberBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                         "Editing member");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                             "Getting member to edit");
                 var membersView = _subControls["Members"] as Members;
 
@@ -1096,7 +1096,7 @@ namespace BrireVia.ViewControls
                 var currentMember = membersView.SelectedMember;
                 if(null != currentMember)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                                 "Copying user data");
 
                     editMember.IsProjectManager = currentMember.IsProjectManager;
@@ -1107,7 +1107,7 @@ namespace BrireVia.ViewControls
                     editMember.Project = currentMember.Project;
                     editMember.User = currentMember.User;
                     
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                                 "Creating and openning AddEditMember form");
                     // Editing offers every user, including those already in the project, because
                     // the member being edited must stay selectable.
@@ -1115,7 +1115,7 @@ namespace BrireVia.ViewControls
                     addMember.ShowDialog();
                     if(addMember.NeedToSave)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                                     "Saving member data");
 
                         currentMember.IsProjectManager = editMember.IsProjectManager;
@@ -1135,7 +1135,7 @@ namespace BrireVia.ViewControls
                                 "Member is null");
                 }
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editMemberBtn_Click(...)",
                             "Refreshing data");
                 // Runs even when nothing was selected, so the grid is always re-read.
                 membersView.Refresh(_entityProject);
@@ -1152,14 +1152,14 @@ namespace BrireVia.ViewControls
 
         private void RefreshLearningImpView(PriemoneGroup group)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningImpView()",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningImpView()",
                 "Refreshing group items");
 
             // Does nothing to the view when no group view is open or no group is selected. In that
             // case the wizard button is disabled.
             if (null != _learningImpView && null != group)
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningImpView()",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.RefreshLearningImpView()",
                     string.Format("Refreshing group {0}", group.Title));
                 // Refresh group items
                 _learningImpView.Refresh(group.Priemones.ToList());
@@ -1185,14 +1185,14 @@ namespace BrireVia.ViewControls
 
         private void deleteLPBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                     "Deleting learning implementation");
 
             try
             {
                 if (null != _learningImpView)
                 {
-                    Log.WriteLog(LogLevel.Information,
+                    Log.WriteLog(LogLevel.Info,
                         "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                         "Getting selected implementation");
                     var selectedImplementation = _learningImpView.SelectedLearningImp;
@@ -1204,7 +1204,7 @@ namespace BrireVia.ViewControls
                                 string.Format("Ar tikrai norite pašalinti mokymo priemonę {0}? Kartu bus ištrintos mokymo priemonės dalys", selectedImplementation.Title),
                                 "Dėmesio", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                         {
-                            Log.WriteLog(LogLevel.Information,
+                            Log.WriteLog(LogLevel.Info,
                                 "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                                 "Setting IsDeleted flag to null");
                             // The implementation and its parts are flagged deleted rather than
@@ -1216,12 +1216,12 @@ namespace BrireVia.ViewControls
                                 part.IsDeleted = true;
                             }
 
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                                 "Refreshing group items");
                             var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                             if (null != selectedGroup) RefreshLearningImpView(selectedGroup);
 
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                                 "Setting NeedToSave to true");
                             NeedToSave = true;
 
@@ -1240,7 +1240,7 @@ namespace BrireVia.ViewControls
                         }
                         else
                         {
-                            Log.WriteLog(LogLevel.Information,
+                            Log.WriteLog(LogLevel.Info,
                                 "BrireVia.ViewControls.ProjectViewControl.deleteLPBtn_Click(...)",
                                 "User declined to delete implementation");
                         }
@@ -1270,12 +1270,12 @@ namespace BrireVia.ViewControls
 
         private void deleteGroupBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                 "Deleting group");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                     "Getting selected group");
                 var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                 if (null != selectedGroup)
@@ -1287,7 +1287,7 @@ namespace BrireVia.ViewControls
                                 selectedGroup.Title),
                             "Dėmesio", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                     {
-                        Log.WriteLog(LogLevel.Information,
+                        Log.WriteLog(LogLevel.Info,
                             "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                             "Setting IsDeleted flag to true");
                         selectedGroup.IsDeleted = true;
@@ -1306,26 +1306,26 @@ namespace BrireVia.ViewControls
                             }
                         }
 
-                        Log.WriteLog(LogLevel.Information,
+                        Log.WriteLog(LogLevel.Info,
                             "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                             "Refreshing learning parts");
                         RefreshLearningParts();
 
-                        Log.WriteLog(LogLevel.Information,
+                        Log.WriteLog(LogLevel.Info,
                             "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                             "Setting NeedToSave to true");
                         NeedToSave = true;
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information,
+                        Log.WriteLog(LogLevel.Info,
                             "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                             "User declined to delete group");
                     }
                 }
                 else
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deleteGroupBtn_Click(...)",
                         "Group is null");
                 }
             }
@@ -1338,7 +1338,7 @@ namespace BrireVia.ViewControls
 
         private void addByWizzardBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.addByWizzardBtn_Click(...)", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.addByWizzardBtn_Click(...)", 
                 "Add by Wizard button clicked");
 
             try
@@ -1349,7 +1349,7 @@ namespace BrireVia.ViewControls
                 var wizzard = new PartsCreationWizard(_entityProject,
                     selectedLearningImp is Priemone ? ((Priemone) selectedLearningImp).id : 0);
 
-                Log.WriteLog(LogLevel.Information, 
+                Log.WriteLog(LogLevel.Info, 
                     "BrireVia.ViewControls.ProjectViewControl.addByWizzardBtn_Click(...)",
                     "Openning wizzard form");
                 wizzard.ShowDialog();
@@ -1357,7 +1357,7 @@ namespace BrireVia.ViewControls
                 {
                     NeedToSave = true;
 
-                    Log.WriteLog(LogLevel.Information, 
+                    Log.WriteLog(LogLevel.Info, 
                         "BrireVia.ViewControls.ProjectViewControl.addByWizzardBtn_Click(...)",
                         "Calling global RefreshParts event");
                     // The wizard changes data outside this view, so a global refresh is broadcast.
@@ -1372,19 +1372,19 @@ namespace BrireVia.ViewControls
                     "Error showing wizzard", ex);
             }
 
-            Log.WriteLog(LogLevel.Information, 
+            Log.WriteLog(LogLevel.Info, 
                     "BrireVia.ViewControls.ProjectViewControl.addByWizzardBtn_Click(...)",
                     "Wizzard completed");
         }
 
         private void deletePartBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                 "Deleting partbutton");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                     "Getting selected part");
 
                 var selectedPart = _learningImpView.SelectedPriemonePart;
@@ -1394,25 +1394,25 @@ namespace BrireVia.ViewControls
                         MessageBox.Show(string.Format("Ar tikrai norite pašalinti mokymo dalį {0}", selectedPart.part_title),
                             "Dėmesio", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                     {
-                        Log.WriteLog(LogLevel.Information,
+                        Log.WriteLog(LogLevel.Info,
                             "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                             "Setting IsDeleted flag to true");
                         selectedPart.IsDeleted = true;
 
-                        Log.WriteLog(LogLevel.Information, 
+                        Log.WriteLog(LogLevel.Info, 
                             "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                             "Reloading parts list");
                         var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                         RefreshLearningImpView(selectedGroup);
 
-                        Log.WriteLog(LogLevel.Information, 
+                        Log.WriteLog(LogLevel.Info, 
                             "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                             "Setting need to save to true");
                         NeedToSave = true;
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                             "User declined to delete part");
                     }
                 }
@@ -1424,27 +1424,27 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.deletePartBtn_Click(...)",
                     "Failed to delete part", ex);
             }
         }
 
         private void partsStatisticBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
                 "Part statistic called");
 
             try
             {
                 if (null != _learningImpView)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
                         "Getting selected implementation part");
                     var part = _learningImpView.SelectedPriemonePart;
 
                     if (null != part)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.partsStatisticBtn_Click(...)", 
                             "Getting data and openning form");
                         // Statistics come from a database query keyed by the stored part ID. Parts
                         // that have not been saved yet have ID 0.
@@ -1474,12 +1474,12 @@ namespace BrireVia.ViewControls
 
         private void editPartBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                 "Editing learning part");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                     "Getting selected learning part");
                 PriemonePart selectedPart = _learningImpView.SelectedPriemonePart;
 
@@ -1488,7 +1488,7 @@ namespace BrireVia.ViewControls
                     var users = _entityProject.j_project_users.Where(t => t.IsAuthor && !t.IsDeleted).ToList();
                     var volumes = _db.KL_Apimtys.ToList();
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                         "Creating learning part object");
 
                     // The dialog edits a detached copy. The tracked part changes only when the
@@ -1520,7 +1520,7 @@ namespace BrireVia.ViewControls
                         AuthorRightInt = selectedPart.AuthorRightInt
                     };
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                         "Creating and openning AddEditLearningPart form");
 
                     // If the part has no implementation or group attached, the navigation throws
@@ -1542,11 +1542,11 @@ namespace BrireVia.ViewControls
                         
                     editPart.ShowDialog();
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                         "Checking if need to save learning part");
                     if (editPart.NeedToSave)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                             "Getting data from form");
                         selectedPart.part_title = partEntity.part_title;
                         selectedPart.nr = partEntity.nr;
@@ -1570,7 +1570,7 @@ namespace BrireVia.ViewControls
                         selectedPart.OriginTopicGuid = partEntity.OriginTopicGuid;
                         selectedPart.AuthorRightInt = partEntity.AuthorRightInt;
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                             "Refreshing learning implementation view");
                         var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                         RefreshLearningImpView(selectedGroup);
@@ -1580,7 +1580,7 @@ namespace BrireVia.ViewControls
                 }
                 else
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editPartBtn_Click(...)",
                         "Learning part is null");
                 }
             }
@@ -1674,12 +1674,12 @@ namespace BrireVia.ViewControls
 
         private void newPartBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                 "Creating new part");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                     "Getting selected learning implementation");
                 Priemone selectedItem = _learningImpView.SelectedLearningImp;
 
@@ -1688,7 +1688,7 @@ namespace BrireVia.ViewControls
                     var users = _entityProject.j_project_users.Where(t => t.IsAuthor && !t.IsDeleted).ToList();
                     var volumes = _db.KL_Apimtys.ToList();
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                         "Creating implementation part object");
                     var newPartEntity = new PriemonePart
                     {   
@@ -1712,7 +1712,7 @@ namespace BrireVia.ViewControls
                         newPartEntity.nr = lastPart.nr + 1;
                     }
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                         "Creating and openning AddEditLearningPart form");
 
                     int currentGroupType = 0;
@@ -1764,11 +1764,11 @@ namespace BrireVia.ViewControls
                         
                         newPartEntity.TopicTree = manualLvl0;
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                             "Saving part data");
                         selectedItem.PriemoneParts.Add(newPartEntity);
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                             "Refreshing group");
                         var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                         RefreshLearningImpView(selectedGroup);
@@ -1784,35 +1784,35 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newPartBtn_Click(...)",
                     "Failed to creat new part", ex);
             }
         }
 
         private void editLPBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                     "Editing learning implementation");
 
             try
             {
                 if (null != _learningImpView)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                         "Getting selected learning implementation");
                     Priemone selectedItem = _learningImpView.SelectedLearningImp;
 
                     if (null != selectedItem)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                             "Getting volumes");
                         var volumes = _db.KL_Apimtys.ToList();
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                             "Gettig numbering types");
                         var numberingTypes = _db.KL_NumeravimoTipai.ToList();
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                             "Creating implementation object");
                         // Works on a copy so that a cancelled dialog leaves the tracked
                         // implementation unchanged. Only the fields copied here are written back.
@@ -1833,14 +1833,14 @@ namespace BrireVia.ViewControls
                              numeravimasID = selectedItem.numeravimasID
                         };
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                             "Creating and openning AddEditLearningImp form");
                         var editImp = new AddEditLearningImp(learningImpEntity, volumes, numberingTypes);
                         editImp.ShowDialog();
 
                         if (editImp.NeedToSave)
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                                 "Saving data");
                             selectedItem.Title = learningImpEntity.Title;
                             selectedItem.description = learningImpEntity.description;
@@ -1856,7 +1856,7 @@ namespace BrireVia.ViewControls
                             selectedItem.pav_audio = learningImpEntity.pav_audio;
                             selectedItem.numeravimasID = learningImpEntity.numeravimasID;
 
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                                 "Refreshing group items");
                             var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                             if (null != selectedGroup) RefreshLearningImpView(selectedGroup);
@@ -1873,7 +1873,7 @@ namespace BrireVia.ViewControls
                 }
                 else
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editLPBtn_Click(...)",
                         "Learning implementation view is null");
                 }
             }
@@ -1886,30 +1886,30 @@ namespace BrireVia.ViewControls
 
         private void newLPBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                     "Creating new learning implementation");
             
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                     "Getting selected group");
                 var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                 if (null != selectedGroup)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                         "Creating implementation object");
                     var newItem = new Priemone();
                     newItem.start_date = DateTime.Now;
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                         "Getting volumes");
                     var volumes = _db.KL_Apimtys.ToList();
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                         "Getting numberings");
                     var numberings = _db.KL_NumeravimoTipai.ToList();
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                         "Creating and openning AddEditLearningImp form");
                     var editImp = new AddEditLearningImp(newItem, volumes, numberings);
                     editImp.ShowDialog();
@@ -1922,11 +1922,11 @@ namespace BrireVia.ViewControls
                                                    ParentID = null};
                         newItem.TopicTree = topic;
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                             "Adding new implementation");
                         selectedGroup.Priemones.Add(newItem);
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newLPBtn_Click(...)",
                             "Refreshing group items");
                         RefreshLearningImpView(selectedGroup);
 
@@ -1949,17 +1949,17 @@ namespace BrireVia.ViewControls
 
         private void editGroupBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                     "Editing group");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                     "Getting selected group");
                 var selectedGroup = learningPartsListBox.SelectedItem as PriemoneGroup;
                 if (null != selectedGroup)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                         "Creating group object");
                     // Works on a copy so that a cancelled dialog leaves the tracked group
                     // unchanged. Only number, type and title round-trip.
@@ -1970,19 +1970,19 @@ namespace BrireVia.ViewControls
                                         Title = selectedGroup.Title
                                     };
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                         "Creating and openning AddEditLearningGroup form");
                     var editImp = new AddEditLearningGroup(group);
                     editImp.ShowDialog();
                     if(editImp.NeedToSave)
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                             "Saving group data");
                         selectedGroup.nr = group.nr;
                         selectedGroup.type_id = group.type_id;
                         selectedGroup.Title = group.Title;
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.editGroupBtn_Click(...)", 
                             "Refreshing data");
                         // Rebinds the list so the new title and number show.
                         RefreshLearningParts();
@@ -2005,12 +2005,12 @@ namespace BrireVia.ViewControls
 
         private void newGroupBtn_Click(object sender, RoutedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
                     "Creating new group");
 
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
                     "Creating group object");
                 // The group number counts every group in the project, deleted ones included. With
                 // three groups of which one is deleted, the new group gets 4, not 3. The type
@@ -2021,17 +2021,17 @@ namespace BrireVia.ViewControls
                                         type_id = 1
                                     };
 
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
                     "Creating and openning AddEditLearningGroup form");
                 var addGroup = new AddEditLearningGroup(group);
                 addGroup.ShowDialog();
                 if(addGroup.NeedToSave)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
                         "Saving data");
                     _entityProject.PriemoneGroups.Add(group);
 
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.newGroupBtn_Click(...)",
                         "Refreshing data");
                     // Rebinding shows the new group. The filter hides nothing here because the new
                     // group is not deleted.
@@ -2050,31 +2050,31 @@ namespace BrireVia.ViewControls
 
         private void Global_RefreshPartsEvent()
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
                 "Refreshing parts in group");
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
                 "Getting selected group");
             // Reloads the parts of whichever group is selected. If none is selected, this only
             // disables the wizard button.
             var selectedGrp = learningPartsListBox.SelectedItem as PriemoneGroup;
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.Global_RefreshPartsEvent()", 
                 "Calling refresh");
             RefreshLearningImpView(selectedGrp);    
         }
 
         private void learningPartsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                 "Changing learning part view");
             
             try
             {
-                Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                     "Getting list box container");
                 var selectedContainer = sender as ListBox;
                 if(null != selectedContainer)
                 {
-                    Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                    Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                         "Getting selected group");
                     var selectedGroup = selectedContainer.SelectedItem as PriemoneGroup;
                     if (null != selectedGroup)
@@ -2093,7 +2093,7 @@ namespace BrireVia.ViewControls
                             _ribbonBtnsState.Project_LearningPartsWizardBtn_IsEnabled = false;
                         }
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                             string.Format("Selected group {0}", selectedGroup.Title));
 
                         _ribbonBtnsState.Project_LearningPartsEditGroupBtn_IsEnabled = true;
@@ -2106,24 +2106,24 @@ namespace BrireVia.ViewControls
                         // selection change always builds a fresh view.
                         if(null == e)
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                                 "Called from code");
                             if(null == _learningImpView) _learningImpView = new LearningParts(selectedGroup.Priemones.ToList(), _ribbonBtnsState);
                         }
                         else
                         {
-                            Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                            Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                                 "Called from event");
                             _learningImpView = new LearningParts(selectedGroup.Priemones.ToList(), _ribbonBtnsState);
                         }
 
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                             "Openning view");
                         subViewContainer.Content = _learningImpView;
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.Information, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
+                        Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.learningPartsListBox_SelectionChanged(...)",
                             "Group is not selected");
 
                         _ribbonBtnsState.Project_LearningPartsEditGroupBtn_IsEnabled = false;

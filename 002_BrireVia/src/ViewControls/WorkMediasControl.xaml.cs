@@ -23,6 +23,7 @@ using SYVORA.DataManagement.DataLoad;
 using SYVORA.MediaWork;
 using SYVORA.MyWorksManagement.DataSaveHelpers;
 using TelvoNex;
+using HelpProvider = TelvoNex.HelpProvider;
 using TelvoNex.Helpers.Base;
 using Telerik.Windows.Controls;
 using MessageBox = System.Windows.MessageBox;
@@ -380,7 +381,7 @@ namespace BrireVia.ViewControls
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.editMetaBtn_Click()",
+                                Log.WriteLog(LogLevel.Error, "WorkMediasControl.editMetaBtn_Click()",
                                     "Klaida keliant media i duomenu baze", ex);
                             }
                         }
@@ -450,7 +451,7 @@ namespace BrireVia.ViewControls
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.delBtn_Click()", "Klaida trinant media", ex);
+                        Log.WriteLog(LogLevel.Error, "WorkMediasControl.delBtn_Click()", "Klaida trinant media", ex);
                     }
                 }
 
@@ -519,7 +520,7 @@ namespace BrireVia.ViewControls
                     }
                     else
                     {
-                        Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.uploadBtn_Click()",
+                        Log.WriteLog(LogLevel.Error, "WorkMediasControl.uploadBtn_Click()",
                             "Could not determine file extension.", null);
                     }
                 }
@@ -660,7 +661,7 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
-                Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.UpdateImages()", "Klaida naujinant images", ex);
+                Log.WriteLog(LogLevel.Error, "WorkMediasControl.UpdateImages()", "Klaida naujinant images", ex);
             }
         }
 
@@ -673,7 +674,7 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
-                Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.UpdateImages()", "Klaida naujinant audio", ex);
+                Log.WriteLog(LogLevel.Error, "WorkMediasControl.UpdateImages()", "Klaida naujinant audio", ex);
             }
         }
 
@@ -686,7 +687,7 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
-                Log.WriteLog(LogLevel.ERROR, "WorkMediasControl.UpdateImages()", "Klaida naujinant video", ex);
+                Log.WriteLog(LogLevel.Error, "WorkMediasControl.UpdateImages()", "Klaida naujinant video", ex);
             }
         }
 

@@ -14,6 +14,7 @@ using SOLVALIN.WorkTest;
 using Telerik.Windows.Controls;
 using SYVORA;
 using TelvoNex;
+using SystemInfo = TelvoNex.SystemInfo;
 using TelvoNex.Helpers.Base;
 using Telerik.Windows.Controls.RibbonView;
 using ViewMediaDataType = SOLVALIN.MediaWork.ViewMediaDataType;

@@ -12,6 +12,7 @@ using SOLVALIN;
 using SOLVALIN.xDocControl;
 using SYVORA;
 using TelvoNex;
+using SystemInfo = TelvoNex.SystemInfo;
 using TelvoNex.Helpers.Base;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.RichTextBoxUI;

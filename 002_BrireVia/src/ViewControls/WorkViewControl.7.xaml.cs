@@ -18,6 +18,7 @@ using SOLVALIN.MediaWork;
 using SOLVALIN.xDocControl;
 using SYVORA;
 using TelvoNex;
+using SystemInfo = TelvoNex.SystemInfo;
 using TelvoNex.Helpers.Base;
 using TelvoNex.Xaml;
 using RenraRo.DocumentParser;
@@ -75,7 +76,7 @@ namespace BrireVia.ViewControls
                     }
                     catch (Exception exc)
                     {
-                        Log.WriteLog(LogLevel.ERROR, "WorkViewControl.closeBtn_Click()",
+                        Log.WriteLog(LogLevel.Error, "WorkViewControl.closeBtn_Click()",
                             string.Format("{0}", exc.Message));
                     }
                     // The local Work record is removed even when deleting its files failed; that
@@ -127,7 +128,7 @@ namespace BrireVia.ViewControls
                                 }
                                 catch (Exception exc)
                                 {
-                                    Log.WriteLog(LogLevel.ERROR, "WorkViewControl.closeBtn_Click()",
+                                    Log.WriteLog(LogLevel.Error, "WorkViewControl.closeBtn_Click()",
                                         string.Format("{0}", exc.Message));
                                 }
                                 sldb.Works.Remove(work);
@@ -208,10 +209,10 @@ namespace BrireVia.ViewControls
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog(LogLevel.ERROR, "WorkViewControl.SaveDocument()", "Error on saving document", e);
+                    Log.WriteLog(LogLevel.Error, "WorkViewControl.SaveDocument()", "Error on saving document", e);
                 }
                 
-                Log.WriteLog(LogLevel.ERROR, "WorkViewControl.SaveDocument()", "Error on saving document", exc);
+                Log.WriteLog(LogLevel.Error, "WorkViewControl.SaveDocument()", "Error on saving document", exc);
                 return false;
             }
         }
@@ -231,7 +232,7 @@ namespace BrireVia.ViewControls
 
         private void ClearWorkViewMemory()
         {
-            Log.WriteLog(LogLevel.DEBUG, "WorkViewControl.ClearWorkViewMemory()", "Clearing...");
+            Log.WriteLog(LogLevel.Debug, "WorkViewControl.ClearWorkViewMemory()", "Clearing...");
             radRichTextBox = null;
             _lastActiveEditor = null;
             _documentEditor = null;
@@ -245,7 +246,7 @@ namespace BrireVia.ViewControls
             GC.WaitForPendingFinalizers();
             GC.Collect();
 
-            Log.WriteLog(LogLevel.DEBUG, "WorkViewControl.ClearWorkViewMemory()", "Clearing done.");
+            Log.WriteLog(LogLevel.Debug, "WorkViewControl.ClearWorkViewMemory()", "Clearing done.");
         }
 
         private void webPreviewBtn_Click(object sender, RoutedEventArgs e)
@@ -269,7 +270,7 @@ namespace BrireVia.ViewControls
 
                 SmartDbContext dc = new SmartDbContext();
                 DocFile docFile = dc.DocFiles.Where(t => t.PartID == _document.PartId).OrderByDescending(t => t.Version).FirstOrDefault();
-                XmlDocument xDoc = new RadDocumentToXml(_xamlProvider: _xamlProvider, ignoreTrackChanges: false, hasHeaderFooterParts: true).ToXml(_docFile: docFile, documentFolder: docFolderPath);
+                XmlDocument xDoc = new RadDocumentToXml(xamlProvider: _xamlProvider).ToXml(doc: docFile, docPath: docFolderPath);
 
                 SaveDocumentMediaToTempFolder(xDoc);
 
@@ -277,14 +278,14 @@ namespace BrireVia.ViewControls
                 // file URL with a trailing backslash, so relative media names resolve inside that
                 // folder.
                 string baseUrl = string.Format("file:///{0}\\", _document.MediaPath);
-                DocumentContentDto documentContentDto = XmlToHtmlParser.GetDocumentContentData(doc: xDoc, type: "preview");
-                List<DocumentPartDataDto> parts = XmlToHtmlParser.GetDocumentPartsData(doc: xDoc, mediaUrl: baseUrl, partMediaUrl: baseUrl);
+                DocumentContentDto documentContentDto = XmlToHtmlParser.GetDocumentContentData(xDoc: xDoc, docId: "preview");
+                List<DocumentPartDataDto> parts = XmlToHtmlParser.GetDocumentPartsData(xDoc: xDoc, mediaUrl: baseUrl, mediaThumbnailUrl: baseUrl);
 
                 OpenPreviewHtmlFile(contentData: JsonConvert.SerializeObject(documentContentDto), partsData: JsonConvert.SerializeObject(parts));
             }
             catch (Exception exc)
             {
-                Log.WriteLog(LogLevel.ERROR, "WorkViewControl.webPreviewBtn_Click()", "Klaida generuojant dokumento WEB peržiūrą.", exc);
+                Log.WriteLog(LogLevel.Error, "WorkViewControl.webPreviewBtn_Click()", "Klaida generuojant dokumento WEB peržiūrą.", exc);
             }
         }
 
@@ -529,7 +530,7 @@ namespace BrireVia.ViewControls
             }
             catch (Exception exc)
             {
-                Log.WriteLog(LogLevel.ERROR, "BrireVia.ViewControls.CreateTopics()",
+                Log.WriteLog(LogLevel.Error, "BrireVia.ViewControls.CreateTopics()",
                     string.Format("{0}", exc.Message));
             }
         }

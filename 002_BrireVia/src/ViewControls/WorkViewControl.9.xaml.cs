@@ -212,7 +212,7 @@ namespace BrireVia.ViewControls
           }
           catch (Exception ex)
           {
-            Log.WriteErrorLog("WorkViewControl.UploadPreprocImages()", ex.Message);
+            Log.WriteLog(LogLevel.Error, "WorkViewControl.UploadPreprocImages()", ex.Message);
           }
         }
       }

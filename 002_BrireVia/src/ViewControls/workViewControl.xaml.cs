@@ -38,6 +38,7 @@ using SYVORA.Querys;
 using SYVORA.Querys.Containers;
 using SYVORA.Tables;
 using TelvoNex;
+using HelpProvider = TelvoNex.HelpProvider;
 using TelvoNex.Helpers.Base;
 using TelvoNex.SyvoRaResults;
 using TelvoNex.Secureity;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SYVORA;
 using TelvoNex;
+using HelpProvider = TelvoNex.HelpProvider;
 using SOLVALIN.Workflow;
 using Telerik.Windows.Controls;
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using SYVORA;
 using TelvoNex;
+using HelpProvider = TelvoNex.HelpProvider;
 using Telerik.Windows.Controls;
 
 namespace BrireVia.ViewControls.SubViews.Project 
