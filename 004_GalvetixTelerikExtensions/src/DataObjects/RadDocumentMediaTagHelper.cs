@@ -11,7 +11,7 @@ namespace Galvetix.Telerik.Extensions.DataObjects
         {
             
         }
-        public RadDocumentMediaTagHelper(string guid, string type, bool isThumb)
+        public RadDocumentMediaTagHelper(string guid, string type = "i", bool isThumb = false)
         {
             this.Guid = guid;
             this.Type = type;

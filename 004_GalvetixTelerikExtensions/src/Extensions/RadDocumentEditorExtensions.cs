@@ -1,7 +1,6 @@
 using System.Linq;
 using Galvetix.Base.Utils;
 using Galvetix.Telerik.Extensions.Annotations;
-using Telerik.Windows.Documents;
 using Telerik.Windows.Documents.Model;
 
 namespace Galvetix.Telerik.Extensions.Extensions

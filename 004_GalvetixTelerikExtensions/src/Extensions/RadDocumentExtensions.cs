@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using Telerik.Windows.Documents;
 using Telerik.Windows.Documents.Model;
 using Galvetix.Telerik.Extensions.Annotations;
 
@@ -34,6 +34,24 @@ namespace Galvetix.Telerik.Extensions.Extensions
             endPosition = new DocumentPosition(selectedRange.EndPosition, true);
         }
 
+
+        /// <summary>
+        /// The innermost T annotation that encloses the start of the last selected range (or the caret when nothing
+        /// is selected), or null when there is none.
+        /// </summary>
+        public static T GetParentOfType<T>(this RadDocument doc) where T : AnnotationRangeStart
+        {
+            var position = doc.Selection.Ranges.Any() ? doc.Selection.Ranges.Last.StartPosition : doc.CaretPosition;
+            return doc.GetContainingAnnotationRanges<T>(position.GetCurrentInline(), false).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Every descendant of the element that is a T, at any depth, in document order.
+        /// </summary>
+        public static IEnumerable<T> AllChildrenOfType<T>(this DocumentElement element) where T : DocumentElement
+        {
+            return element.EnumerateChildrenOfType<T>();
+        }
 
         /// <summary>
         /// Extends the selection (or the caret position) so that it starts at the start of a word
