@@ -1004,7 +1004,7 @@ namespace Galvetix.Telerik.Extensions
 				{
 					if (par.LeftIndent > 0)
 					{
-						newP = this.AppendToAttribute(xDoc, newP, "style", string.Format("text-indent:{0}px", par.LeftIndent));
+						newP = this.AppendToAttribute(xDoc, newP, "style", string.Format(CultureInfo.InvariantCulture, "text-indent:{0}px", par.LeftIndent));
 					}
 				}
 			}

@@ -118,7 +118,10 @@ namespace Telerik.Windows.Controls
                     style.SpanProperties.Strikethrough = span.Strikethrough;
                 }
                 if (inline?.Parent is Paragraph paragraph)
+                {
                     style.ParagraphProperties.TextAlignment = paragraph.TextAlignment;
+                    style.ParagraphProperties.FlowDirection = paragraph.FlowDirection;
+                }
                 return style;
             }
         }
@@ -197,6 +200,54 @@ namespace Telerik.Windows.Controls
         {
             ChangeSpans(s => s.HighlightColor = color, p => { });
         }
+
+        public void ToggleBold()
+        {
+            var bold = SelectedSpans().All(x => x.FontWeight == FontWeights.Bold) ? FontWeights.Normal : FontWeights.Bold;
+            ChangeSpans(s => s.FontWeight = bold, p => p.FontWeight = bold);
+        }
+
+        public void ToggleItalic()
+        {
+            var italic = SelectedSpans().All(x => x.FontStyle == FontStyles.Italic) ? FontStyles.Normal : FontStyles.Italic;
+            ChangeSpans(s => s.FontStyle = italic, p => p.FontStyle = italic);
+        }
+
+        public void ToggleUnderline()
+        {
+            var underline = !SelectedSpans().All(x => x.Underline);
+            ChangeSpans(s => s.Underline = underline, p => { });
+        }
+
+        public void ToggleStrikethrough()
+        {
+            var strike = !SelectedSpans().All(x => x.Strikethrough);
+            ChangeSpans(s => s.Strikethrough = strike, p => p.Strikethrough = strike);
+        }
+
+        /// <summary>The paragraphs the selection touches, or the caret's paragraph when nothing is selected.</summary>
+        private List<Paragraph> SelectedParagraphs()
+        {
+            var paragraphs = Document.Selection.Pieces().Select(p => p.Item1.Parent).OfType<Paragraph>().Distinct().ToList();
+            if (paragraphs.Count == 0 && Document.CaretPosition.GetCurrentInline()?.Parent is Paragraph caretParagraph)
+                paragraphs.Add(caretParagraph);
+            return paragraphs;
+        }
+
+        public void ChangeTextAlignment(RadTextAlignment alignment)
+        {
+            SelectedParagraphs().ForEach(p => p.TextAlignment = alignment);
+            OnContentChanged();
+        }
+
+        public void ChangeParagraphFlowDirection(FlowDirection flowDirection)
+        {
+            SelectedParagraphs().ForEach(p => p.FlowDirection = flowDirection);
+            OnContentChanged();
+        }
+
+        /// <summary>Whether paragraph marks and tabs are shown; the stand-in draws no text, so it only keeps the choice.</summary>
+        public bool ShowFormattingSymbols { get; set; }
 
         public void ChangeSectionPageOrientation(PageOrientation orientation)
         {
@@ -281,9 +332,11 @@ namespace Telerik.Windows.Controls
             nameof(RichTextBox), typeof(RadRichTextBox), typeof(XamlDataProvider), new PropertyMetadata(null, (d, e) => ((XamlDataProvider)d).Refresh()));
 
         public static readonly DependencyProperty XamlProperty = DependencyProperty.Register(
-            nameof(Xaml), typeof(string), typeof(XamlDataProvider), new PropertyMetadata(null));
+            nameof(Xaml), typeof(string), typeof(XamlDataProvider),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((XamlDataProvider)d).OnXamlChanged()));
 
         private ITextBasedDocumentFormatProvider _formatProvider;
+        private bool _refreshing;
 
         public ITextBasedDocumentFormatProvider FormatProvider
         {
@@ -309,8 +362,23 @@ namespace Telerik.Windows.Controls
 
         private void Refresh()
         {
-            if (FormatProvider != null && RichTextBox?.Document != null)
+            if (FormatProvider == null || RichTextBox?.Document == null) return;
+            _refreshing = true;
+            try
+            {
                 Xaml = FormatProvider.Export(RichTextBox.Document);
+            }
+            finally
+            {
+                _refreshing = false;
+            }
+        }
+
+        /// <summary>Text written into Xaml (for example from a bound text box) becomes the rich text box's document.</summary>
+        private void OnXamlChanged()
+        {
+            if (!_refreshing && FormatProvider != null && RichTextBox != null && Xaml != null)
+                RichTextBox.Document = FormatProvider.Import(Xaml);
         }
     }
 

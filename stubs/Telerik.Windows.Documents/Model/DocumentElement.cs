@@ -248,6 +248,8 @@ namespace Telerik.Windows.Documents.Model
 
         public RadTextAlignment TextAlignment { get; set; }
 
+        internal System.Windows.FlowDirection FlowDirection { get; set; }
+
         protected override void CopyContentFromOverride(DocumentElement fromElement)
         {
             base.CopyContentFromOverride(fromElement);
@@ -256,6 +258,7 @@ namespace Telerik.Windows.Documents.Model
             ListLevel = from.ListLevel;
             LeftIndent = from.LeftIndent;
             TextAlignment = from.TextAlignment;
+            FlowDirection = from.FlowDirection;
         }
     }
 
