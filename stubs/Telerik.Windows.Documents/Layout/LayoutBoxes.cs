@@ -9,14 +9,6 @@ namespace Telerik.Windows.Documents.Layout
     {
         public static readonly RectangleF Empty = new RectangleF();
 
-        public RectangleF(float x, float y, float width, float height)
-        {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
-        }
-
         public float X { get; set; }
 
         public float Y { get; set; }
@@ -59,16 +51,10 @@ namespace Telerik.Windows.Documents.Layout
     {
         public Padding(int all)
         {
-            Left = Top = Right = Bottom = all;
+            All = all;
         }
 
-        public int Left { get; }
-
-        public int Top { get; }
-
-        public int Right { get; }
-
-        public int Bottom { get; }
+        internal int All { get; }
     }
 
     public class LineInfo

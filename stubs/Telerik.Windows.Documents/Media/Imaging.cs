@@ -12,7 +12,7 @@ namespace Telerik.Windows.Media.Imaging
             Source = source;
         }
 
-        public BitmapSource Source { get; }
+        internal BitmapSource Source { get; }
     }
 }
 

@@ -42,13 +42,6 @@ namespace Telerik.Windows.Documents.Model
 
     public class BookmarkRangeStart : AnnotationRangeStart
     {
-        public BookmarkRangeStart() { }
-
-        public BookmarkRangeStart(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; set; }
 
         protected override void CopyContentFromOverride(DocumentElement fromElement)

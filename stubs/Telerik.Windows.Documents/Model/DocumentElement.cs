@@ -23,17 +23,6 @@ namespace Telerik.Windows.Documents.Model
 
         public DocumentElementCollection<DocumentElement> Children => new DocumentElementCollection<DocumentElement>(this);
 
-        /// <summary>The document the element belongs to (the root of its tree), or null while it is detached.</summary>
-        internal RadDocument OwnerDocument
-        {
-            get
-            {
-                DocumentElement e = this;
-                while (e.Parent != null) e = e.Parent;
-                return e as RadDocument;
-            }
-        }
-
         public IEnumerable<T> EnumerateChildrenOfType<T>() where T : DocumentElement
         {
             // Materialised, so callers may change the tree while they walk the result.

@@ -37,8 +37,6 @@ namespace Telerik.Windows.Documents.Model
         /// <summary>Page size of new sections, in device-independent pixels (A4).</summary>
         public Size SectionDefaultPageSize { get; set; } = new Size(793.7, 1122.5);
 
-        internal bool IsInUpdate => _updateLevel > 0;
-
         public void BeginUpdate()
         {
             _updateLevel++;
@@ -166,11 +164,11 @@ namespace Telerik.Windows.Documents.Model
             DisplayName = displayName;
         }
 
-        public string Group { get; }
+        internal string Group { get; }
 
-        public string UserName { get; }
+        internal string UserName { get; }
 
-        public string DisplayName { get; }
+        internal string DisplayName { get; }
     }
 
     public static class ClipboardEx

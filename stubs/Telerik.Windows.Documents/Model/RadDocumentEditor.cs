@@ -154,7 +154,7 @@ namespace Telerik.Windows.Documents.Model
         public void InsertBookmark(string name)
         {
             var end = new BookmarkRangeEnd();
-            var start = new BookmarkRangeStart(name);
+            var start = new BookmarkRangeStart { Name = name };
             end.PairWithStart(start);
             InsertAnnotationRange(start, end);
         }

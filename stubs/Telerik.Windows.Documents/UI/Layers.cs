@@ -38,11 +38,9 @@ namespace Telerik.Windows.Documents.UI
 
         public IDocumentEditorPresenterContainer Owner { get; }
 
-        public event EventHandler UIRecreated;
-
+        /// <summary>The stand-in draws no document UI, so there is nothing to rebuild.</summary>
         public void RecreateUI()
         {
-            UIRecreated?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -75,11 +73,6 @@ namespace Telerik.Windows.Documents.UI.Layers
     public class UILayerCollection : IEnumerable<IUILayer>
     {
         private readonly List<IUILayer> _layers = new List<IUILayer>();
-
-        public void Add(IUILayer layer)
-        {
-            _layers.Add(layer);
-        }
 
         /// <summary>Inserts the layer after the named one, or at the end when there is no layer of that name.</summary>
         public void AddAfter(string layerName, IUILayer layer)
@@ -135,7 +128,7 @@ namespace Telerik.Windows.Documents.UI.Layers
         public RadDocument Document
         {
             get { return _document; }
-            set
+            internal set
             {
                 if (_document == value) return;
                 OnDocumentChanging();
@@ -143,9 +136,6 @@ namespace Telerik.Windows.Documents.UI.Layers
                 OnDocumentChanged();
             }
         }
-
-        /// <summary>The elements the last update drew.</summary>
-        public IEnumerable<UIElement> Decorations => _decorations;
 
         protected void AddDecorationElement(UIElement element)
         {
@@ -183,7 +173,7 @@ namespace Telerik.Windows.Documents.UI.Extensibility
 
     public class UILayersBuilder
     {
-        public void BuildUILayers(IUILayerContainer uiLayerContainer)
+        internal void BuildUILayers(IUILayerContainer uiLayerContainer)
         {
             BuildUILayersOverride(uiLayerContainer);
         }
