@@ -115,7 +115,13 @@ namespace Telerik.Windows.Controls
                 foreach (var group in GroupDescriptors)
                     Items.GroupDescriptions.Add(new PropertyGroupDescription(group.Member));
                 if (GroupDescriptors.Count > 0 && GroupStyle.Count == 0)
-                    GroupStyle.Add(System.Windows.Controls.GroupStyle.Default);
+                {
+                    // Each group is headed by its value, e.g. the project title.
+                    var header = new FrameworkElementFactory(typeof(TextBlock));
+                    header.SetBinding(TextBlock.TextProperty, new Binding("Name"));
+                    header.SetValue(TextBlock.FontWeightProperty, FontWeights.Bold);
+                    GroupStyle.Add(new GroupStyle { HeaderTemplate = new DataTemplate { VisualTree = header } });
+                }
             }
         }
 
