@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
-using Telerik.Charting;
 
 namespace BrireVia.Controls
 {

@@ -13,7 +13,6 @@ using BrireVia.Classes;
 using BrireVia.Forms;
 using SOLVALIN.MediaWork;
 using System.Windows.Controls.Primitives;
-using log4net;
 
 namespace BrireVia.Controls
 {
@@ -89,7 +88,7 @@ namespace BrireVia.Controls
                 if (String.IsNullOrWhiteSpace(Global.LastMediaPath))
                     Global.LastMediaPath = Global.GetSubTmpFolder();
 
-                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "i", Global.LastMediaPath, MediaDataDownloadTypeEnum.Temp);
+                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "i", Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
                 mediaForm.ShowDialog();
                 gd = mediaForm.GeneratedData;
 
@@ -110,7 +109,7 @@ namespace BrireVia.Controls
                 if (String.IsNullOrWhiteSpace(Global.LastMediaPath))
                     Global.LastMediaPath = Global.GetSubTmpFolder();
 
-                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "a", Global.LastMediaPath, MediaDataDownloadTypeEnum.Temp);
+                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "a", Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
                 mediaForm.ShowDialog();
                 gd = mediaForm.GeneratedData;
 
@@ -131,7 +130,7 @@ namespace BrireVia.Controls
                 if (String.IsNullOrWhiteSpace(Global.LastMediaPath))
                     Global.LastMediaPath = Global.GetSubTmpFolder();
 
-                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "v", Global.LastMediaPath, MediaDataDownloadTypeEnum.Temp);
+                MultipleMediaDownloadForm mediaForm = new MultipleMediaDownloadForm(partId, "v", Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
                 mediaForm.ShowDialog();
                 gd = mediaForm.GeneratedData;
 
@@ -141,6 +140,45 @@ namespace BrireVia.Controls
             {
                 Log.WriteLog(LogLevel.Error, "MediaSelection.UpdateVideo()", string.Format("{0}", ex.Message), null);
             }
+        }
+
+        /// <summary>
+        /// Fills the side menu with the part and the media works of its group. Each gets an
+        /// images, audio and video entry; every entry carries the part id in its Tag (where uploads
+        /// go) and its SelectionInfo, so choosing one loads that kind of media.
+        /// </summary>
+        public void LoadData(int partId)
+        {
+            sideMenu.Items.Clear();
+            var db = new SmartDbContext(false);
+            var part = db.PriemoneParts.Where(t => t.ID == partId).Select(p => new { p.ID, p.part_title, p.grupe_ID }).FirstOrDefault();
+            if (part == null)
+                return;
+
+            var parts = new List<SelectionInfo> { new SelectionInfo(part.ID, part.part_title, 0) };
+            var mediaWorks = db.PriemoneParts.Where(t => t.grupe_ID == part.grupe_ID && t.tipasID == 3 && t.ID != part.ID && !t.IsDeleted)
+                               .Select(p => new { p.ID, p.part_title }).ToList();
+            parts.AddRange(mediaWorks.Select(p => new SelectionInfo(p.ID, p.part_title, 0)));
+
+            foreach (var p in parts)
+            {
+                var partItem = new RadTreeViewItem { Header = p.Title, Tag = p.ID, IsExpanded = true };
+                partItem.Items.Add(new RadTreeViewItem { Header = "Paveikslai", Tag = p.ID, DataContext = new SelectionInfo(p.ID, p.Title, (int)UpdateType.Images) });
+                partItem.Items.Add(new RadTreeViewItem { Header = "Audio", Tag = p.ID, DataContext = new SelectionInfo(p.ID, p.Title, (int)UpdateType.Audio) });
+                partItem.Items.Add(new RadTreeViewItem { Header = "Video", Tag = p.ID, DataContext = new SelectionInfo(p.ID, p.Title, (int)UpdateType.Video) });
+                sideMenu.Items.Add(partItem);
+            }
+        }
+
+        private void sideMenu_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            var item = sideMenu.SelectedItem as RadTreeViewItem;
+            var info = item != null ? item.DataContext as SelectionInfo : null;
+            if (info == null)
+                return;
+            _selecttedPartId = info.ID;
+            _updateType = (UpdateType)info.Type;
+            UpdateData();
         }
 
         public MediaItem SelectedMedia()

@@ -10,6 +10,8 @@ using System.Collections.Generic;
 
 namespace BrireVia.Controls
 {
+    public delegate void MediaItemDoubleClickedHandler(MediaItem item);
+
     /// <summary>
     /// Interaction logic for MediaViewer.xaml
     /// </summary>

@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Telerik.Windows.Controls;
 
 using BrireVia.Classes;
+using SYVORA;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
-using TelvoNex.Helpers.Utils;
 
 
 namespace BrireVia.Controls
@@ -99,6 +100,77 @@ namespace BrireVia.Controls
         private void Global_RefreshStatisticsEvent()
         {
             UpdateStats();
+        }
+
+        /// <summary>
+        /// Project progress: the planned volume is the sum of the upper page bounds of the project's
+        /// parts (volume type 3, not deleted), the reached volume the page sums of its
+        /// implementations. A date range keeps the parts that started within it.
+        /// </summary>
+        public void UpdateStats(DateTime? fromDate = null, DateTime? tillDate = null)
+        {
+            var pieChartData = new List<PieChartDataClass>();
+            var pieChartData1 = new List<PieChartDataClass>();
+            var barsChartData = new List<BarsChartDataClass>();
+
+            IQueryable<Smart_ProjectsStatNew> query = _db.Smart_ProjectsStatNew.Where(t => t.ApimtysTipasID == 3 &&
+                                                          (t.IsDeleted == null || t.IsDeleted == false));
+            if (fromDate.HasValue || tillDate.HasValue)
+            {
+                IQueryable<PriemonePart> parts = _db.PriemoneParts;
+                if (fromDate.HasValue) parts = parts.Where(p => p.start_date >= fromDate);
+                if (tillDate.HasValue) parts = parts.Where(p => p.start_date <= tillDate);
+                var partIds = parts.Select(p => (int?)p.ID);
+                query = query.Where(t => partIds.Contains(t.PremonePartsID));
+            }
+
+            var rows = query.ToList();
+            var pagesByImp = _db.PagesSumsByImps.ToList();
+
+            var projectStat = new List<ProjectStat>();
+            foreach (var project in rows.GroupBy(t => new { t.ProjectID, t.Title }))
+            {
+                var details = new List<ProjectPartStat>();
+                foreach (var imp in project.Where(t => t.PriemoneID.HasValue).GroupBy(t => new { t.PriemoneID, t.PremoneTitle }))
+                {
+                    var planVolume = imp.Sum(t => t.apimtysIki ?? 0);
+                    var pages = pagesByImp.FirstOrDefault(p => p.PriemoneID == imp.Key.PriemoneID);
+                    var currentVolume = pages != null && pages.SumValue.HasValue ? pages.SumValue.Value : 0;
+                    details.Add(new ProjectPartStat
+                    {
+                        PartId = imp.Key.PriemoneID.Value,
+                        Title = imp.Key.PremoneTitle,
+                        PlanVolume = planVolume,
+                        CurrentVolume = currentVolume,
+                        CompletedPercentage = planVolume == 0 ? 0 : Math.Round((decimal)currentVolume * 100 / planVolume, 2)
+                    });
+                }
+
+                var sumPlanVolumes = details.Sum(t => t.PlanVolume);
+                var sumCurrentVolumes = details.Sum(t => t.CurrentVolume);
+                pieChartData.Add(new PieChartDataClass { Label = project.Key.Title, Value = sumPlanVolumes });
+                pieChartData1.Add(new PieChartDataClass { Label = project.Key.Title, Value = sumCurrentVolumes });
+                barsChartData.Add(new BarsChartDataClass
+                {
+                    Label = project.Key.Title,
+                    Actual = sumCurrentVolumes,
+                    Target = sumPlanVolumes,
+                    MaxValue = 0
+                });
+                projectStat.Add(new ProjectStat
+                {
+                    ProjectId = project.Key.ProjectID,
+                    Title = project.Key.Title,
+                    PlanVolume = sumPlanVolumes,
+                    CurrentVolume = sumCurrentVolumes,
+                    CompletedPercentage = sumPlanVolumes == 0 ? 0 : Math.Round((decimal)sumCurrentVolumes * 100 / sumPlanVolumes, 2),
+                    Details = details
+                });
+            }
+            chartsCtrl.SetAuthorsAmountPlan(pieChartData);
+            chartsCtrl.SetAuthorsAmountActual(pieChartData1);
+            chartsCtrl.SetBars(barsChartData);
+            ProjectStatList = projectStat;
         }
     }
 }

@@ -7,11 +7,12 @@ using BrireVia.Classes;
 using SYVORA;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
-using Telerik.Windows;
 using Telerik.Windows.Controls;
 
 namespace BrireVia.Controls
 {
+    public delegate void DateIntervalSelectionChangedHandler(DateTime from, DateTime till);
+
     /// <summary>
     /// Interaction logic for StatsWorksCtrl.xaml
     /// </summary>
@@ -187,7 +188,7 @@ namespace BrireVia.Controls
 
                 authorStat.Add(new AuthorStat
                 {
-                    AuthorId = author.author_id.Value,
+                    AuthorId = author.author_id ?? 0,
                     AuthorName = author.Full_name,
                     PlanVolume = sumPlanVolumes,
                     CurrentVolume = sumCurrentVolumes,

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SOLVALIN;
 using TelvoNex.Helpers.Base;
-using Telerik.Windows.Controls;
 
 namespace BrireVia.Controls
 {

@@ -28,7 +28,7 @@ namespace BrireVia.Forms
 
             // File items only show the thumbnail and the open button; the text and web visibility
             // fields stay hidden.
-            if (metaInfo.Type == MetaImageType.File)
+            if (metaInfo.Type == MetaImageType.Other)
             {
                 changeThumbBtn.Visibility = Visibility.Hidden;
                 docTextTextBoxLabel.Visibility = Visibility.Hidden;

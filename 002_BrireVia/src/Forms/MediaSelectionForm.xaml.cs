@@ -10,7 +10,7 @@ namespace BrireVia.Forms
     /// Raised when Insert is clicked; the handler reads IsSelected and SelectedMedia from the
     /// sender.
     /// </summary>
-    public delegate MediaSelectCallbackStatus MediaInsertSelectedHandler(MediaSelectionForm sender);
+    public delegate void MediaInsertSelectedHandler(MediaSelectionForm sender);
 
     /// <summary>
     /// Interaction logic for MediaSelectionForm.xaml

@@ -12,6 +12,8 @@ using SOLVALIN;
 
 namespace BrireVia.Forms
 {
+    public delegate void MediaUploadSuccessHandler();
+
     public partial class MediaUploadForm : NsWindowBase
     {
         public event MediaUploadSuccessHandler MediaUploadSuccessEvent;

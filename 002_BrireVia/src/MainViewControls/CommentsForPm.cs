@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelvoNex.Helpers.Base;
-using Telerik.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -280,6 +279,150 @@ namespace BrireVia.MainViewControls
                 root.Add(item);
             }
             return root;
+        }
+
+        /// <summary>
+        /// Opens the text work of the selected comment read-only, scrolled to the comment. The
+        /// part is locked for the review (WorkViewControl releases it on close), the newest
+        /// document file is downloaded into a fresh local copy, and the comments are built into
+        /// their reply tree.
+        /// </summary>
+        private void Global_OpenDocForPMCommentEvent()
+        {
+            var comment = CommentsGrid.SelectedItem as CommentItem;
+            if (comment == null)
+                return;
+            if (Global.IsDocInList(comment.PartId))
+            {
+                string tabId = Global.GetDocControlId(comment.PartId);
+                if (tabId != null) Global.SelectTab(tabId);
+                return;
+            }
+            try
+            {
+                var userId = TelvoNex.SystemInfo.NsUserInfo.Id;
+                var db = new SmartDbContext(false);
+                var part = db.PriemoneParts.FirstOrDefault(t => t.ID == comment.PartId);
+                if (part == null)
+                    return;
+                if (part.LockedBy != null)
+                {
+                    MessageBox.Show("Su darbu dirba kitas vartotojas. Atidaryti negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                var docFile = db.DocFiles.Where(t => t.PartID == part.ID).OrderByDescending(t => t.Version).FirstOrDefault();
+                if (docFile == null)
+                {
+                    MessageBox.Show("Dokumentas dar nesukurtas", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                part.LockedBy = userId;
+                db.SaveChanges();
+
+                var docFolder = string.Format("{0}\\{1}\\{2}", System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Documents", TelvoNex.SystemInfo.NsUserInfo.VcClientCode);
+                var fileGuid = Guid.NewGuid();
+                var doc = new xDoc()
+                {
+                    PartId = part.ID,
+                    Title = part.part_title,
+                    FileGuid = fileGuid,
+                    FilePath = string.Format("{0}\\{1}.xaml", docFolder, fileGuid),
+                    MetaPath = string.Format("{0}\\{1}.meta", docFolder, fileGuid),
+                    MediaPath = string.Format("{0}\\{1}.media", docFolder, fileGuid),
+                    Version = docFile.Version,
+                    IsTrackChangesEnabled = docFile.TrackChanges,
+                    User = CurrentUser(part.ID),
+                    PartsTopics = xDoc_BuildTopicTree(part.ID)
+                };
+                System.IO.Directory.CreateDirectory(doc.MediaPath);
+
+                var downloadForm = new BrireVia.Forms.DocFileDownloadForm(doc.FilePath, docFile.ID);
+                downloadForm.ShowDialog();
+                if (!downloadForm.Success)
+                {
+                    part.LockedBy = null;
+                    db.SaveChanges();
+                    MessageBox.Show("Klaida parsiunčiant dokumentą. Bandykite dar kartą.", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+
+                // Root comments first, so every reply finds its parent already in the tree.
+                var comments = new List<xDocComment>();
+                doc.Users = new List<xDocUser> { doc.User };
+                foreach (var comm in part.Comments.Where(t => !t.IsDeleted).OrderByDescending(p => p.ParentGuid == null).ToList())
+                {
+                    var author = new xDocUser(comm.UserID, comm.User.Full_name, comm.UserRoleCode, comm.UserRoleName);
+                    doc.Users.Add(author);
+                    var xcomm = new xDocComment()
+                    {
+                        Id = comm.ID,
+                        Author = author,
+                        Text = comm.Text,
+                        CommentedText = comm.CommentedText,
+                        CommentStart = comm.CommentStart,
+                        CommentEnd = comm.CommentEnd,
+                        PartId = comm.PartID,
+                        CommentIndex = comm.CommentIndex,
+                        ParentId = (int?)comm.ParentID,
+                        NeedPmAdvice = comm.NeedPMAdvice,
+                        PmResolved = comm.PMResolved.GetValueOrDefault(),
+                        AnnotationId = comm.BookMarkID,
+                        Guid = comm.Guid,
+                        ParentGuid = comm.ParentGuid,
+                        Date = comm.Date,
+                        State = CommentState.Unchanged
+                    };
+                    if (string.IsNullOrEmpty(xcomm.ParentGuid))
+                        comments.Add(xcomm);
+                    else
+                        comments = AddCommentToParent(xcomm, comments);
+                }
+                doc.PartsComments = new ObservableCollection<xDocComment>(comments);
+
+                // The local copy is recorded so that closing the review removes its files.
+                var ldb = new SmartLdbContext();
+                ldb.Works.Add(new Work()
+                {
+                    PartID = part.ID,
+                    TypeID = 1,
+                    part_title = part.part_title,
+                    CurrentOwnerRole = part.CurrentOwnerRole,
+                    PreviousOwnerRole = part.PastOwnerRole ?? string.Empty,
+                    projectTitle = comment.ProjectTitle,
+                    GroupTitle = comment.GroupTitle,
+                    ImpTitle = comment.ImpTitle,
+                    LocalFilePath = doc.FilePath,
+                    MetaFilePath = doc.MetaPath,
+                    MediaFilePath = doc.MediaPath,
+                    FileGuid = fileGuid.ToString(),
+                    Version = doc.Version,
+                    UserId = userId
+                });
+                ldb.SaveChanges();
+
+                db.WorkflowHistories.Add(new WorkflowHistory()
+                {
+                    PartID = part.ID,
+                    UserID = userId,
+                    InRole = part.CurrentOwnerRole,
+                    ToRole = part.CurrentOwnerRole,
+                    Comments = "Atidaryta peržiūrai",
+                    ActionDateTime = DateTime.Now,
+                    Approve = true
+                });
+                db.SaveChanges();
+
+                var workControl = new BrireVia.ViewControls.WorkViewControl(doc, true, (int)comment.CommentId);
+                if (!workControl.LoadSuccess)
+                    return;
+                string ctrlId = Global.AddCustomViewControl(workControl);
+                Global.AddDocToList(ctrlId, part.ID);
+                Global.ShowCustomControl(ctrlId);
+            }
+            catch (Exception ex)
+            {
+                TelvoNex.Log.WriteLog(TelvoNex.LogLevel.Error, "CommentsForPm.Global_OpenDocForPMCommentEvent()", "Error openning document at comment", ex);
+            }
         }
 
         public string ControlId

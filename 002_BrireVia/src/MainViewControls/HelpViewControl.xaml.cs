@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using TelvoNex.Helpers.Base;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.Model;
 
 namespace BrireVia.MainViewControls
 {

@@ -9,11 +9,11 @@ using TelvoNex.SystemInfo;
 using SYVORA;
 using BrireVia.Forms;
 using TELNOTIA;
-using DlhSoft.Windows.Controls;
 using System.IO;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Reflection;
+using System.Xml.Serialization;
 
 using SOLVALIN;
 using SOLVALIN.Workflow;
@@ -449,7 +449,7 @@ namespace BrireVia.MainViewControls
                     case OwnerRolesEnum.Editor:
                         ownerRoleFrom = "ED";
                         break;
-                    case OwnerRolesEnum.LanguageEditor:
+                    case OwnerRolesEnum.LanguageExpert:
                         ownerRoleFrom = "LE";
                         break;
                     case OwnerRolesEnum.ProjectManager:
@@ -479,9 +479,9 @@ namespace BrireVia.MainViewControls
 
                 WorkMediasControl wmediaControl = new WorkMediasControl(bp, isReadOnly);
                 string controlId = Global.AddCustomViewControl(wmediaControl);
-                // Text media are registered under the negated id, matching the negative ids that
-                // text-media rows carry elsewhere. The check above uses bp.Id as given.
-                Global.AddDocToList(controlId, -bp.Id);
+                // Registered under bp.Id as given (negative for text-media rows), the id the check
+                // above and GetDocControlId look for.
+                Global.AddDocToList(controlId, bp.Id);
                 Global.ShowCustomControl(controlId);
             }
             else
@@ -508,7 +508,7 @@ namespace BrireVia.MainViewControls
                     case OwnerRolesEnum.Editor:
                         ownerRoleFrom = "ED";
                         break;
-                    case OwnerRolesEnum.LanguageEditor:
+                    case OwnerRolesEnum.LanguageExpert:
                         ownerRoleFrom = "LE";
                         break;
                     case OwnerRolesEnum.ProjectManager:
@@ -593,7 +593,7 @@ namespace BrireVia.MainViewControls
                     case OwnerRolesEnum.Editor:
                         ownerRoleFrom = "ED";
                         break;
-                    case OwnerRolesEnum.LanguageEditor:
+                    case OwnerRolesEnum.LanguageExpert:
                         ownerRoleFrom = "LE";
                         break;
                     default:
@@ -662,7 +662,7 @@ namespace BrireVia.MainViewControls
                     case OwnerRolesEnum.Editor:
                         ownerRoleFrom = "ED";
                         break;
-                    case OwnerRolesEnum.LanguageEditor:
+                    case OwnerRolesEnum.LanguageExpert:
                         ownerRoleFrom = "LE";
                         break;
                     case OwnerRolesEnum.ProjectManager:
@@ -701,6 +701,251 @@ namespace BrireVia.MainViewControls
                     Global.SelectTab(tabId);
                 }
             }
+        }
+
+        /// <summary>
+        /// Text work open for editing. Offline, or when this user already holds the lock and the
+        /// local copy is on this computer, the local copy is reopened from its meta file. An
+        /// unlocked part is locked to this user and its newest document file is downloaded; a
+        /// part without a file starts a new document from its topic tree.
+        /// </summary>
+        private void OpenTextDocument(MyWorksItem bp)
+        {
+            if (Global.IsDocInList(bp.Id))
+            {
+                string tabId = Global.GetDocControlId(bp.Id);
+                if (tabId != null) Global.SelectTab(tabId);
+                return;
+            }
+            try
+            {
+                SmartLdbContext ldb = new SmartLdbContext();
+                var localWork = ldb.Works.Where(t => t.PartID == bp.Id).OrderByDescending(t => t.ID).FirstOrDefault();
+                if (Global.IsOffline)
+                {
+                    if (localWork == null)
+                        Log.WriteLog(LogLevel.Error, "MyWorksViewControl.OpenTextDocument(...)", string.Format("No local work for part {0}", bp.Id), null);
+                    else
+                        OpenWorkViewControl(LoadLocalDocument(localWork), false);
+                    return;
+                }
+
+                SmartDbContext db = new SmartDbContext(false);
+                var part = db.PriemoneParts.FirstOrDefault(t => t.ID == bp.Id);
+                if (part == null) return;
+                if (part.LockedBy != null && part.LockedBy != NsUserInfo.Id)
+                {
+                    System.Windows.MessageBox.Show("Su darbu dirba kitas vartotojas. Atidaryti negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                xDoc doc;
+                if (part.LockedBy == NsUserInfo.Id)
+                {
+                    // The lock was kept by a local save; the document can be edited again only
+                    // on the computer that holds the local copy.
+                    if (localWork == null)
+                    {
+                        System.Windows.MessageBox.Show("Dokumentas užrakintas kitame kompiuteryje. Redaguoti jį galima tik tame kompiuteryje", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
+                    doc = LoadLocalDocument(localWork);
+                }
+                else
+                {
+                    part.LockedBy = NsUserInfo.Id;
+                    db.SaveChanges();
+                    doc = DownloadTextDocument(bp, part, db, ldb, false);
+                    if (doc == null)
+                    {
+                        part.LockedBy = null;
+                        db.SaveChanges();
+                        return;
+                    }
+                }
+                AddOpenedHistory(db, part, "Atidaryta redagavimui");
+                OpenWorkViewControl(doc, false);
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog(LogLevel.Error, "MyWorksViewControl.OpenTextDocument(...)", "Error openning document for editing", ex);
+            }
+        }
+
+        /// <summary>
+        /// Read-only text open: the newest document file is downloaded into a fresh local copy.
+        /// The part is locked for the review, which WorkViewControl releases on close, so it is
+        /// refused while anyone holds the lock (this user's local copy must not be replaced).
+        /// </summary>
+        private void OpenTextDocumentRo(MyWorksItem bp)
+        {
+            if (Global.IsDocInList(bp.Id))
+            {
+                string tabId = Global.GetDocControlId(bp.Id);
+                if (tabId != null) Global.SelectTab(tabId);
+                return;
+            }
+            try
+            {
+                SmartLdbContext ldb = new SmartLdbContext();
+                SmartDbContext db = new SmartDbContext(false);
+                var part = db.PriemoneParts.FirstOrDefault(t => t.ID == bp.Id);
+                if (part == null) return;
+                if (part.LockedBy == NsUserInfo.Id)
+                {
+                    System.Windows.MessageBox.Show("Dokumentas yra užrakintas šio vartotojo, peržiūra negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                if (part.LockedBy != null)
+                {
+                    System.Windows.MessageBox.Show("Su darbu dirba kitas vartotojas. Atidaryti negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                part.LockedBy = NsUserInfo.Id;
+                db.SaveChanges();
+                var doc = DownloadTextDocument(bp, part, db, ldb, true);
+                if (doc == null)
+                {
+                    part.LockedBy = null;
+                    db.SaveChanges();
+                    return;
+                }
+                AddOpenedHistory(db, part, "Atidaryta peržiūrai");
+                OpenWorkViewControl(doc, true);
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog(LogLevel.Error, "MyWorksViewControl.OpenTextDocumentRo(...)", "Error openning document for readonly", ex);
+            }
+        }
+
+        /// <summary>
+        /// Builds the xDoc of a fresh local copy in "Documents\<client code>" beside the executable:
+        /// topic tree, current user, comments and their authors, and the newest document file
+        /// downloaded from the server. Earlier local copies of the part are removed; the new one is
+        /// recorded in the local Works and WorkUsers tables. Returns null when nothing can be opened.
+        /// </summary>
+        private xDoc DownloadTextDocument(MyWorksItem bp, PriemonePart part, SmartDbContext db, SmartLdbContext ldb, bool isReadOnly)
+        {
+            var docFile = db.DocFiles.Where(t => t.PartID == part.ID).OrderByDescending(t => t.Version).FirstOrDefault();
+            if (docFile == null && isReadOnly)
+            {
+                System.Windows.MessageBox.Show("Dokumentas dar nesukurtas", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                return null;
+            }
+
+            foreach (var stale in ldb.Works.Where(t => t.PartID == part.ID).ToList())
+            {
+                DocumentDownloadFail(stale.LocalFilePath, stale.MetaFilePath);
+                ldb.Works.Remove(stale);
+            }
+            ldb.SaveChanges();
+
+            string docFolder = string.Format("{0}\\{1}\\{2}", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Documents", NsUserInfo.VcClientCode);
+            Guid fileGuid = Guid.NewGuid();
+            xDoc doc = new xDoc()
+            {
+                PartId = part.ID,
+                Title = part.part_title,
+                FileGuid = fileGuid,
+                FilePath = string.Format("{0}\\{1}.xaml", docFolder, fileGuid),
+                MetaPath = string.Format("{0}\\{1}.meta", docFolder, fileGuid),
+                MediaPath = string.Format("{0}\\{1}.media", docFolder, fileGuid),
+                User = CurrentUser(part.ID),
+                PartsTopics = xDoc_BuildTopicTree(part.ID),
+                IsNewFile = docFile == null,
+                IsLocalFile = false
+            };
+            Directory.CreateDirectory(doc.MediaPath);
+
+            if (docFile != null)
+            {
+                doc.Version = docFile.Version;
+                doc.IsTrackChangesEnabled = docFile.TrackChanges;
+                DocFileDownloadForm downloadForm = new DocFileDownloadForm(doc.FilePath, docFile.ID);
+                downloadForm.ShowDialog();
+                if (!downloadForm.Success)
+                {
+                    DocumentDownloadFail(doc.FilePath, doc.MetaPath);
+                    System.Windows.MessageBox.Show("Klaida parsiunčiant dokumentą. Bandykite dar kartą.", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return null;
+                }
+            }
+
+            doc.PartsComments = new ObservableCollection<xDocComment>(GetDocumentComments(doc, part, ldb));
+            doc.Users = new List<xDocUser> { doc.User };
+            doc.Users.AddRange(part.Comments.Where(t => !t.IsDeleted).Select(c => new xDocUser(c.UserID, c.User.Full_name, c.UserRoleCode, c.UserRoleName)));
+
+            foreach (var wu in ldb.WorkUsers.Where(t => t.PartID == part.ID).ToList())
+                ldb.WorkUsers.Remove(wu);
+            foreach (var user in doc.Users.GroupBy(u => u.Id).Select(g => g.First()))
+                ldb.WorkUsers.Add(new WorkUser() { UserID = user.Id, Name = user.Name, RoleCode = user.RoleId, RoleName = user.RoleName, PartID = part.ID, IsCurrent = user.Id == doc.User.Id });
+
+            ldb.Works.Add(new Work()
+            {
+                PartID = part.ID,
+                TypeID = bp.TypeId,
+                part_title = bp.PartTitle,
+                start_date = bp.StartDate,
+                Overtimed = bp.Overtimed,
+                apimtisNuo = bp.ScopeFrom,
+                apimtisIki = bp.ScopeTo,
+                ActualAmount = bp.ActualAmont,
+                Progress = bp.Progress,
+                CurrentOwnerRole = part.CurrentOwnerRole,
+                PreviousOwnerRole = part.PastOwnerRole ?? string.Empty,
+                projectTitle = bp.ProjectTitle,
+                plan_finish_date = bp.PlanFinishDate,
+                State = bp.State,
+                GroupTitle = bp.GroupTitle,
+                AuthorName = bp.AuthorName,
+                ImpTitle = bp.ImpName,
+                LocalFilePath = doc.FilePath,
+                MetaFilePath = doc.MetaPath,
+                MediaFilePath = doc.MediaPath,
+                FileGuid = fileGuid.ToString(),
+                Version = doc.Version,
+                UserId = NsUserInfo.Id
+            });
+            ldb.SaveChanges();
+            return doc;
+        }
+
+        /// <summary>
+        /// Reads a local copy's xDoc back from the meta file that WorkViewControl writes.
+        /// </summary>
+        private xDoc LoadLocalDocument(Work work)
+        {
+            xDoc doc;
+            using (StreamReader reader = new StreamReader(work.MetaFilePath))
+            {
+                doc = (xDoc)new XmlSerializer(typeof(xDoc)).Deserialize(reader);
+            }
+            doc.IsLocalFile = true;
+            doc.IsNewFile = false;
+            return doc;
+        }
+
+        private void AddOpenedHistory(SmartDbContext db, PriemonePart part, string comment)
+        {
+            WorkflowHistory wh = new WorkflowHistory() { PartID = part.ID, UserID = NsUserInfo.Id, InRole = part.CurrentOwnerRole, ToRole = part.CurrentOwnerRole };
+            wh.Comments = comment;
+            wh.ActionDateTime = DateTime.Now;
+            wh.Approve = true;
+            db.WorkflowHistories.Add(wh);
+            db.SaveChanges();
+        }
+
+        private void OpenWorkViewControl(xDoc doc, bool isReadOnly)
+        {
+            var workControl = new WorkViewControl(doc, isReadOnly);
+            if (!workControl.LoadSuccess)
+            {
+                Log.WriteLog(LogLevel.Error, "MyWorksViewControl.OpenWorkViewControl(...)", string.Format("Document of part {0} not loaded", doc.PartId), null);
+                return;
+            }
+            string ctrlId = Global.AddCustomViewControl(workControl);
+            Global.AddDocToList(ctrlId, doc.PartId);
+            Global.ShowCustomControl(ctrlId);
         }
 
         /// <summary>
@@ -1322,7 +1567,7 @@ namespace BrireVia.MainViewControls
                 // A null DataContext means the grid is being bound for the first time. The project
                 // grouping is added only then, so refreshes do not stack duplicate groups.
                 if (myWorksGrid.DataContext == null)
-                    myWorksGrid.GroupDescriptors.Add(new GroupDescriptor() { Member = "projectTitle", DisplayContent = "Modulio projektas" });
+                    myWorksGrid.GroupDescriptors.Add(new GroupDescriptor() { Member = "ProjectTitle", DisplayContent = "Modulio projektas" });
                 myWorksGrid.DataContext = actualItems;
 
                 var pm1 = db.ListWorksViews.Select(lw => lw).ToList();
@@ -1337,7 +1582,7 @@ namespace BrireVia.MainViewControls
                 Log.WriteLog(LogLevel.Debug, "BrireVia.MainViewControls.MyWorksViewControl.UpdateData()", "Assigning data", null);
                 DisableRibbonBtns();
                 if (myWorksGridAll.DataContext == null)
-                    myWorksGridAll.GroupDescriptors.Add(new GroupDescriptor() { Member = "projectTitle", DisplayContent = "Modulio projektas" });
+                    myWorksGridAll.GroupDescriptors.Add(new GroupDescriptor() { Member = "ProjectTitle", DisplayContent = "Modulio projektas" });
                 myWorksGridAll.DataContext = allItems;
 
                 // The publish tab lists works that are both published and ready to publish, within
@@ -1352,7 +1597,7 @@ namespace BrireVia.MainViewControls
                 Log.WriteLog(LogLevel.Debug, "BrireVia.MainViewControls.MyWorksViewControl.UpdateData()", "Assigning data", null);
                 DisableRibbonBtns();
                 if (myWorksGridPublish.DataContext == null)
-                    myWorksGridPublish.GroupDescriptors.Add(new GroupDescriptor() { Member = "projectTitle", DisplayContent = "Modulio projektas" });
+                    myWorksGridPublish.GroupDescriptors.Add(new GroupDescriptor() { Member = "ProjectTitle", DisplayContent = "Modulio projektas" });
                 myWorksGridPublish.DataContext = publishItems;
 
                 // The ready-to-publish tab lists works that are ready but not yet published,
@@ -1367,7 +1612,7 @@ namespace BrireVia.MainViewControls
                 Log.WriteLog(LogLevel.Debug, "BrireVia.MainViewControls.MyWorksViewControl.UpdateData()", "Assigning data", null);
                 DisableRibbonBtns();
                 if (myWorksGridReadyToPublish.DataContext == null)
-                    myWorksGridReadyToPublish.GroupDescriptors.Add(new GroupDescriptor() { Member = "projectTitle", DisplayContent = "Modulio projektas" });
+                    myWorksGridReadyToPublish.GroupDescriptors.Add(new GroupDescriptor() { Member = "ProjectTitle", DisplayContent = "Modulio projektas" });
                 myWorksGridReadyToPublish.DataContext = readyToPublishItems;
             }
             catch (Exception ex)
@@ -1520,7 +1765,7 @@ namespace BrireVia.MainViewControls
                 case "AU": return OwnerRolesEnum.Author;
                 case "SE": return OwnerRolesEnum.SubjectExpert;
                 case "ED": return OwnerRolesEnum.Editor;
-                case "LE": return OwnerRolesEnum.LanguageEditor;
+                case "LE": return OwnerRolesEnum.LanguageExpert;
             }
             return OwnerRolesEnum.Unknown;
         }
@@ -1625,7 +1870,7 @@ namespace BrireVia.MainViewControls
                         }
                         // Publishing is offered only after language editing, and only for a part
                         // that exists and is not yet published.
-                        if (item.PreviousOwnerRoleState == OwnerRolesEnum.LanguageEditor)
+                        if (item.PreviousOwnerRoleState == OwnerRolesEnum.LanguageExpert)
                         {
                             SmartDbContext db = new SmartDbContext(false);
                             var part = db.PriemoneParts.Where(t => t.ID == item.Id).FirstOrDefault();
@@ -1653,7 +1898,7 @@ namespace BrireVia.MainViewControls
                         Global.ChangeMyWorksBtnState(MyWorksBtns.ED_toApprove, true);
                         Global.ChangeMyWorksBtnState(MyWorksBtns.ED_toReturn, true);
                     }
-                    if (item.CurrentOwnerRoleState == OwnerRolesEnum.LanguageEditor)
+                    if (item.CurrentOwnerRoleState == OwnerRolesEnum.LanguageExpert)
                     {
                         Global.ChangeMyWorksBtnState(MyWorksBtns.LE_toApprove, true);
                         Global.ChangeMyWorksBtnState(MyWorksBtns.LE_toReturn, true);

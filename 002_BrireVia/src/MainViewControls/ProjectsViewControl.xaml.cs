@@ -7,9 +7,6 @@ using TelvoNex;
 using TelvoNex.Helpers.Base;
 using Telerik.Windows.Controls;
 using TelvoNex.HelpProvider;
-using Telerik.Windows.Controls.RibbonView;
-using Galvetix.Base.Helpers.Enums;
-using Galvetix.Base.Status.StatusBar;
 
 namespace BrireVia.MainViewControls
 {
@@ -61,6 +58,9 @@ namespace BrireVia.MainViewControls
             // has loaded.
             int userId = BrireVia.Global.UserProfile.user_id;
             DateTime nowDate = DateTime.Now;
+
+            // The grid lists the user's projects; Edit and Copy act on its selection.
+            this.projectsGrid.ItemsSource = NsProgram.GetProjectsList().Where(item => item.responsible_user == userId).ToList();
 
             // Running: started, not finished, planned finish today or later. Dates are compared by
             // day, so a project due today still counts as running until midnight.

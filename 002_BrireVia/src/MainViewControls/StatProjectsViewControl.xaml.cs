@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telerik.Windows.Controls;
 using TelvoNex;
 using System.Windows.Threading;
-using TelvoNex.Helpers.CLR.Interfaces;
 using TelvoNex.Helpers.Base;
 
 namespace BrireVia.MainViewControls

@@ -4,17 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using BrireVia.Forms;
 using SOLVALIN;
-using SOLVALIN.DataObjects;
 using SYVORA;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
 using TelvoNex.HelpProvider;
-using TelvoNex.Mail;
-using TelvoNex.StringUtils;
-using Telerik.Windows.Data;
-using Telerik.Windows.Controls.ChartView;
-using BrireVia.MainApp;
-using BrireVia.SystemData;
 
 namespace BrireVia.MainViewControls
 {

@@ -4,13 +4,10 @@ using System.Windows.Controls;
 using System.Xaml;
 using BrireVia.Controls;
 using SOLVALIN;
-using SOLVALIN.StatType;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
 using TelvoNex.HelpProvider;
-using TelvoNex.StringUtils;
 using SYVORA;
-using Telerik.Windows.Controls;
 
 namespace BrireVia.MainViewControls
 {

@@ -8,7 +8,6 @@ using TelvoNex;
 using TelvoNex.Helpers.Base;
 using TelvoNex.HelpProvider;
 using TelvoNex.SystemInfo;
-using Telerik.Windows.Controls;
 using NSVCDAL;
 
 namespace BrireVia.MainViewControls
@@ -118,7 +117,9 @@ namespace BrireVia.MainViewControls
                     // save fails the two stores disagree.
                     EditUserInVersionControl(user,vcDb);
             smartDb.SaveChanges();
-               
+                    // The caption refresh below reads the session's names.
+                    NsUserInfo.UserName = user.User_Name;
+                    NsUserInfo.UserFullName = user.Full_name;
                     // Labels and the main caption are refreshed only after both saves.
                     fullNameLbl.Content = user.Full_name;
                     loginLbl.Content = user.User_Name;
