@@ -14,6 +14,7 @@ using System.Linq;
 using System.Net;
 using SOLVALIN.ConnectionString;
 using NSVCDAL;
+using User = SYVORA.User;
 using System.Diagnostics;
 using BrireVia.Forms;
 using Environment = System.Environment;
@@ -39,6 +40,14 @@ namespace BrireVia
 
         public static bool NewVersionDownloadRequired = false;
         #endregion
+
+        public static class UserProfile
+        {
+            public static int user_id
+            {
+                get { return NsUserInfo.Id; }
+            }
+        }
 
         #region Events
 
@@ -688,7 +697,7 @@ namespace BrireVia
             if (version == null)
             {
                 MessageBox.Show("Įvyko klaida bandant susisiekti su duomenų baze.", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
-                window.Close();
+                window.Dispatcher.Invoke(new Action(window.Close));
                 return false;
             }
 
@@ -859,10 +868,10 @@ namespace BrireVia
         {
             var types = new Dictionary<CLRTestQuestionTypeEnum, string>
             {
-                {CLRTestQuestionTypeEnum.FreeAnswer, "Laisvo teksto atsakymas"},
-                {CLRTestQuestionTypeEnum.SingleChoice, "Pasirenkamas atsakymas (vienas teisingas)"},
-                {CLRTestQuestionTypeEnum.MultipleChoice, "Pasirenkamas atsakymas (keli teisingi)"},
-                {CLRTestQuestionTypeEnum.OrderByNumber, "Sudėjimas pagal eiliškumą"}
+                {CLRTestQuestionTypeEnum.FreeTextAnswer, "Laisvo teksto atsakymas"},
+                {CLRTestQuestionTypeEnum.SingleAnswer, "Pasirenkamas atsakymas (vienas teisingas)"},
+                {CLRTestQuestionTypeEnum.MultipleAnswers, "Pasirenkamas atsakymas (keli teisingi)"},
+                {CLRTestQuestionTypeEnum.OrderedAnswer, "Sudėjimas pagal eiliškumą"}
             };
 
             return types;

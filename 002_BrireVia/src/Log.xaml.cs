@@ -5,16 +5,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Telerik.Windows.Controls;
-using Galvetix.Telerik.Extensions.Controls;
-using Telerik.Windows.Controls.GridView;
 using System.Windows.Media.Effects;
 using TelvoNex;
 using TelvoNex.Helpers;
 using BrireVia.Localization.AppLocalization;
 using BrireVia;
-using BrireVia.HelperControls;
-using SYVORA.Controls;
 using System.IO;
 using System.Threading;
 using TelvoNex.Helpers.Base;
@@ -79,7 +74,7 @@ namespace BrireVia
                 // the Dispatcher before touching controls.
                 Dispatcher.Invoke(new System.Threading.ThreadStart(() =>
                 {
-                    if (Global.NewVersionDownloadRequired) { Close(); }
+                    if (Global.NewVersionDownloadRequired) { Close(); return; }
                     // The main window is shown before this one closes, so the application always
                     // has an open window in between.
                     _window = new MainWindow();

@@ -8,24 +8,17 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using DlhSoft;
 using BrireVia.Controls;
 using BrireVia.Localization.AppLocalization;
 using BrireVia.MainViewControls;
 using BrireVia.ViewControls;
 using BrireVia.WpfExtensions;
-using BrireVia.CustomControls;
 using SYVORA;
 using TelvoNex;
 using HelpProvider = TelvoNex.HelpProvider;
-using TelvoNex.Forms.NsForms;
 using TelvoNex.Helpers.Base;
-using TelvoNex.NsScreen;
 using TelvoNex.SystemInfo;
-using TelvoNex.XmlTools;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.RibbonView;
-using Telerik.Windows.Controls.TabControl;
 
 namespace BrireVia
 {

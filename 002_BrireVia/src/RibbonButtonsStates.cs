@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media.Animation;
-using BrireVia.Properties;
 
 namespace BrireVia
 {

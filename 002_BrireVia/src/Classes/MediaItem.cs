@@ -15,7 +15,7 @@ namespace BrireVia.Classes
         private readonly Uri _source;
         private string _title = string.Empty;
         private BitmapImage _image;
-        private SOLVALIN.MediaWork.ViewMediaDataType _type = SOLVALIN.MediaWork.ViewMediaDataType.Picture;
+        private SOLVALIN.MediaWork.ViewMediaDataType _type = SOLVALIN.MediaWork.ViewMediaDataType.Image;
         private bool _isUsed;
         private bool _isUsedInOlderVersion;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows;
-using BrireVia.CustomControls;
 using TelvoNex;
 using NSVCDAL;
 

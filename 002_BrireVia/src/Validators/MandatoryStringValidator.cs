@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows;
-using TelvoNex.LocalizationNS;
 using System;
 
 namespace BrireVia.Validators
