@@ -5,7 +5,6 @@ using TelvoNex;
 using TelvoNex.Helpers;
 using TelvoNex.Helpers.Base;
 using TelvoNex.SystemInfo;
-using BrireVia.CustomControls;
 using BrireVia.Forms;
 using Newtonsoft.Json;
 using RenraRo.DocumentParser;
@@ -20,10 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.FormatProviders;
-using Telerik.Windows.Documents.Model;
-using Telerik.Windows.Documents.UI;
 
 namespace BrireVia.ViewControls
 {
@@ -230,7 +225,7 @@ namespace BrireVia.ViewControls
                 // A comment that has not been saved yet stays New while it is edited, so it is
                 // still inserted later rather than treated as an update.
                 if (com.State != CommentState.New)
-                    com.State = CommentState.Changed;
+                    com.State = CommentState.Edited;
                 AddEditComment addEditComment = new AddEditComment()
                 {
                     Comment = com

@@ -10,32 +10,23 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using BrireVia.Forms;
-using BrireVia.ViewControls.DebugTools;
 using Galvetix.Base.Utils;
 using Galvetix.Telerik.Extensions.Extensions;
 using Galvetix.Telerik.Extensions.DataObjects;
 using TelvoNex.Helpers;
-using Galvetix.Telerik.Extensions.DocumentCreationExtensions;
-using Telerik.Windows.Documents;
-using Telerik.Windows.Documents.FormatProviders.OpenXml.Docx;
 using Telerik.Windows.Documents.Model;
-using Telerik.Windows.Documents.Proofing;
 using Telerik.Windows.Documents.UI;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.Base;
 using Telerik.Windows.Documents.Selection;
 using DataFormat = System.Windows.DataFormat;
 using DataObject = System.Windows.DataObject;
 using MessageBox = System.Windows.MessageBox;
-using Telerik.Windows.Controls.GridView;
 using SOLVALIN.xDocControl;
 using TELNOTIA;
 using SYVORA;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
 using TelvoNex.Xaml;
-using Telerik.Windows.Controls.RichTextBoxUI;
-using static Galvetix.Telerik.Extensions.Extensions.ThemeExtensions;
 using Size = System.Windows.Size;
 
 namespace BrireVia.ViewControls
@@ -560,7 +551,7 @@ namespace BrireVia.ViewControls
                     var context = new SmartDbContext();
 
                     List<int> list = context.DocMedias.Where(p => p.PartId == _document.PartId && p.Version == _document.Version).Select(p => p.PartMediaId).ToList();
-                    var mediaWindow = new MultipleMediaDownloadForm(list, _document.MediaPath, SOLVALIN.MediaWork.MediaDataDownloadTypeEnum.ReadFromDbAndDisplayInRadDocument);
+                    var mediaWindow = new MultipleMediaDownloadForm(list, _document.MediaPath, SOLVALIN.MediaWork.MediaDataDownloadTypeEnum.ForDocument);
                     mediaWindow.ShowDialog();
 
                     // When the media download is cancelled, the lock and local work entry are
@@ -633,7 +624,7 @@ namespace BrireVia.ViewControls
 
             // Only the CLR namespace and assembly pair used by annotations is swapped, and the
             // rest of the XAML is left unchanged.
-            fileContent = Regex.Replace(fileContent, @"TelvoNex.Xaml.Annotations;assembly=TelvoNex", "Ns.Telerik.Extensions.Annotations;assembly=Ns.Telerik.Extensions");
+            fileContent = Regex.Replace(fileContent, @"TelvoNex.Xaml.Annotations;assembly=TelvoNex", "Galvetix.Telerik.Extensions.Annotations;assembly=Galvetix.Telerik.Extensions");
 
             using (var sw = new StreamWriter(filePath))
             {

@@ -8,24 +8,17 @@ using System.Windows.Threading;
 using SOLVALIN;
 using SOLVALIN.xDocControl;
 using SYVORA;
-using SYVORA.Helpers;
 using Galvetix.Telerik.Extensions.Extensions;
 using TelvoNex;
 using TelvoNex.Helpers.Base;
-using BrireVia.CustomControls;
 using BrireVia.Forms;
-using Galvetix.Base.Extensions;
 using Galvetix.Base.Utils;
 using Galvetix.Telerik.Extensions.DataObjects;
-using RenraRo.DocumentParser.OpenXml;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Documents;
 using Telerik.Windows.Documents.Layout;
 using Telerik.Windows.Documents.Model;
 using Telerik.Windows.Documents.RichTextBoxCommands;
-using Telerik.Windows.Documents.UI;
 using Telerik.Windows.Documents.UI.TextDecorations.DecorationProviders;
-using Constants = TelvoNex.Constants;
 
 namespace BrireVia.ViewControls
 {

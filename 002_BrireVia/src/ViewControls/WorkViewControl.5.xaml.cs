@@ -12,18 +12,14 @@ using Galvetix.Base.Utils;
 using Galvetix.Telerik.Extensions.DataObjects;
 using BrireVia.Forms;
 using SOLVALIN;
-using SOLVALIN.PagesManip;
+using MediaWork = SOLVALIN.MediaWork;
 using SOLVALIN.xDocControl;
 using SYVORA;
 using TelvoNex;
 using TelvoNex.Helpers;
 using TelvoNex.Helpers.Base;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.Model;
 using Telerik.Windows.Documents.Selection;
-using Telerik.Windows.RichTextBoxUI;
-using Telerik.Windows.Controls.Navigation;
 
 namespace BrireVia.ViewControls
 {
@@ -56,7 +52,7 @@ namespace BrireVia.ViewControls
                                          where pm.GUID == param_SelectedMediaGuid
                                          select new { Id = pm.ID, Type = pm.MediaType }).FirstOrDefault();
 
-                SelectedMedia selMedia = form.SelectedMedia;
+                var selMedia = form.SelectedMedia;
                 var selectedMediaReal = (from pm in db.PartsMedias
                                          where pm.ID == selMedia.Id
                                          select new { Id = pm.ID, Guid = pm.GUID, FileCon = pm.Thumbnail, type = pm.MediaType }).FirstOrDefault();
@@ -270,7 +266,7 @@ namespace BrireVia.ViewControls
                 var ba = new byte[0];
                 string guid = null;
 
-                SelectedMedia selMedia = form.SelectedMedia;
+                var selMedia = form.SelectedMedia;
 
                 var selectedMediaExtract = (from i in db.PartsMedias
                                             where i.ID == selMedia.Id

@@ -14,26 +14,13 @@ using SYVORA;
 using TelvoNex;
 using SystemInfo = TelvoNex.SystemInfo;
 using TelvoNex.Helpers.Base;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.RichTextBoxUI;
-using Telerik.Windows.Controls.RichTextBoxUI.Dialogs;
-using Telerik.Windows.Documents.FormatProviders.Doc;
-using Telerik.Windows.Documents.FormatProviders.Xaml;
-using Telerik.Windows.Documents.Model.Headers.Native;
-using Telerik.Windows.Documents.Model.Lists.Native;
-using Telerik.Windows.Documents.Model.Styles.Native.StaticStyles;
-using Telerik.Windows.Documents;
-using Telerik.Windows.Documents.Fixed.Model.Fonts;
 using TELNOTIA;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using Telerik.Windows.Documents.Model;
 using System.Windows.Forms;
-using Telerik.Windows.Controls.RichTextBoxUI.Commands;
 using System.Windows.Interop;
 using Galvetix.Telerik.Extensions.DataObjects;
-using Galvetix.Telerik.WPF.ViewControls.Media;
 using Newtonsoft.Json;
-using Galvetix.Telerik.Content;
+using SOLVALIN.MediaWork;
 
 
 namespace BrireVia.ViewControls
@@ -120,7 +107,7 @@ namespace BrireVia.ViewControls
                 // Unknown media types are shown as documents.
                 default:
                     mediaMeta.MediaType = "Nežinomas";
-                    mediaMeta.Type = MetaImageType.Document;
+                    mediaMeta.Type = MetaImageType.Other;
                     break;
  
             }
@@ -274,7 +261,7 @@ namespace BrireVia.ViewControls
             List<xDocComment> commentsToSave = _tempComentsList.ToList();
             foreach (var comment in commentsToSave)
             {
-                if (comment.State == CommentState.Add)
+                if (comment.State == CommentState.New)
                 {
                     Comment addedComment = new Comment();
 
@@ -300,7 +287,7 @@ namespace BrireVia.ViewControls
                     db.Comments.Add(addedComment);
                     db.SaveChanges();
                 }
-                if (comment.State == CommentState.Update)
+                if (comment.State == CommentState.Edited)
                 {
                     // Comments are matched by Guid; an update whose Guid is not in the database is
                     // dropped without notice.
@@ -328,7 +315,7 @@ namespace BrireVia.ViewControls
                         db.SaveChanges();
                     }
                 }
-                if (comment.State == CommentState.Delete)
+                if (comment.State == CommentState.Deleted)
                 {
                     // Deletion is soft: every stored row with this Guid is flagged IsDeleted, none
                     // is removed.
@@ -343,6 +330,9 @@ namespace BrireVia.ViewControls
                     }
                     db.SaveChanges();
                 }
+                // Written now, so a later upload of this still open document (after a web
+                // preview) does not insert or delete it again.
+                comment.State = CommentState.Unchanged;
             }
             
 
@@ -353,7 +343,7 @@ namespace BrireVia.ViewControls
             {
                 try
                 {
-                    mediaGuids.Add(new Guid(element.Tag.ToDto().Guid));
+                    mediaGuids.Add(new Guid(RadDocumentMediaTagHelper.ToDto(element.Tag).Guid));
                 }
                 catch { }
                 
@@ -362,7 +352,7 @@ namespace BrireVia.ViewControls
             {
                 try
                 {
-                    mediaGuids.Add(new Guid(element.ImageInline.Tag.ToDto().Guid));
+                    mediaGuids.Add(new Guid(RadDocumentMediaTagHelper.ToDto(element.ImageInline.Tag).Guid));
                 }
                 catch { }
             }
@@ -420,7 +410,7 @@ namespace BrireVia.ViewControls
             var videoCount = 0;
             foreach (var inlineImage in radRichTextBox.Document.EnumerateChildrenOfType<ImageInline>())
             {
-                var media = inlineImage.Tag.ToDto();
+                var media = RadDocumentMediaTagHelper.ToDto(inlineImage.Tag);
                 if (media == null)
                     continue;
                 switch (media.Type)
@@ -438,7 +428,7 @@ namespace BrireVia.ViewControls
             }
             foreach (var floatingImageBlock in radRichTextBox.Document.EnumerateChildrenOfType<FloatingImageBlock>())
             {
-                var media = floatingImageBlock.Tag.ToDto();
+                var media = RadDocumentMediaTagHelper.ToDto(floatingImageBlock.Tag);
                 if (media == null)
                     continue;
                 switch (media.Type)

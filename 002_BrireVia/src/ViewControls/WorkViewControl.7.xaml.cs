@@ -8,9 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Xml;
 using System.Xml.Serialization;
-using DlhSoft.Windows.Data;
-using DlhSoft.Windows.Media;
-using DlhSoft.Windows.Controls;
 using BrireVia.Classes;
 using BrireVia.Forms;
 using SOLVALIN;
@@ -23,11 +20,7 @@ using TelvoNex.Helpers.Base;
 using TelvoNex.Xaml;
 using RenraRo.DocumentParser;
 using RenraRo.DocumentParser.Objects;
-using RenraRo.Publisher.WorkerClasses;
-using RenraRo.Publisher.WorkerClasses.Factory;
 using NSVCDAL;
-using Telerik.Windows.Documents.FormatProviders;
-using Telerik.Windows.Documents.FormatProviders.OpenXml.Docx;
 using Telerik.Windows.Documents.Model;
 using TELNOTIA;
 using Newtonsoft.Json;
@@ -262,7 +255,7 @@ namespace BrireVia.ViewControls
                     }
 
                     //save for preview - with ignore cancellation
-                    if (!UploadDocumentInternal(ignoreCancellationToken: true))
+                    if (!UploadDocumentInternal(isPreview: true))
                     {
                         return;
                     }
@@ -327,7 +320,7 @@ namespace BrireVia.ViewControls
             if (!ids.Any())
                 return;
 
-            MultipleMediaDownloadForm form = new MultipleMediaDownloadForm(ids, _document.MediaPath, MediaDataDownloadTypeEnum.File);
+            MultipleMediaDownloadForm form = new MultipleMediaDownloadForm(ids, _document.MediaPath, MediaDataDownloadTypeEnum.ForPreview);
             form.ShowDialog();
         }
 
@@ -646,7 +639,7 @@ namespace BrireVia.ViewControls
                     newTopicGuid = GetNextElement(selectedTopic.GUID.ToString());
                 }
 
-                InsertNewTopic(targetGuid: newTopicGuid, targetTopic: selectedTopic, newPartTopic: newPartTopic, numberInsertPosition: addEditNewTopicPart.SelectedNumber);
+                InsertNewTopic(newTopicGuid, selectedTopic, newPartTopic, addEditNewTopicPart.SelectedNumber);
                 InsertNewTopicToTopicTree(selectedTopic, newPartTopic, addEditNewTopicPart.SelectedNumber);
             }
         }

@@ -6,14 +6,11 @@ namespace BrireVia.ViewControls
   using System.Windows;
 
   using Galvetix.Base.Utils;
-  using DataSource;
   using Forms;
   using TelvoNex;
-  using TelvoNex.Extensions;
   using Classes;
   using System.Collections.ObjectModel;
   using Telerik.Windows.Documents.Model;
-  using Telerik.Windows.Diagrams.Core;
   using Galvetix.Telerik.Extensions.Extensions;
 
   public partial class WorkViewControl : TelvoNex.Helpers.Base.NsUserControlBase, TelvoNex.Helpers.Base.IViewControl

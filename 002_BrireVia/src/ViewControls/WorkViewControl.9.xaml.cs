@@ -9,14 +9,6 @@ using Galvetix.Telerik.Extensions.Extensions;
 using SOLVALIN.xDocControl;
 using SYVORA;
 using RenraRo.DocumentParser;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Documents;
-using Telerik.Windows.Documents.FormatProviders;
-using Telerik.Windows.Documents.FormatProviders.Pdf;
-using Telerik.Windows.Documents.FormatProviders.Html;
-using Telerik.Windows.Documents.FormatProviders.OpenXml.Docx;
-using Telerik.Windows.Documents.FormatProviders.Rtf;
-using Telerik.Windows.Documents.FormatProviders.Xaml;
 using Telerik.Windows.Documents.Model;
 using System;
 using System.Collections.Generic;
@@ -31,8 +23,6 @@ using NSVCDAL;
 using BrireVia.Forms;
 using BrireVia.WpfExtensions;
 using Microsoft.Win32;
-using Telerik.Windows.Diagrams.Core;
-using ErrorEventArgs = Telerik.Windows.Controls.ErrorEventArgs;
 
 namespace BrireVia.ViewControls
 {
@@ -140,7 +130,7 @@ namespace BrireVia.ViewControls
           // Only tags whose id is exactly 10 characters are collected for upload. Add throws if
           // the same id appears twice in the document.
           if (!string.IsNullOrWhiteSpace(guid) && guid.Length == 10)
-            _preprocImages.Add(guid, _document.MediaPath + guid + "." + GetImageExtension(i));
+            _preprocImages.Add(guid, _document.MediaPath + "\\" + guid + "." + GetImageExtension(i));
         }
         else if (doc is FloatingImageBlock)
         {
@@ -151,7 +141,7 @@ namespace BrireVia.ViewControls
             var guid = dto != null ? dto.Guid : i.Tag;
 
             if (!string.IsNullOrWhiteSpace(guid) && guid.Length == 10)
-              _preprocImages.Add(guid, _document.MediaPath + guid + "." + GetImageExtension(i.ImageInline));
+              _preprocImages.Add(guid, _document.MediaPath + "\\" + guid + "." + GetImageExtension(i.ImageInline));
           }
         }
         else if (doc.Children.Any())

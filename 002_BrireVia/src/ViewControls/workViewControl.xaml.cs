@@ -1,6 +1,4 @@
-using BrireVia.ViewControlHandling;
 using Galvetix.Base.Utils;
-using Galvetix.Telerik.Extensions.RadRichTextBox;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -21,56 +19,32 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 using BrireVia.CustomControls;
 using BrireVia.Forms;
-using BrireVia.ViewControlHandling.Views;
-using BrireVia.ViewControls.ControlData;
-using BrireVia.ViewControls.DataContext;
-using BrireVia.ViewControls.HandlingModels;
 using BrireVia.WpfExtensions;
-using NsDALC.logic;
 using SOLVALIN.xDocControl;
 using SYVORA;
-using SYVORA.Connectors;
-using SYVORA.Enums;
-using SYVORA.Querys;
-using SYVORA.Querys.Containers;
-using SYVORA.Tables;
 using TelvoNex;
 using HelpProvider = TelvoNex.HelpProvider;
 using TelvoNex.Helpers.Base;
-using TelvoNex.SyvoRaResults;
-using TelvoNex.Secureity;
 using TelvoNex.SystemInfo;
 using TelvoNex.Xaml;
 using TelvoNex.Xaml.Layers;
-using TelvoNex.Xaml.Media;
-using NSVCDAL.logic;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Controls.RibbonView;
 using Telerik.Windows.Controls.RichTextBoxUI;
 using Telerik.Windows.Controls.RichTextBoxUI.ColorPickers;
 using Telerik.Windows.Controls.RichTextBoxUI.Dialogs;
-using Telerik.Windows.Controls.TreeView;
-using Telerik.Windows.Data;
-using Telerik.Windows.Documents;
 using Telerik.Windows.Documents.FormatProviders;
 using Telerik.Windows.Documents.FormatProviders.Html;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.FormatProviders.Rtf;
 using Telerik.Windows.Documents.FormatProviders.Txt;
-using Telerik.Windows.Documents.FormatProviders.Xaml;
 using Telerik.Windows.Documents.Model;
-using Telerik.Windows.Documents.TableOfContent;
-using Telerik.Windows.Documents.UI.Extensibility;
-using Telerik.Windows.Documents.UI.Layers;
-using Telerik.Windows.Documents.UI.TableOfContent;
 using Telerik.Windows.Documents.Layout;
 using Telerik.Windows.Documents.Proofing;
-using Telerik.Windows.Documents.RichTextBoxCommands;
-using Range = Telerik.Windows.Documents.Model.Range;
 
 namespace BrireVia.ViewControls
 {
@@ -115,6 +89,7 @@ namespace BrireVia.ViewControls
         private int _commentUsedId = -50;
         
         private Dictionary<int, string> _commentTreeExpandBackLog = new Dictionary<int, string>();
+        private Dictionary<int, string> vb;
 
         private bool _loadSuccess { get; set; } = false;
         public bool LoadSuccess
@@ -506,9 +481,9 @@ namespace BrireVia.ViewControls
         {
             if (jumpToComment != null)
             {
-                // The int comment id is compared with the int? argument, so only an exact id match
+                // The comment id is compared with the int? argument, so only an exact id match
                 // is found. If nothing matches, no jump is scheduled.
-                var tempComment = _tempComentsList.FirstOrDefault(c => c.CommentID == jumpToComment);
+                var tempComment = _tempComentsList.FirstOrDefault(c => c.Id == jumpToComment);
 
                 if (tempComment != null)
                 {
@@ -594,6 +569,165 @@ namespace BrireVia.ViewControls
             });
 
             savingLabel.Refresh();
+        }
+
+        /// <summary>
+        /// Builds the work's ribbon tab and wires its buttons. Editing groups are disabled for a
+        /// read-only work, and the buttons that need the server while offline. The last group
+        /// (tools) starts hidden; Ctrl+F12 shows it (HandleKeyDownEvent).
+        /// </summary>
+        private void CreateTab()
+        {
+            NsRadRibbonButton ActionButton(string text, string toolTip, RoutedEventHandler click, string image = null, bool enabled = true)
+            {
+                var btn = new NsRadRibbonButton { Text = text, ToolTip = toolTip, Size = image != null ? ButtonSize.Large : ButtonSize.Medium, IsEnabled = enabled };
+                if (image != null)
+                {
+                    btn.HoverLargeImage = new BitmapImage(new Uri($"/BrireVia;component/Images/Theme/{image}.png", UriKind.Relative));
+                    btn.LargeImage = new BitmapImage(new Uri($"/BrireVia;component/Images/Theme/{image}_.png", UriKind.Relative));
+                }
+                btn.Click += click;
+                return btn;
+            }
+            UIElement Toggle(NsRadRibbonToggleButton btn, string text, string toolTip, Action action)
+            {
+                btn.Text = text;
+                btn.ToolTip = toolTip;
+                btn.Size = ButtonSize.Medium;
+                btn.Click += (s, e) => { action(); radRichTextBox.Focus(); };
+                return btn;
+            }
+            RadRibbonGroup Group(string header, params UIElement[] items)
+            {
+                var group = new RadRibbonGroup { Header = header };
+                foreach (var item in items)
+                    group.Items.Add(item);
+                _tab.Items.Add(group);
+                return group;
+            }
+
+            bool online = !Global.IsOffline;
+            Group("Veiksmai",
+                ActionButton("Saugoti", "Išsaugoti dokumentą kompiuteryje", saveBtn_Click, "WorkTest/saugoti", !_isReadOnly),
+                ActionButton("Įkelti į serverį", "Išsaugoti dokumentą ir įkelti naują jo versiją į serverį", uploadBtn_Click, "Media/ikelti", online && !_isReadOnly),
+                ActionButton("WEB peržiūra", "Dokumento peržiūra naršyklėje", webPreviewBtn_Click, "WorkDoc/web_preview", online),
+                ActionButton("Uždaryti", "Uždaryti dokumentą, pasirenkant jo išsaugojimo variantą", closeBtn_Click, "Media/uzdaryti"));
+
+            // Font and size lists are shared with the hidden default controls, which keep the
+            // document's default values (DefaultDocumentFormatingButtonValues).
+            var fonts = Fonts.SystemFontFamilies.OrderBy(f => f.Source).Select(f => new FontFamilyInfo(f.Source, f)).ToList();
+            foreach (var combo in new[] { defaultFontFamily, _fontComboBox })
+            {
+                combo.ItemsSource = fonts;
+                combo.DisplayMemberPath = "DisplayName";
+                combo.SelectedValuePath = "Source";
+            }
+            defaultFontFamily.SelectedValue = "Times New Roman";
+            foreach (var size in DocumentHelpers.GetDocumentFontSizes())
+            {
+                defaultFontSize.Items.Add(new RadRibbonComboBoxItem { Content = size.Key, Tag = size.Value });
+                _fontSizeComboBox.Items.Add(new RadRibbonComboBoxItem { Content = size.Key, Tag = size.Value });
+            }
+            defaultFontSize.SelectedItem = defaultFontSize.Items.Cast<RadRibbonComboBoxItem>().First(i => (string)i.Content == "12");
+            _fontComboBox.Width = 150;
+            _fontSizeComboBox.Width = 50;
+            _fontSizeComboBox.IsEditable = true;
+            _fontSizeComboBox.IsReadOnly = true;
+            _fontComboBox.DropDownClosed += fontComboBox_DropDownClosed;
+            _fontSizeComboBox.DropDownClosed += fontSizeComboBox_DropDownClosed;
+            _highlightColorBtn.ToolTip = "Teksto žymėjimo spalva";
+            _highlightColorBtn.Click += highlightColor_Click;
+            _highlightColorBtn.DropDownClosed += highlightColor_DropDownClosed;
+            _textColorBtn.ToolTip = "Teksto spalva";
+            _textColorBtn.Click += textColor_Click;
+            _textColorBtn.DropDownClosed += textColor_DropDownClosed;
+            Group("Šriftas", _fontComboBox, _fontSizeComboBox,
+                Toggle(_boldBtn, "B", "Paryškintas", radRichTextBox.ToggleBold),
+                Toggle(_italicBtn, "I", "Pasviręs", radRichTextBox.ToggleItalic),
+                Toggle(_underlineBtn, "U", "Pabrauktas", radRichTextBox.ToggleUnderline),
+                Toggle(_strikeBtn, "S", "Perbrauktas", radRichTextBox.ToggleStrikethrough),
+                _highlightColorBtn, _textColorBtn).IsEnabled = !_isReadOnly;
+
+            Group("Pastraipa",
+                Toggle(_alLeftBtn, "Kairė", "Lygiuoti pagal kairę", () => radRichTextBox.ChangeTextAlignment(RadTextAlignment.Left)),
+                Toggle(_alCenterBtn, "Centras", "Centruoti", () => radRichTextBox.ChangeTextAlignment(RadTextAlignment.Center)),
+                Toggle(_alRightBtn, "Dešinė", "Lygiuoti pagal dešinę", () => radRichTextBox.ChangeTextAlignment(RadTextAlignment.Right)),
+                Toggle(_alJustifyBtn, "Abu kraštai", "Lygiuoti pagal abu kraštus", () => radRichTextBox.ChangeTextAlignment(RadTextAlignment.Justify)),
+                Toggle(_l2RBtn, "Iš kairės", "Tekstas iš kairės į dešinę", () => radRichTextBox.ChangeParagraphFlowDirection(FlowDirection.LeftToRight)),
+                Toggle(_r2LBtn, "Iš dešinės", "Tekstas iš dešinės į kairę", () => radRichTextBox.ChangeParagraphFlowDirection(FlowDirection.RightToLeft)),
+                Toggle(_shFormattingBtn, "¶", "Rodyti formatavimo ženklus", () => radRichTextBox.ShowFormattingSymbols = _shFormattingBtn.IsChecked == true)).IsEnabled = !_isReadOnly;
+
+            Group("Įterpti",
+                ActionButton("Media", "Įterpti paveikslėlį, audio ar video iš galerijos", insertImgBtn_Click, enabled: online),
+                ActionButton("Susieti su audio/video", "Pakeisti pasirinkto audio ar video peržiūros paveikslėlį", linkImageToAVBtn_Click, enabled: online),
+                ActionButton("Media info", "Redaguoti pasirinktos media meta duomenis", editMediaMetaBtn_Click, enabled: online),
+                ActionButton("Išnaša", "Įterpti išnašą", footnoteBtn_Click),
+                ActionButton("Žymė", "Įterpti žymę", addBookmarkBtn_Click),
+                ActionButton("Trinti žymę", "Pašalinti pažymėtas žymes", deleteBookmarkBtn_Click),
+                ActionButton("Raktažodis", "Pažymėti raktažodį", keywordAddBtn_Click),
+                ActionButton("Trinti raktažodį", "Pašalinti raktažodį ties žymekliu", keywordDelBtn_Click),
+                ActionButton("Skyriaus lūžis", "Įterpti skyriaus lūžį", insertSecBreakBtn_Click),
+                ActionButton("Lapo orientacija", "Keisti skyriaus lapo orientaciją", landscapeBtn_Click),
+                ActionButton("Importuoti Word", "Įterpti Word dokumentą ties žymekliu", ImportWordBtnOnClick)).IsEnabled = !_isReadOnly;
+
+            Group("Rodinys",
+                ActionButton("Turinys", "Rodyti / slėpti temų medį", contentBtn_Click),
+                ActionButton("Komentarai", "Rodyti / slėpti komentarus", commentsBtn_Click),
+                ActionButton("Anotacijos", "Rodyti / slėpti komentarų ir raktažodžių žymėjimą", showAnnotationsBtn_Click),
+                ActionButton("Originalas", "Atidaryti pasirinktos media originalą", showOriginBtn_Click, enabled: online));
+
+            Group("Įrankiai",
+                ActionButton("Blogi paveikslėliai", "Rodyti / slėpti netinkamų paveikslėlių žymėjimą", showBadImagesBtn_Click),
+                ActionButton("Išvalyti pakeitimus", "Pašalinti sekamus pakeitimus", ClearTrackChangesBtnOnClick, enabled: !_isReadOnly)).Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Writes the document and its meta file when there are unsaved changes or when forced (the
+        /// upload forces it after rewriting image tags). Runs on the calling thread and returns the
+        /// finished task, so callers read .Result on the UI thread. A closed control saves nothing.
+        /// </summary>
+        private Task<bool> Save(bool forceSave = false)
+        {
+            if (_document == null || (!_needToSave && !forceSave))
+                return Task.FromResult(true);
+
+            UpdateSavingLabel("Saugoma...");
+            bool saved = SaveDocument();
+            if (saved)
+            {
+                try
+                {
+                    SaveMeta();
+                    _needToSave = false;
+                }
+                catch (Exception e)
+                {
+                    Log.WriteLog(LogLevel.Error, "WorkViewControl.Save()", "Error on saving meta", e);
+                    saved = false;
+                }
+            }
+            ResetSavingLabel();
+            return Task.FromResult(saved);
+        }
+
+        /// <summary>
+        /// Runs every two minutes (DoPeriodicWorkAsync): reads the part's lock on the server and
+        /// tells on the saving label when the part is no longer locked by this user.
+        /// </summary>
+        private void RefreshDocumentLockStatus()
+        {
+            if (_document == null || Global.IsOffline)
+                return;
+            try
+            {
+                var part = new SmartDbContext().PriemoneParts.FirstOrDefault(t => t.ID == _document.PartId);
+                if (part != null && part.LockedBy != NsUserInfo.Id)
+                    UpdateSavingLabel("Dėmesio: dokumentas serveryje nebėra užrakintas Jūsų vardu");
+            }
+            catch (Exception e)
+            {
+                Log.WriteLog(LogLevel.Error, "WorkViewControl.RefreshDocumentLockStatus()", e.Message, e);
+            }
         }
     }
 }
