@@ -589,6 +589,9 @@ namespace BrireVia.ViewControls
                 // This assumes the new document already has a section with one starting paragraph.
                 // That paragraph is removed after the topics are added, so the topics come first.
                 var section = radRichTextBox.Document.Sections.FirstOrDefault();
+                // CreateTopics writes through the editor, which the constructor only builds after
+                // the import; a new document keeps its Document, so the editor can be built here.
+                _documentEditor = new RadDocumentEditor(radRichTextBox.Document);
                 CreateTopics(section, _document.PartsTopics);
 
                 // Delete legacy startup paragraph
