@@ -174,8 +174,9 @@ namespace BrireVia.ViewControls
         private bool UploadDocumentInternal(bool isPreview = false)
         {
             GlobalStopwatch.RestartStopwatch();
-            // Blocks on the save task, so the UI thread waits until saving finishes.
-            if (!Save(PreprocessBeforeUpload()).Result)
+            // Blocks on the save task, so the UI thread waits until saving finishes. The first save
+            // writes new images into the media folder, where PreprocessBeforeUpload uploads them from.
+            if (!Save().Result || !Save(PreprocessBeforeUpload()).Result)
             {
                 System.Windows.MessageBox.Show("Klaida saugant dokumentą. Bandykite dar kartą.", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
