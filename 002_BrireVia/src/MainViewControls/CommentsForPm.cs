@@ -414,7 +414,16 @@ namespace BrireVia.MainViewControls
 
                 var workControl = new BrireVia.ViewControls.WorkViewControl(doc, true, (int)comment.CommentId);
                 if (!workControl.LoadSuccess)
+                {
+                    // The review could not be shown: its local copy is dropped and the lock released.
+                    var cleanLdb = new SmartLdbContext();
+                    foreach (var work in cleanLdb.Works.Where(t => t.PartID == part.ID).ToList())
+                        cleanLdb.Works.Remove(work);
+                    cleanLdb.SaveChanges();
+                    part.LockedBy = null;
+                    db.SaveChanges();
                     return;
+                }
                 string ctrlId = Global.AddCustomViewControl(workControl);
                 Global.AddDocToList(ctrlId, part.ID);
                 Global.ShowCustomControl(ctrlId);

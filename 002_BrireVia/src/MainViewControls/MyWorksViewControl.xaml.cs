@@ -739,7 +739,8 @@ namespace BrireVia.MainViewControls
                     return;
                 }
                 xDoc doc;
-                if (part.LockedBy == NsUserInfo.Id)
+                bool downloaded = part.LockedBy == null;
+                if (!downloaded)
                 {
                     // The lock was kept by a local save; the document can be edited again only
                     // on the computer that holds the local copy.
@@ -757,13 +758,13 @@ namespace BrireVia.MainViewControls
                     doc = DownloadTextDocument(bp, part, db, ldb, false);
                     if (doc == null)
                     {
-                        part.LockedBy = null;
-                        db.SaveChanges();
+                        ReleaseTextDocument(part, db);
                         return;
                     }
                 }
                 AddOpenedHistory(db, part, "Atidaryta redagavimui");
-                OpenWorkViewControl(doc, false);
+                if (!OpenWorkViewControl(doc, false) && downloaded)
+                    ReleaseTextDocument(part, db);
             }
             catch (Exception ex)
             {
@@ -805,12 +806,12 @@ namespace BrireVia.MainViewControls
                 var doc = DownloadTextDocument(bp, part, db, ldb, true);
                 if (doc == null)
                 {
-                    part.LockedBy = null;
-                    db.SaveChanges();
+                    ReleaseTextDocument(part, db);
                     return;
                 }
                 AddOpenedHistory(db, part, "Atidaryta peržiūrai");
-                OpenWorkViewControl(doc, true);
+                if (!OpenWorkViewControl(doc, true))
+                    ReleaseTextDocument(part, db);
             }
             catch (Exception ex)
             {
@@ -935,17 +936,35 @@ namespace BrireVia.MainViewControls
             db.SaveChanges();
         }
 
-        private void OpenWorkViewControl(xDoc doc, bool isReadOnly)
+        /// <summary>
+        /// Undoes a fresh open that could not be shown: the local copy is dropped and the lock
+        /// released.
+        /// </summary>
+        private void ReleaseTextDocument(PriemonePart part, SmartDbContext db)
+        {
+            var ldb = new SmartLdbContext();
+            foreach (var work in ldb.Works.Where(t => t.PartID == part.ID).ToList())
+            {
+                DocumentDownloadFail(work.LocalFilePath, work.MetaFilePath);
+                ldb.Works.Remove(work);
+            }
+            ldb.SaveChanges();
+            part.LockedBy = null;
+            db.SaveChanges();
+        }
+
+        private bool OpenWorkViewControl(xDoc doc, bool isReadOnly)
         {
             var workControl = new WorkViewControl(doc, isReadOnly);
             if (!workControl.LoadSuccess)
             {
                 Log.WriteLog(LogLevel.Error, "MyWorksViewControl.OpenWorkViewControl(...)", string.Format("Document of part {0} not loaded", doc.PartId), null);
-                return;
+                return false;
             }
             string ctrlId = Global.AddCustomViewControl(workControl);
             Global.AddDocToList(ctrlId, doc.PartId);
             Global.ShowCustomControl(ctrlId);
+            return true;
         }
 
         /// <summary>
