@@ -1,0 +1,7 @@
+namespace NSVCDAL {
+    public class Client {
+        public int Id { get; set; }
+        public string FullName { get; set; }
+        public string ShortName { get; set; }
+    }
+}
