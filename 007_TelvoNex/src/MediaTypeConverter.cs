@@ -22,9 +22,9 @@ namespace TelvoNex
                     return "v";
                 case MetaImageType.Image:
                     return "i";
-                case MetaImageType.Pdf:
+                case MetaImageType.Presentation:
                     return "p";
-                case MetaImageType.Miscellanouse:
+                case MetaImageType.Other:
                     return "m";
                 default:
                     return null;
@@ -63,11 +63,11 @@ namespace TelvoNex
                 case "i":
                     return MetaImageType.Image;
                 case "p":
-                    return MetaImageType.Pdf;
+                    return MetaImageType.Presentation;
                 case "m":
-                    return MetaImageType.Miscellanouse;
+                    return MetaImageType.Other;
                 default:
-                    return MetaImageType.Miscellanouse;
+                    return MetaImageType.Other;
             }
         }
 

@@ -1,6 +1,7 @@
 using SYVORA;
 using NSVCDAL;
 using User = SYVORA.User;
+using User = SYVORA.User;
 using System.Data.Entity;
 using System.Linq;
 using System.Windows;

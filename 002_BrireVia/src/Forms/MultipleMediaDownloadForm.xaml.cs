@@ -187,9 +187,9 @@ namespace BrireVia.Forms
 
             // In the "with thumbs" modes only images get the full file; audio and video get just a
             // thumbnail from the next block.
-            if (_downloadType.In(MediaDataDownloadTypeEnum.FullImage, MediaDataDownloadTypeEnum.AllInformation)
-                || (_downloadType == MediaDataDownloadTypeEnum.AllImagesWithThumbs && media.MediaType == MediaType.Image)
-                || (_downloadType == MediaDataDownloadTypeEnum.FullImageWithThumbs && media.MediaType == MediaType.Image))
+            if (_downloadType.In(MediaDataDownloadTypeEnum.FullOnly, MediaDataDownloadTypeEnum.ForPreview)
+                || (_downloadType == MediaDataDownloadTypeEnum.ForDocument && media.MediaType == MediaType.Image)
+                || (_downloadType == MediaDataDownloadTypeEnum.ThumbAndFull && media.MediaType == MediaType.Image))
             {
                 // Files already on disk are reused rather than fetched again, but are still added
                 // to _data so the viewer sees them.
@@ -204,9 +204,9 @@ namespace BrireVia.Forms
             }
 
 
-            if (_downloadType.In(MediaDataDownloadTypeEnum.ThumbImage, MediaDataDownloadTypeEnum.AllInformation)
-                || _downloadType == MediaDataDownloadTypeEnum.AllImagesWithThumbs
-                || _downloadType == MediaDataDownloadTypeEnum.FullImageWithThumbs)
+            if (_downloadType.In(MediaDataDownloadTypeEnum.ThumbnailOnly, MediaDataDownloadTypeEnum.ForPreview)
+                || _downloadType == MediaDataDownloadTypeEnum.ForDocument
+                || _downloadType == MediaDataDownloadTypeEnum.ThumbAndFull)
             {
                 if (!File.Exists(pathThumb))
                 {

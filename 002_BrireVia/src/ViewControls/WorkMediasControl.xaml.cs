@@ -136,10 +136,10 @@ namespace BrireVia.ViewControls
             // Upload is disabled only when the part is text media and the user is neither the
             // current owner nor the current co-owner. Any other part stays enabled here, and only
             // the read-only flag below can still disable it.
-            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentOwner &&
+            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author &&
                 (_priemonePart.IsTextMedia &&
-                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentCoOwner &&
-                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentOwner)) { uploadBtn.IsEnabled = false; }
+                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author &&
+                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author)) { uploadBtn.IsEnabled = false; }
             if (_isReadOnly) uploadBtn.IsEnabled = false;
             mediaGroup.Items.Add(uploadBtn);
 
@@ -156,10 +156,10 @@ namespace BrireVia.ViewControls
             delBtn.Click += delBtn_Click;
             // The same role rule as upload: delete is blocked only for text media parts where the
             // user holds neither owner role.
-            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentOwner &&
+            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author &&
                 (_priemonePart.IsTextMedia &&
-                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentCoOwner &&
-                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.CurrentOwner)) { delBtn.IsEnabled = false; }
+                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author &&
+                 _priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author)) { delBtn.IsEnabled = false; }
             if (_isReadOnly) delBtn.IsEnabled = false;
             mediaGroup.Items.Add(delBtn);
 
@@ -296,7 +296,7 @@ namespace BrireVia.ViewControls
                             break;
                         default:
                             meta.MediaType = "Nežinomas";
-                            meta.Type = MetaImageType.Unknown;
+                            meta.Type = MetaImageType.Other;
                             break;
                     }
 
@@ -697,7 +697,7 @@ namespace BrireVia.ViewControls
             // Later refreshes and DeleteMediaFile use the same path.
             if (string.IsNullOrWhiteSpace(Global.LastMediaPath))
                 Global.LastMediaPath = Global.GetSubTmpFolder();
-            var naujoformaMulti = new MultipleMediaDownloadForm(_priemonePart.Id, type, Global.LastMediaPath, MediaDataDownloadTypeEnum.PartOnly);
+            var naujoformaMulti = new MultipleMediaDownloadForm(_priemonePart.Id, type, Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
             System.Threading.Thread.Sleep(500);
             // The download form is modal and fills GeneratedData. Everything below works on that
             // list.

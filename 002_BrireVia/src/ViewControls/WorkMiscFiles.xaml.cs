@@ -103,7 +103,7 @@ namespace BrireVia.ViewControls
 
             // Upload and delete are allowed only for the Creator role and only outside read-only
             // mode. Edit is limited by read-only mode alone. Refresh and close are always enabled.
-            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Creator) uploadBtn.IsEnabled = false;
+            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author) uploadBtn.IsEnabled = false;
             if (_isReadOnly) uploadBtn.IsEnabled = false;
 
             faileGroup.Items.Add(uploadBtn);
@@ -122,7 +122,7 @@ namespace BrireVia.ViewControls
                 Size = ButtonSize.Large
             };
             delBtn.Click += delBtn_Click;
-            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Creator) delBtn.IsEnabled = false;
+            if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author) delBtn.IsEnabled = false;
             if (_isReadOnly) delBtn.IsEnabled = false;
 
             faileGroup.Items.Add(delBtn);
@@ -207,7 +207,7 @@ namespace BrireVia.ViewControls
                     {
                         PartId = _priemonePart.Id,
                         FileToUploadPath = file,
-                        MediaType = MediaTypeConverter.ToMetaImageTypeString(MetaImageType.File),
+                        MediaType = MediaTypeConverter.ToMetaImageTypeString(MetaImageType.Other),
                         FileName = Path.GetFileName(file)
                     };
                     files.Add(data);
@@ -300,7 +300,7 @@ namespace BrireVia.ViewControls
                         FileName = media.FileName,
                         ThumbData = media.ThumbData,
                         MediaType = "Kita",
-                        Type = MetaImageType.File,
+                        Type = MetaImageType.Other,
                     };
 
                     // MediaFilesSizes is keyed by the same ID as PartsMedia. When no size row
@@ -402,7 +402,7 @@ namespace BrireVia.ViewControls
                 // after an upload and after an edit, so each of these blocks until the files are
                 // fetched. _data is replaced only after the form returns. If it throws, the old
                 // list and view are kept.
-                var mdf = new MultipleMediaDownloadForm(_priemonePart.Id, MediaTypeConverter.ToMetaImageTypeString(MetaImageType.File), Global.LastPresMediaPath, MediaDataDownloadTypeEnum.FromDocument);
+                var mdf = new MultipleMediaDownloadForm(_priemonePart.Id, MediaTypeConverter.ToMetaImageTypeString(MetaImageType.Other), Global.LastPresMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
                 mdf.ShowDialog();
                 var data = mdf.GeneratedData;
                 // delete relies on _data to remove items locally, so it must hold the same list

@@ -103,7 +103,7 @@ namespace BrireVia.ViewControls
             uploadBtn.Click += uploadBtn_Click;
             // Upload and delete need the Manager role on this item; read-only mode turns them off
             // regardless of role.
-            if (_priemonePart.CurrentOwnerRoleState != SOLVALIN.Workflow.OwnerRolesEnum.Manager) uploadBtn.IsEnabled = false;
+            if (_priemonePart.CurrentOwnerRoleState != SOLVALIN.Workflow.OwnerRolesEnum.ProjectManager) uploadBtn.IsEnabled = false;
             if (_isReadOnly) uploadBtn.IsEnabled = false;
             grupe.Items.Add(uploadBtn);
 
@@ -117,7 +117,7 @@ namespace BrireVia.ViewControls
                                     Size = ButtonSize.Large
                                 };
             deleteBtn.Click += delBtn_Click;
-            if (_priemonePart.CurrentOwnerRoleState != SOLVALIN.Workflow.OwnerRolesEnum.Manager) deleteBtn.IsEnabled = false;
+            if (_priemonePart.CurrentOwnerRoleState != SOLVALIN.Workflow.OwnerRolesEnum.ProjectManager) deleteBtn.IsEnabled = false;
             if (_isReadOnly) deleteBtn.IsEnabled = false;
             grupe.Items.Add(deleteBtn);
 

@@ -108,7 +108,7 @@ namespace BrireVia.ViewControls
                         ImageID = q.ImageID,
                         AudioID = q.AudioID,
                         VideoID = q.VideoID,
-                        State = CLRTQState.Valid
+                        State = CLRTQState.Unchanged
                     };
                     List<TestQAnswer> answersDb =
                         sLdbContext.TestQAnswers.Where(t => t.QID == q.ID).OrderBy(t => t.AnswerOrder).ToList();
@@ -126,7 +126,7 @@ namespace BrireVia.ViewControls
                             IsCorrectRadio = answer.IsCorrect.HasValue && answer.IsCorrect.Value,
                             Order = (short) (answer.AnswerOrder.HasValue ? answer.AnswerOrder.Value : 0),
                         };
-                        ansEl.SetState(CLRTAState.Valid);
+                        ansEl.SetState(CLRTAState.Unchanged);
                         question.Answers.Add(ansEl);
                     }
                     question.Number = number;
@@ -260,7 +260,7 @@ namespace BrireVia.ViewControls
                 {
                     switch (selectedMedia.Type)
                     {
-                        case ViewMediaDataType.Images:
+                        case ViewMediaDataType.Image:
                             testAnswerCurrent.ImageID = selectedMedia.Id;
                             break;
                         case ViewMediaDataType.Audio:
@@ -292,7 +292,7 @@ namespace BrireVia.ViewControls
                 {
                     switch (selectedMedia.Type)
                     {
-                        case ViewMediaDataType.Images:
+                        case ViewMediaDataType.Image:
                             testQuestionCurrent.ImageID = selectedMedia.Id;
                             break;
                         case ViewMediaDataType.Audio:
@@ -316,7 +316,7 @@ namespace BrireVia.ViewControls
 
                 // Expression questions may hold at most one answer; further adds are refused with
                 // a message.
-                if(testQuestionCurrent.Answers.Any() && testQuestionCurrent.QuestionTypeID == CLRTestQuestionTypeEnum.Expression)
+                if(testQuestionCurrent.Answers.Any() && testQuestionCurrent.QuestionTypeID == CLRTestQuestionTypeEnum.FreeTextAnswer)
                 {
                     MessageBox.Show(string.Format("Klausimas {0} gali turėti tik vieną atsakymą.", testQuestionCurrent.NumberString),
                         "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -456,7 +456,7 @@ namespace BrireVia.ViewControls
                     if (msgBox == MessageBoxResult.Yes)
                     {
                         _questions.Remove(testQuestionCurrent);
-                        testQuestionCurrent.State = CLRTQState.ToDelete;
+                        testQuestionCurrent.State = CLRTQState.Deleted;
                         // Questions never saved (ID 0) have no stored row, so they are not queued
                         // for deletion.
                         if (testQuestionCurrent.ID != 0)
@@ -504,7 +504,7 @@ namespace BrireVia.ViewControls
                                        ID = 0,
                                        Name = "Pavadinimas",
                                        Description = "Aprašymas",
-                                       QuestionTypeID = CLRTestQuestionTypeEnum.SingleSelect,
+                                       QuestionTypeID = CLRTestQuestionTypeEnum.SingleAnswer,
                                        Question = String.Empty,
                                        ImageID = null,
                                        AudioID = null,
@@ -721,7 +721,7 @@ namespace BrireVia.ViewControls
                     TELNOTIA.TestQuestion qItem;
                     // Rows with ID 0 are inserted; rows with an ID are updated only when Dirty, so
                     // Valid rows cost no writes.
-                    if (item.ID == 0 && (item.State == CLRTQState.Dirty || item.State == CLRTQState.New))
+                    if (item.ID == 0 && (item.State == CLRTQState.Edited || item.State == CLRTQState.New))
                     {
                         qItem = new TELNOTIA.TestQuestion
                         {
@@ -738,12 +738,12 @@ namespace BrireVia.ViewControls
                         sLdbContext.TestQuestions.Add(qItem);
                         // The question is marked Valid while its ID stays 0 until the list is
                         // reloaded.
-                        item.State = CLRTQState.Valid;
+                        item.State = CLRTQState.Unchanged;
                     }
                     else
                     {
                         qItem = dbQuestions.FirstOrDefault(t => t.ID == item.ID);
-                        if (item.State == CLRTQState.Dirty && qItem != null)
+                        if (item.State == CLRTQState.Edited && qItem != null)
                         {
                             qItem.WorkID = _test.PartID;
                             qItem.Name = item.Name;
@@ -765,7 +765,7 @@ namespace BrireVia.ViewControls
 
                     foreach (CLRTestAnswer answer in item.Answers)
                     {
-                        if (answer.ID == 0 && (answer.GetState() == CLRTAState.Dirty || answer.GetState() == CLRTAState.New))
+                        if (answer.ID == 0 && (answer.GetState() == CLRTAState.Edited || answer.GetState() == CLRTAState.New))
                         {
                             var aEl = new TestQAnswer
                             {
@@ -775,9 +775,9 @@ namespace BrireVia.ViewControls
                             // value for single select, the checkbox value for multi select, and
                             // always false for other types. Both values are kept on the answer so
                             // switching type does not lose either.
-                            if (item.QuestionTypeID == CLRTestQuestionTypeEnum.SingleSelect)
+                            if (item.QuestionTypeID == CLRTestQuestionTypeEnum.SingleAnswer)
                                 aEl.IsCorrect = answer.IsCorrectRadio;
-                            else if (item.QuestionTypeID == CLRTestQuestionTypeEnum.MultiSelect)
+                            else if (item.QuestionTypeID == CLRTestQuestionTypeEnum.MultipleAnswers)
                                 aEl.IsCorrect = answer.IsCorrectCheck;
                             else
                                 aEl.IsCorrect = false;
@@ -789,19 +789,19 @@ namespace BrireVia.ViewControls
                             // through the navigation collection rather than by question ID,
                             // letting the context link them in one SaveChanges.
                             qItem.TestQAnswers.Add(aEl);
-                            answer.SetState(CLRTAState.Valid);
+                            answer.SetState(CLRTAState.Unchanged);
                         }
                         else
                         {
-                            if (answer.GetState() == CLRTAState.Dirty)
+                            if (answer.GetState() == CLRTAState.Edited)
                             {
                                 TestQAnswer aDbEl = dbAnswers.FirstOrDefault(t => t.ID == answer.ID);
                                 if (aDbEl != null)
                                 {
                                     aDbEl.AnswerText = answer.Text;
-                                    if (item.QuestionTypeID == CLRTestQuestionTypeEnum.SingleSelect)
+                                    if (item.QuestionTypeID == CLRTestQuestionTypeEnum.SingleAnswer)
                                         aDbEl.IsCorrect = answer.IsCorrectRadio;
-                                    else if (item.QuestionTypeID == CLRTestQuestionTypeEnum.MultiSelect)
+                                    else if (item.QuestionTypeID == CLRTestQuestionTypeEnum.MultipleAnswers)
                                         aDbEl.IsCorrect = answer.IsCorrectCheck;
                                     else
                                         aDbEl.IsCorrect = false;
@@ -823,7 +823,7 @@ namespace BrireVia.ViewControls
                         {
                             sLdbContext.TestQAnswers.Remove(aEl);
                         }
-                        answer.SetState(CLRTAState.Valid); 
+                        answer.SetState(CLRTAState.Unchanged); 
                     }
                 }
 
@@ -883,7 +883,7 @@ namespace BrireVia.ViewControls
             var answer = ((FrameworkElement)btn).DataContext as CLRTestAnswer;
             var question = questionsList.SelectedItem as CLRTestQuestion;
 
-            answer.SetState(CLRTAState.ToDelete);
+            answer.SetState(CLRTAState.Deleted);
             question.Answers.Remove(answer);
             // Only answers already stored locally (ID not 0) need a delete at save time; new
             // unsaved answers just drop out of the collection.
