@@ -8,6 +8,7 @@ namespace TelvoNex
         Info,
         Warning,
         Error,
-        Debug
+        Debug,
+        Trace
     }
 }

@@ -12,7 +12,7 @@ namespace TelvoNex
         /// Codes are single letters shared with the string-to-enum methods below; values without a
         /// code give null.
         /// </summary>
-        public static string ToMetaImageTypeString(MetaImageType type)
+        public static string ToMetaImageTypeString(this MetaImageType type)
         {
             switch (type)
             {
@@ -33,7 +33,7 @@ namespace TelvoNex
         /// <summary>
         /// Only audio, video and image have codes here; everything else gives null.
         /// </summary>
-        public static string ToMetaImageTypeString(ViewMediaDataType type)
+        public static string ToMetaImageTypeString(this ViewMediaDataType type)
         {
             switch (type)
             {
@@ -49,7 +49,7 @@ namespace TelvoNex
         }
 
         /// <summary>
-        /// Unknown codes, including null, fall back to Miscellanouse instead of failing, so "m" and
+        /// Unknown codes, including null, fall back to Other instead of failing, so "m" and
         /// bad input map alike.
         /// </summary>
         public static MetaImageType ToMetaImageTypeEnum(string type)

@@ -365,9 +365,13 @@ namespace TelvoNex
                             // DATALENGTH comes back as bigint and is cast to int here, so content
                             // past int.MaxValue bytes would wrap to a wrong length. A length of
                             // zero returns before the output file is created, so empty content
-                            // leaves no file on disk and raises no completion event.
+                            // leaves no file on disk and completes unsuccessfully.
                             var fileSize = (int)reader.GetInt64(0);
-                            if (fileSize == 0) return;
+                            if (fileSize == 0)
+                            {
+                                ReportComplete(false);
+                                return;
+                            }
                             using (var outFs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                             {
                                 using(var customSqlStream = new CustomSqlFileStream(reader.GetStream(1), fileName))
@@ -393,7 +397,9 @@ namespace TelvoNex
                                 }
                             }
                         }
+                        else ReportComplete(false);
                     }
+                    else ReportComplete(false);
                 }
             }
             catch (Exception e)

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 
-using Ns.Workgroup.Configuration;
-
 namespace TelvoNex.Sql {
     public class CustomSqlFileStream : Stream {
 

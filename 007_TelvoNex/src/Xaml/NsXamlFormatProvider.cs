@@ -2,14 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Telerik.Windows.Media.Imaging.FormatProviders;
-using Ns.Helpers;
 using Telerik.Windows.Documents.Model;
 using System.Drawing;
 using Galvetix.Telerik.Extensions.DataObjects;
 using Telerik.Windows.Documents.FormatProviders.Xaml;
-using Galvetix.Base.Helpers;
 using System.IO;
-using Galvetix.Telerik.Extensions.Settings;
 using Galvetix.Base.Utils;
 using System.Linq;
 using System.Globalization;
@@ -143,8 +140,8 @@ namespace TelvoNex.Xaml
                     if (part != null)
                     {
                         // The third flag is true for non-image media, and for images only when the
-                        // height differs from 120 by more than 0.01.
-                        var entity = new RadDocumentMediaTagHelper(part.GUID.ToString(), part.MediaType, (part.MediaType != "i" || (part.MediaType == "i" && Math.Abs(e.Image.Height - IMAGE_WITH_LIST_HEIGHT) > 0.01)));
+                        // height is 120 within 0.01, as on export.
+                        var entity = new RadDocumentMediaTagHelper(part.GUID.ToString(), part.MediaType, (part.MediaType != "i" || (part.MediaType == "i" && Math.Abs(e.Image.Height - IMAGE_WITH_LIST_HEIGHT) < 0.01)));
                         var files1 = RootDir.GetFiles(string.Format("{0}.*", entity.FileName()));
                         if (files1.Length > 0)
                         {
@@ -226,8 +223,7 @@ namespace TelvoNex.Xaml
                                 p.MediaType
                             }).FirstOrDefault();
 
-                // Here the image flag is true when the height is 120, which is the opposite test
-                // from the one used on import.
+                // Here the image flag is true when the height is 120, the same test as on import.
                 return part != null
                     ? new RadDocumentMediaTagHelper(part.GUID.ToString(), part.MediaType, (part.MediaType != "i" || (part.MediaType == "i" && Math.Abs(e.Image.Height - 120) < 0.01))).ToString()
                     : e.Image.Tag;

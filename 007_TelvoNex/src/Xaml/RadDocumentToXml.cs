@@ -7,8 +7,6 @@ using System;
 using System.IO;
 using Galvetix.Base.Utils;
 using Galvetix.Telerik.Extensions;
-using Ns.XAML.Helpers;
-using Galvetix.Telerik.Extensions.Settings;
 using DataObjects = Galvetix.Telerik.Extensions.DataObjects;
 using System.Collections.Generic;
 using System.Linq;

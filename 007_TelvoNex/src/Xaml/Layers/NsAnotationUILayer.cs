@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Ns.EditorExtensions.ReportEditor.Commands;
 using Galvetix.Telerik.Extensions.Annotations;
 
 using Telerik.Windows.Documents.Layout;
