@@ -1,7 +1,6 @@
 using SYVORA;
 using NSVCDAL;
 using User = SYVORA.User;
-using User = SYVORA.User;
 using System.Data.Entity;
 using System.Linq;
 using System.Windows;
