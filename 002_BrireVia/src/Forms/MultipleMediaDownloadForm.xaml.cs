@@ -13,9 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Telerik.Windows.Controls;
 using Application = System.Windows.Application;
-using TelvoNex.ConditionalExpressionGeneratorLib;
 using Galvetix.Base.Utils;
 using SOLVALIN.MediaWork;
 using TelvoNex.Helpers;
@@ -23,9 +21,6 @@ using TelvoNex.Helpers.Base;
 using System.Data.Common;
 using System.IO;
 using System.ComponentModel;
-using BrireVia.Helper;
-using TelvoNex.SqlFsHelpers;
-using NsVcDal.DataContexts;
 
 namespace BrireVia.Forms
 {

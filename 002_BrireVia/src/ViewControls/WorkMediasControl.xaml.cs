@@ -11,17 +11,11 @@ using BrireVia.Classes;
 using BrireVia.Controls;
 using BrireVia.CustomControls;
 using BrireVia.Forms;
-using BrireVia.InfoForms;
 using BrireVia.MainViewControls;
-using BrireVia.Properties;
 using SOLVALIN;
-using SOLVALIN.DocData;
 using SOLVALIN.MediaWork;
 using SOLVALIN.Workflow;
 using SYVORA;
-using SYVORA.DataManagement.DataLoad;
-using SYVORA.MediaWork;
-using SYVORA.MyWorksManagement.DataSaveHelpers;
 using TelvoNex;
 using HelpProvider = TelvoNex.HelpProvider;
 using TelvoNex.Helpers.Base;
@@ -37,6 +31,7 @@ namespace BrireVia.ViewControls
 
         private string _controlId;
         private readonly MyWorksItem _priemonePart;
+        private readonly int _partId;
         private readonly bool _isReadOnly;
         private readonly RadRibbonTab _tab = new RadRibbonTab();
         private MediaTypeDisplayed _mediaTypeDisplayed = MediaTypeDisplayed.Undefined;
@@ -51,13 +46,9 @@ namespace BrireVia.ViewControls
             InitializeComponent();
 
             _priemonePart = priemonePart;
-            if (priemonePart.IsTextMedia)
-            {
-                // The negated Id is what every later query, refresh and upload uses as the part
-                // id. The change is made on the caller's MyWorksItem, so building a second control
-                // from the same item flips the sign back.
-                priemonePart.Id = -priemonePart.Id;
-            }
+            // A text-media row carries its text part's id negated; every query, refresh and upload
+            // here uses the part's own id. The caller's item keeps its id, under which it is listed.
+            _partId = priemonePart.IsTextMedia ? -priemonePart.Id : priemonePart.Id;
             _isReadOnly = isReadOnly;
 
             CreateTab();
@@ -509,7 +500,7 @@ namespace BrireVia.ViewControls
                                 return;
                         }
                         data.MediaType = mtype;
-                        data.PartId = _priemonePart.Id;
+                        data.PartId = _partId;
                         data.FileToUploadPath = path;
                         data.FileName = Path.GetFileName(path);
                         // Audio and video are always queued, while an image is queued only if
@@ -697,7 +688,7 @@ namespace BrireVia.ViewControls
             // Later refreshes and DeleteMediaFile use the same path.
             if (string.IsNullOrWhiteSpace(Global.LastMediaPath))
                 Global.LastMediaPath = Global.GetSubTmpFolder();
-            var naujoformaMulti = new MultipleMediaDownloadForm(_priemonePart.Id, type, Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
+            var naujoformaMulti = new MultipleMediaDownloadForm(_partId, type, Global.LastMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
             System.Threading.Thread.Sleep(500);
             // The download form is modal and fills GeneratedData. Everything below works on that
             // list.
@@ -712,20 +703,20 @@ namespace BrireVia.ViewControls
             {
                 if (_priemonePart != null)
                 {
-                    var priemone = context.PriemoneParts.FirstOrDefault(p => p.ID == _priemonePart.Id);
+                    var priemone = context.PriemoneParts.FirstOrDefault(p => p.ID == _partId);
                     // Used and older-version flags are computed only when the part's group has
                     // type_id 1. Otherwise the items keep whatever flags the download form set.
                     if (priemone != null && priemone.Priemone.PriemoneGroup.type_id == 1)
                     {
                         //2. Get last priemone part version
                         var lastVersion = context.DocFiles
-                            .Where(p => p.PartID == _priemonePart.Id)
+                            .Where(p => p.PartID == _partId)
                             .OrderByDescending(p => p.ID)
                             .Select(p => p.Version).FirstOrDefault();
 
                         //3. Get all DocMedia of the part
                         var docMedias = context.DocMedias
-                            .Where(p => p.PartId == _priemonePart.Id)
+                            .Where(p => p.PartId == _partId)
                             .OrderByDescending(p => p.Id)
                             .Select(p => new
                             {

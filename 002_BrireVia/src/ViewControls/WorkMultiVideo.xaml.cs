@@ -16,9 +16,7 @@ namespace BrireVia.ViewControls
     using TelvoNex.SystemInfo;
     using NSVCDAL;
     using Telerik.Windows.Controls;
-    using Telerik.Windows.Controls.TreeView;
     using Telerik.Windows.DragDrop;
-    using Telerik.Windows.DragDrop.Behaviors;
     using Directory = System.IO.Directory;
     using Path = System.IO.Path;
 

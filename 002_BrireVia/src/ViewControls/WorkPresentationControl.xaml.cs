@@ -400,7 +400,7 @@ namespace BrireVia.ViewControls
                 // The download folder is chosen once and kept in Global, so later refreshes reuse
                 // the same folder.
                 if (String.IsNullOrWhiteSpace(Global.LastPresMediaPath)) Global.LastPresMediaPath = Global.GetSubTmpFolder();
-                var mwf = new MultipleMediaDownloadForm(_priemonePart.Id, "p", Global.LastPresMediaPath);
+                var mwf = new MultipleMediaDownloadForm(_priemonePart.Id, "p", Global.LastPresMediaPath, MediaDataDownloadTypeEnum.ThumbnailOnly);
                 // Modal: the gallery is filled only after the download form closes, and this runs
                 // from the constructor too, so opening the tab waits for it.
                 mwf.ShowDialog();

@@ -589,6 +589,8 @@ namespace BrireVia.ViewControls
                 if(closeForm.Approved)
                 {
                     Global.RemoveDocFromList(this._controlId);
+                    // A closed test must not write its discarded edits on a later save-all.
+                    Global.SaveAllUnsavedEvent -= Global_SaveAllUnsavedEvent;
                     // DoNotSave discards local edits and unlocks the server part; Save and
                     // LeaveLocal keep the server part locked so it can be edited only on this
                     // computer.
@@ -736,8 +738,7 @@ namespace BrireVia.ViewControls
                             VideoID = item.VideoID
                         };
                         sLdbContext.TestQuestions.Add(qItem);
-                        // The question is marked Valid while its ID stays 0 until the list is
-                        // reloaded.
+                        // Its ID is known once the list is reloaded after SaveChanges.
                         item.State = CLRTQState.Unchanged;
                     }
                     else
@@ -850,8 +851,9 @@ namespace BrireVia.ViewControls
                 // they keep their contents for the next save.
                 _questionsDel = new ObservableCollection<CLRTestQuestion>();
                 _answersDel = new List<CLRTestAnswer>();
-                this.questionsList.ItemsSource = null;
-                this.questionsList.ItemsSource = _questions;
+                // Reloaded so that the rows inserted above carry their new IDs; a later save then
+                // updates them instead of inserting them again.
+                this.LoadData();
 
                 _needToSave = false;
             }
