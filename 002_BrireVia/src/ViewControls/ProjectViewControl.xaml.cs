@@ -499,7 +499,7 @@ namespace BrireVia.ViewControls
                                              Size = ButtonSize.Medium
                                          };
                 deleteGroupBtn.Click += deleteGroupBtn_Click;
-                deleteGroupBtn.SetBinding(IsEnabledProperty, GetStateBinding("Project_LearningPartsEditGroupBtn_IsEnabled"));
+                deleteGroupBtn.SetBinding(IsEnabledProperty, GetStateBinding("Project_LearningPartsDeleteGroupBtn_IsEnabled"));
                 groupsPanel.Children.Add(deleteGroupBtn);
 
                 groupsGroup.Items.Add(groupsPanel);
@@ -1650,10 +1650,10 @@ namespace BrireVia.ViewControls
         private List<TreeMapItem> GetSubItems(TopicTree treeNode, string tabSpace)
         {
             var treeList = new List<TreeMapItem>();
-            string mark = "";
 
             foreach (var tree in treeNode.TopicTree1)
             {
+                string mark = "";
                 if (tree.TopicNumber != "0")
                 {
                     if (!tree.PriemoneParts.Any(p => p.IsDeleted))

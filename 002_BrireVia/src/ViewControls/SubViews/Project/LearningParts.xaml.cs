@@ -309,7 +309,7 @@ namespace BrireVia.ViewControls.SubViews.Project
 			RefreshStates();
 			// Only the first newly selected item is used. If the selection was only removed, the
 			// history grid keeps its previous rows.
-			if (e.AddedItems.Any())
+			if (e.AddedItems.OfType<object>().Any())
 			{
 				var item = e.AddedItems[0] as PriemonePart;
 				if (item != null)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using BrireVia.MainWindows;
 using SYVORA;
 using TelvoNex;
 using TelvoNex.HelpProvider;
