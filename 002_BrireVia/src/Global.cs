@@ -15,7 +15,6 @@ using System.Net;
 using SOLVALIN.ConnectionString;
 using NSVCDAL;
 using User = SYVORA.User;
-using User = SYVORA.User;
 using System.Diagnostics;
 using BrireVia.Forms;
 using Environment = System.Environment;
