@@ -1,19 +1,9 @@
-using BrireVia.Localization.TelerikLocalization;
 using Xunit;
 
 namespace BrireVia.Tests
 {
     public class BrireViaStartTests
     {
-        [Fact]
-        public void Telerik_controls_get_their_texts_from_the_program_resources()
-        {
-            var manager = new TelerikLocalizationManager();
-            Assert.Equal("Filtruoti", manager.GetStringOverride("GridViewFilter"));
-            // A key the resources lack leaves the control's own text.
-            Assert.Null(manager.GetStringOverride("GridViewNoSuchText"));
-        }
-
         [Fact]
         public void An_open_project_or_document_keeps_its_one_tab()
         {

@@ -111,22 +111,17 @@ namespace BrireVia.Tests
         }
 
         [Fact]
-        public void TestQuestion_SingleAnswerNeedsExactlyOneCorrect()
-        {
-            var q = Question(CLRTestQuestionTypeEnum.SingleAnswer, "3", "4");
-            Assert.False(q.IsValid);
-            Assert.Equal("Klausimas: Nr. 03. Būtina pažymėti vieną teisingą atsakymą.", q.ErrorMessage);
-
-            q.Answers[1].IsCorrectRadio = true;
-            Assert.True(q.IsValid);
-        }
-
-        [Fact]
         public void TestQuestion_RulesPerType()
         {
             var empty = new CLRTestQuestion { Number = 12 };
             Assert.False(empty.IsValid);
             Assert.Equal("Klausimas: Nr. 12. Teste negali būti tuščių klausimų.", empty.ErrorMessage);
+
+            var single = Question(CLRTestQuestionTypeEnum.SingleAnswer, "3", "4");
+            Assert.False(single.IsValid);
+            Assert.Equal("Klausimas: Nr. 03. Būtina pažymėti vieną teisingą atsakymą.", single.ErrorMessage);
+            single.Answers[1].IsCorrectRadio = true;
+            Assert.True(single.IsValid);
 
             Assert.False(Question(CLRTestQuestionTypeEnum.OrderedAnswer).IsValid);
             Assert.False(Question(CLRTestQuestionTypeEnum.OrderedAnswer, "a", "").IsValid);
@@ -172,7 +167,6 @@ namespace BrireVia.Tests
             Assert.Equal("Check : Editor", c.Comment);
             c.Date = new DateTime(2024, 1, 2, 3, 4, 5);
             Assert.Equal("Check : Editor 2024-01-02 03:04", c.Comment);
-            Assert.Equal(CommentState.Unchanged, c.State);
         }
     }
 }

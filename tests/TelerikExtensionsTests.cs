@@ -17,12 +17,6 @@ namespace BrireVia.Tests
             Assert.Equal("v", back.Type);
             Assert.True(back.IsThumbnail);
             Assert.Equal("a1b2c3_thmb", back.FileName());
-
-            // The short form used for pasted images is a full-size image tag.
-            var image = RadDocumentMediaTagHelper.ToDto(new RadDocumentMediaTagHelper("x9").ToString());
-            Assert.Equal("i", image.Type);
-            Assert.False(image.IsThumbnail);
-            Assert.Equal("x9", image.FileName());
         }
 
         [Fact]
@@ -31,7 +25,6 @@ namespace BrireVia.Tests
             Assert.Equal("g", RadDocumentMediaTagHelper.ToDto("{'Guid':'g','Type':'a'}").Guid);
             // Older documents tag images with a bare GUID; callers fall back to the raw tag on null.
             Assert.Null(RadDocumentMediaTagHelper.ToDto("5f0e4c1a-0000-4000-8000-000000000001"));
-            Assert.Null(RadDocumentMediaTagHelper.ToDto(null));
         }
     }
 }

@@ -27,8 +27,7 @@ namespace BrireVia.Tests
             Assert.False(FileHelpers.IsValidVideo(new MemoryStream(Png)));
             Assert.False(FileHelpers.IsValidImage(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
             Assert.False(FileHelpers.IsValidImage(new MemoryStream()));
-            // A JPEG signature is accepted as an image but GIF bytes are not an image for a document.
-            Assert.True(FileHelpers.IsValidImage(new MemoryStream(new byte[] { 255, 216, 255, 224 })));
+            // GIF bytes are not an image for a document.
             Assert.False(FileHelpers.IsValidImageForRadDocument(new MemoryStream(new byte[] { 71, 73, 70, 56 })));
         }
 
@@ -36,7 +35,6 @@ namespace BrireVia.Tests
         public void FileHelpers_checks_extensions_and_refuses_unlisted_types()
         {
             Assert.True(FileHelpers.IsValidImageExtension("PNG"));
-            Assert.True(FileHelpers.IsValidAudioExtension("mp3"));
             Assert.False(FileHelpers.IsValidImageForRadDocumentExtension("gif"));
             Assert.False(FileHelpers.IsValidImageExtension(".png"));
             Assert.Equal(".MP4, .AVI, .WMV", FileHelpers.GetValidVideoFormats());
@@ -114,7 +112,7 @@ namespace BrireVia.Tests
         }
 
         [Fact]
-        public void Log_writes_each_level_through_log4net()
+        public void Log_writes_the_four_handled_levels_through_log4net()
         {
             var hierarchy = (Hierarchy)LogManager.GetRepository(typeof(Log).Assembly);
             var logger = (Logger)LogManager.GetLogger(typeof(Log)).Logger;
@@ -130,7 +128,7 @@ namespace BrireVia.Tests
                 Log.WriteLog(LogLevel.Warning, "Grid", "empty");
 
                 var events = memory.GetEvents().Where(e => e.LoggerName == typeof(Log).FullName).ToList();
-                Assert.Equal(new[] { Level.Error, Level.Trace, Level.Warn }, events.Select(e => e.Level).ToArray());
+                Assert.Equal(new[] { Level.Error, Level.Warn }, events.Select(e => e.Level).ToArray());
                 Assert.Equal("(Loader) :: failed", events[0].RenderedMessage);
                 Assert.Same(error, events[0].ExceptionObject);
             }

@@ -1,11 +1,10 @@
 namespace Galvetix.Base.ListFiltering
 {
     /// <summary>
-    /// One filter on a field: the field, how to compare, and the value compared with.
+    /// One filter on a field: how to compare, and the value compared with.
     /// </summary>
     public class FilterCondition
     {
-        public string FieldName { get; set; }
         public Condition Condition { get; set; }
         public object Value { get; set; }
     }

@@ -1,11 +1,10 @@
 namespace Galvetix.Base.ListFiltering
 {
     /// <summary>
-    /// One sort key: the field and its direction.
+    /// One sort key: its direction.
     /// </summary>
     public class OrderCondition
     {
-        public string FieldName { get; set; }
         public bool Asc { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using log4net;
 
 namespace Galvetix.Base.Logging
@@ -13,26 +12,6 @@ namespace Galvetix.Base.Logging
         public Log(ILog log)
         {
             _log = log;
-        }
-
-        public void Debug(string message)
-        {
-            _log.Debug(message);
-        }
-
-        public void Info(string message)
-        {
-            _log.Info(message);
-        }
-
-        public void Warn(string message)
-        {
-            _log.Warn(message);
-        }
-
-        public void Error(string message, Exception e = null)
-        {
-            _log.Error(message, e);
         }
     }
 }

@@ -15,12 +15,11 @@ namespace Galvetix.Base.Mappers.CSharpRWSelector
     }
 
     /// <summary>
-    /// Reads and writes the property the selector ends on; for a path the objects on the way must
-    /// already exist.
+    /// Writes the property the selector ends on; for a path the objects on the way must already
+    /// exist.
     /// </summary>
-    public class PropertySelector<TObj, TProp> : IPropertySelector
+    public class PropertySelector<TObj, TProp>
     {
-        private readonly Func<TObj, TProp> _getter;
         private readonly Action<TObj, TProp> _setter;
 
         public PropertySelector(Expression<Func<TObj, TProp>> selector)
@@ -30,28 +29,12 @@ namespace Galvetix.Base.Mappers.CSharpRWSelector
                 throw new ArgumentException(string.Format("Not a property selector: {0}", selector));
 
             var value = Expression.Parameter(typeof(TProp), "value");
-            _getter = selector.Compile();
             _setter = Expression.Lambda<Action<TObj, TProp>>(Expression.Assign(member, value), selector.Parameters[0], value).Compile();
-        }
-
-        public TProp GetValue(TObj instance)
-        {
-            return _getter(instance);
         }
 
         public void SetValue(TObj instance, TProp value)
         {
             _setter(instance, value);
-        }
-
-        object IPropertySelector.GetValue(object instance)
-        {
-            return GetValue((TObj)instance);
-        }
-
-        void IPropertySelector.SetValue(object instance, object value)
-        {
-            SetValue((TObj)instance, (TProp)value);
         }
     }
 }
