@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using log4net;
+using log4net.Core;
 
 namespace TelvoNex
 {
@@ -19,7 +20,6 @@ namespace TelvoNex
         {
             // Example: source "Loader", message "done" gives "(Loader) :: done".
             var formattedMessage = string.Format("({0}) :: {1}", source, message);
-            // Levels other than the four handled are silently not logged.
             switch (level)
             {
                 case LogLevel.Debug:
@@ -46,7 +46,9 @@ namespace TelvoNex
                     else
                         log.Warn(formattedMessage);
                     break;
-           
+                case LogLevel.Trace:
+                    log.Logger.Log(typeof(Log), Level.Trace, formattedMessage, e);
+                    break;
             }
         }
 
