@@ -188,7 +188,7 @@ namespace BrireVia.Controls
 
                 authorStat.Add(new AuthorStat
                 {
-                    AuthorId = author.author_id ?? 0,
+                    AuthorId = author.author_id.Value,
                     AuthorName = author.Full_name,
                     PlanVolume = sumPlanVolumes,
                     CurrentVolume = sumCurrentVolumes,
