@@ -23,7 +23,6 @@ namespace Ninject.Syntax
 
     public interface IBindingNamedWithOrOnSyntax<T>
     {
-        IBindingWhenInNamedWithOrOnSyntax<T> Named(string name);
     }
 
     public interface IBindingWhenInNamedWithOrOnSyntax<T> : IBindingInSyntax<T>, IBindingNamedWithOrOnSyntax<T>
@@ -79,12 +78,6 @@ namespace Ninject.Syntax
         {
             return InScope(c => c.Kernel);
         }
-
-        public IBindingWhenInNamedWithOrOnSyntax<T> Named(string name)
-        {
-            _binding.Name = name;
-            return this;
-        }
     }
 }
 
@@ -92,13 +85,13 @@ namespace Ninject.Modules
 {
     public abstract class NinjectModule
     {
-        public StandardKernel Kernel { get; private set; }
+        private StandardKernel _kernel;
 
         public abstract void Load();
 
         internal void OnLoad(StandardKernel kernel)
         {
-            Kernel = kernel;
+            _kernel = kernel;
             Load();
         }
 
@@ -115,7 +108,7 @@ namespace Ninject.Modules
         private Binding NewBinding(Type service)
         {
             var binding = new Binding(service);
-            Kernel.AddBinding(binding);
+            _kernel.AddBinding(binding);
             return binding;
         }
     }

@@ -135,8 +135,8 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// A number box: the text is read into Value on Enter or when focus leaves, Up and Down step
-    /// Value by one, and Value stays within Minimum and Maximum.
+    /// A number box: the text is read into Value on Enter or when focus leaves, and Value stays
+    /// within Minimum and Maximum.
     /// </summary>
     public class RadNumericUpDown : TextBox
     {
@@ -167,14 +167,7 @@ namespace Telerik.Windows.Controls
         {
             base.OnPreviewKeyDown(e);
             if (e.Key == Key.Enter)
-            {
                 ReadText();
-            }
-            else if (e.Key == Key.Up || e.Key == Key.Down)
-            {
-                Value = Math.Max(Minimum, Math.Min(Maximum, (Value ?? 0) + (e.Key == Key.Up ? 1 : -1)));
-                e.Handled = true;
-            }
         }
 
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)

@@ -1,6 +1,6 @@
 // Stand-in for Telerik UI for WPF (drag and drop): only the members this program uses; not the
-// vendor's code. Handlers are registered on the element as routed events; the stand-in tree view
-// starts no drags, so they are not raised.
+// vendor's code. The stand-in tree view starts no drags, so no drag event is raised.
+using System;
 using System.Windows;
 
 namespace Telerik.Windows.Controls
@@ -41,54 +41,25 @@ namespace Telerik.Windows.DragDrop
 
     public delegate void DragDropCompletedEventHandler(object sender, DragDropCompletedEventArgs e);
 
-    public class DragEventArgs : RoutedEventArgs
+    public class DragEventArgs : EventArgs
     {
-        public DragEventArgs(RoutedEvent routedEvent, object data)
-            : base(routedEvent)
-        {
-            Data = data;
-        }
-
         public object Data { get; }
-
-        protected override void InvokeEventHandler(System.Delegate genericHandler, object genericTarget)
-        {
-            ((DragEventHandler)genericHandler)(genericTarget, this);
-        }
     }
 
     public class DragDropCompletedEventArgs : RoutedEventArgs
     {
-        public DragDropCompletedEventArgs(RoutedEvent routedEvent, object data)
-            : base(routedEvent)
-        {
-            Data = data;
-        }
-
         public object Data { get; }
-
-        protected override void InvokeEventHandler(System.Delegate genericHandler, object genericTarget)
-        {
-            ((DragDropCompletedEventHandler)genericHandler)(genericTarget, this);
-        }
     }
 
+    /// <summary>The stand-in tree view starts no drags, so the handlers are never called and need not be kept.</summary>
     public static class DragDropManager
     {
-        public static readonly RoutedEvent DragOverEvent = EventManager.RegisterRoutedEvent(
-            "DragOver", RoutingStrategy.Bubble, typeof(DragEventHandler), typeof(DragDropManager));
-
-        public static readonly RoutedEvent DragDropCompletedEvent = EventManager.RegisterRoutedEvent(
-            "DragDropCompleted", RoutingStrategy.Bubble, typeof(DragDropCompletedEventHandler), typeof(DragDropManager));
-
         public static void AddDragOverHandler(UIElement element, DragEventHandler handler, bool handledEventsToo)
         {
-            element.AddHandler(DragOverEvent, handler, handledEventsToo);
         }
 
         public static void AddDragDropCompletedHandler(UIElement element, DragDropCompletedEventHandler handler, bool handledEventsToo)
         {
-            element.AddHandler(DragDropCompletedEvent, handler, handledEventsToo);
         }
     }
 

@@ -22,8 +22,6 @@ namespace Telerik.Windows.Controls.RibbonView
 
 namespace Telerik.Windows.Controls
 {
-    public delegate void RadSelectionChangedEventHandler(object sender, RadSelectionChangedEventArgs e);
-
     public class RadSelectionChangedEventArgs : EventArgs
     {
     }
@@ -55,7 +53,7 @@ namespace Telerik.Windows.Controls
             set { SetValue(SelectedItemProperty, value); }
         }
 
-        public event RadSelectionChangedEventHandler SelectionChanged;
+        public event EventHandler<RadSelectionChangedEventArgs> SelectionChanged;
 
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
@@ -226,8 +224,6 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty TextProperty = RadRibbonButton.TextProperty.AddOwner(typeof(RadRibbonToggleButton));
         public static readonly DependencyProperty SizeProperty = RadRibbonButton.SizeProperty.AddOwner(typeof(RadRibbonToggleButton));
-        public static readonly DependencyProperty LargeImageProperty = RadRibbonButton.LargeImageProperty.AddOwner(typeof(RadRibbonToggleButton));
-        public static readonly DependencyProperty SmallImageProperty = RadRibbonButton.SmallImageProperty.AddOwner(typeof(RadRibbonToggleButton));
 
         public RadRibbonToggleButton()
         {
@@ -244,18 +240,6 @@ namespace Telerik.Windows.Controls
         {
             get { return (ButtonSize)GetValue(SizeProperty); }
             set { SetValue(SizeProperty, value); }
-        }
-
-        public ImageSource LargeImage
-        {
-            get { return (ImageSource)GetValue(LargeImageProperty); }
-            set { SetValue(LargeImageProperty, value); }
-        }
-
-        public ImageSource SmallImage
-        {
-            get { return (ImageSource)GetValue(SmallImageProperty); }
-            set { SetValue(SmallImageProperty, value); }
         }
     }
 

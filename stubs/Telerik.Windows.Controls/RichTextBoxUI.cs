@@ -30,12 +30,8 @@ namespace Telerik.Windows.Controls.RichTextBoxUI.ColorPickers
     /// </summary>
     public class HighlightColorPicker : Button
     {
-        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(
-            "SelectedColor", typeof(Color), typeof(HighlightColorPicker),
-            new FrameworkPropertyMetadata(Colors.Yellow, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((HighlightColorPicker)d)._swatch.Fill = new SolidColorBrush((Color)e.NewValue)));
-
         private readonly Rectangle _swatch = new Rectangle { Width = 16, Height = 16, Fill = Brushes.Yellow };
+        private Color _selectedColor = Colors.Yellow;
 
         public HighlightColorPicker()
         {
@@ -53,8 +49,12 @@ namespace Telerik.Windows.Controls.RichTextBoxUI.ColorPickers
 
         public Color SelectedColor
         {
-            get { return (Color)GetValue(SelectedColorProperty); }
-            set { SetValue(SelectedColorProperty, value); }
+            get { return _selectedColor; }
+            set
+            {
+                _selectedColor = value;
+                _swatch.Fill = new SolidColorBrush(value);
+            }
         }
 
         public event EventHandler DropDownClosed;

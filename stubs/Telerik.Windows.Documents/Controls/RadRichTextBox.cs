@@ -26,14 +26,9 @@ using Telerik.Windows.Documents.UI.Layers;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadRichTextBox : Control, IDocumentEditor, IDocumentEditorPresenterContainer, IUILayerContainer
+    public class RadRichTextBox : Control, IDocumentEditorPresenterContainer, IUILayerContainer
     {
-        public static readonly DependencyProperty DocumentProperty = DependencyProperty.Register(
-            nameof(Document), typeof(RadDocument), typeof(RadRichTextBox), new PropertyMetadata(null, (d, e) => ((RadRichTextBox)d).OnDocumentChanged()));
-
-        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(
-            nameof(IsReadOnly), typeof(bool), typeof(RadRichTextBox), new PropertyMetadata(false));
-
+        private RadDocument _document;
         private RadDocumentEditor _editor;
         private UILayersBuilder _uiLayersBuilder;
 
@@ -45,15 +40,15 @@ namespace Telerik.Windows.Controls
 
         public RadDocument Document
         {
-            get { return (RadDocument)GetValue(DocumentProperty); }
-            set { SetValue(DocumentProperty, value); }
+            get { return _document; }
+            set
+            {
+                _document = value;
+                OnDocumentChanged();
+            }
         }
 
-        public bool IsReadOnly
-        {
-            get { return (bool)GetValue(IsReadOnlyProperty); }
-            set { SetValue(IsReadOnlyProperty, value); }
-        }
+        public bool IsReadOnly { get; set; }
 
         public bool IsSpellCheckingEnabled { get; set; }
 
@@ -70,7 +65,7 @@ namespace Telerik.Windows.Controls
         public UserInfo CurrentUser { get; set; }
 
         /// <summary>The editor that has the focus; the stand-in has no note editors, so it is always this box.</summary>
-        public IDocumentEditor ActiveDocumentEditor => this;
+        public RadRichTextBox ActiveDocumentEditor => this;
 
         public DocumentPresenter ActiveEditorPresenter { get; }
 

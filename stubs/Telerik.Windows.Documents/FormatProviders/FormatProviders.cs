@@ -68,12 +68,6 @@ namespace Telerik.Windows.Documents.FormatProviders.Txt
                 .Select(p => string.Concat(p.Inlines.OfType<Span>().Select(s => s.Text)));
             return string.Join(Environment.NewLine, lines);
         }
-
-        public override void Export(RadDocument document, Stream output)
-        {
-            var bytes = Encoding.UTF8.GetBytes(Export(document));
-            output.Write(bytes, 0, bytes.Length);
-        }
     }
 }
 
@@ -81,13 +75,9 @@ namespace Telerik.Windows.Documents.FormatProviders.Rtf
 {
     using Telerik.Windows.Documents.FormatProviders;
 
+    /// <summary>Raised by no import, as the stand-in has no RTF reader.</summary>
     public class FontSubstitutingEventArgs : EventArgs
     {
-        public FontSubstitutingEventArgs(string originalFontName)
-        {
-            OriginalFontName = originalFontName;
-        }
-
         public string OriginalFontName { get; }
 
         public FontFamily SubstitutionFontFamily { get; set; }
@@ -142,26 +132,18 @@ namespace Telerik.Windows.Documents.FormatProviders.Xaml
 
     public enum ImageExportMode { ImageExportingEvent }
 
+    /// <summary>Raised by no export, as the stand-in has no XAML writer.</summary>
     public class ImageExportingEventArgs : EventArgs
     {
-        public ImageExportingEventArgs(ImageInline image)
-        {
-            Image = image;
-        }
-
         public ImageInline Image { get; }
 
         /// <summary>XAML the handler writes in place of the image.</summary>
         public string XamlContent { get; set; }
     }
 
+    /// <summary>Raised by no import, as the stand-in has no XAML reader.</summary>
     public class ImageImportedEventArgs : EventArgs
     {
-        public ImageImportedEventArgs(ImageInline image)
-        {
-            Image = image;
-        }
-
         public ImageInline Image { get; }
     }
 

@@ -46,15 +46,12 @@ namespace Telerik.Windows.Documents.Layout
         }
     }
 
-    /// <summary>Page margins, the same on every side.</summary>
+    /// <summary>Page margins, the same on every side; the stand-in lays out no pages, so they are not kept.</summary>
     public class Padding
     {
         public Padding(int all)
         {
-            All = all;
         }
-
-        internal int All { get; }
     }
 
     public class LineInfo

@@ -171,35 +171,18 @@ namespace Telerik.Windows.Documents.Model
         public SectionCollection(DocumentElement owner) : base(owner) { }
     }
 
-    public class BlockCollection : DocumentElementCollection<Block>
-    {
-        public BlockCollection(DocumentElement owner) : base(owner) { }
-    }
-
-    public class InlineCollection : DocumentElementCollection<Inline>
-    {
-        public InlineCollection(DocumentElement owner) : base(owner) { }
-    }
-
     public class Section : DocumentElement
     {
-        public BlockCollection Blocks => new BlockCollection(this);
+        public DocumentElementCollection<Block> Blocks => new DocumentElementCollection<Block>(this);
 
-        public new BlockCollection Children => Blocks;
+        public new DocumentElementCollection<Block> Children => Blocks;
 
         public PageOrientation PageOrientation { get; set; }
-
-        internal Layout.Padding PageMargin { get; set; }
-
-        internal Layout.Padding ActualPageMargin { get; set; }
 
         protected override void CopyContentFromOverride(DocumentElement fromElement)
         {
             base.CopyContentFromOverride(fromElement);
-            var from = (Section)fromElement;
-            PageOrientation = from.PageOrientation;
-            PageMargin = from.PageMargin;
-            ActualPageMargin = from.ActualPageMargin;
+            PageOrientation = ((Section)fromElement).PageOrientation;
         }
     }
 
@@ -217,7 +200,7 @@ namespace Telerik.Windows.Documents.Model
 
     public class Paragraph : Block
     {
-        public InlineCollection Inlines => new InlineCollection(this);
+        public DocumentElementCollection<Inline> Inlines => new DocumentElementCollection<Inline>(this);
 
         public string StyleName
         {

@@ -14,7 +14,7 @@ namespace Telerik.Windows.Documents.Model
 
     public enum RadTextAlignment { Left, Center, Right, Justify }
 
-    public enum RadVerticalAlignment { Top, Center, Bottom }
+    public enum RadVerticalAlignment { Top, Center }
 
     public enum PageOrientation { Portrait, Landscape }
 
@@ -167,7 +167,7 @@ namespace Telerik.Windows.Documents.Model
 
     public class TableCell : DocumentElement
     {
-        public BlockCollection Blocks => new BlockCollection(this);
+        public DocumentElementCollection<Block> Blocks => new DocumentElementCollection<Block>(this);
 
         public int ColumnSpan { get; set; } = 1;
 

@@ -157,18 +157,10 @@ namespace Telerik.Windows.Documents.Model
     /// <summary>The user named in the editor's tracked changes and comments.</summary>
     public class UserInfo
     {
+        /// <summary>The stand-in tracks no changes and names no authors, so nothing is kept.</summary>
         public UserInfo(string group, string userName, string displayName)
         {
-            Group = group;
-            UserName = userName;
-            DisplayName = displayName;
         }
-
-        internal string Group { get; }
-
-        internal string UserName { get; }
-
-        internal string DisplayName { get; }
     }
 
     public static class ClipboardEx

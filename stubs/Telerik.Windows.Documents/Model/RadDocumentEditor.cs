@@ -78,16 +78,13 @@ namespace Telerik.Windows.Documents.Model
         {
         }
 
+        /// <summary>The stand-in lays out no pages, so margins change nothing.</summary>
         public void ChangeSectionPageMargin(Padding margin)
         {
-            var section = Document.CaretPosition.GetCurrentSectionBox().AssociatedSection;
-            if (section != null) section.PageMargin = margin;
         }
 
         public void ChangeSectionActualPageMargin(Padding margin)
         {
-            var section = Document.CaretPosition.GetCurrentSectionBox().AssociatedSection;
-            if (section != null) section.ActualPageMargin = margin;
         }
 
         /// <summary>Deletes the selected content; with nothing selected, nothing is deleted.</summary>

@@ -17,24 +17,14 @@ namespace Telerik.Windows.Documents.RichTextBoxCommands
     {
     }
 
-    /// <summary>Raised before the editor runs a command; setting Cancel stops it.</summary>
+    /// <summary>Would be raised before the editor runs a command; the stand-in runs no commands, so it never is.</summary>
     public class CommandExecutingEventArgs : CancelEventArgs
     {
-        public CommandExecutingEventArgs(object command)
-        {
-            Command = command;
-        }
-
         public object Command { get; }
     }
 
     public class CommandExecutedEventArgs : EventArgs
     {
-        public CommandExecutedEventArgs(object command)
-        {
-            Command = command;
-        }
-
         public object Command { get; }
     }
 }

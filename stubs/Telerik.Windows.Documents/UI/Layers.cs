@@ -22,12 +22,6 @@ namespace Telerik.Windows.Documents.UI
         void UpdateEditorLayout();
     }
 
-    /// <summary>The editor that one document of the rich text box (the main text or a note) is shown in.</summary>
-    public interface IDocumentEditor
-    {
-        RadDocument Document { get; }
-    }
-
     /// <summary>Shows a document inside its owner, the rich text box.</summary>
     public class DocumentPresenter
     {
@@ -46,13 +40,9 @@ namespace Telerik.Windows.Documents.UI
 
     public enum DocumentEditorType { Main, Note }
 
+    /// <summary>The stand-in has no note editors, so the active editor never changes and this is never raised.</summary>
     public class ActiveDocumentEditorChangedEventArgs : EventArgs
     {
-        public ActiveDocumentEditorChangedEventArgs(DocumentEditorType documentEditorType)
-        {
-            DocumentEditorType = documentEditorType;
-        }
-
         public DocumentEditorType DocumentEditorType { get; }
     }
 }
@@ -121,7 +111,6 @@ namespace Telerik.Windows.Documents.UI.Layers
     public abstract class DecorationUILayerBase : IUILayer
     {
         private RadDocument _document;
-        private readonly List<UIElement> _decorations = new List<UIElement>();
 
         public virtual string Name => GetType().Name;
 
@@ -137,15 +126,14 @@ namespace Telerik.Windows.Documents.UI.Layers
             }
         }
 
+        /// <summary>The stand-in draws nothing, so the element is not shown.</summary>
         protected void AddDecorationElement(UIElement element)
         {
-            _decorations.Add(element);
         }
 
-        /// <summary>Clears what the layer drew and draws it again for the context.</summary>
+        /// <summary>Draws the layer again for the context.</summary>
         public void UpdateViewPort(UILayerUpdateContext context)
         {
-            _decorations.Clear();
             UpdateUIViewPortOverride(context);
         }
 
