@@ -1,6 +1,6 @@
 // Stand-in for the Ninject dependency-injection library: only the members Galvetix.Base uses; not the vendor's code.
 // It really resolves what is bound: self, type, open-generic and method bindings, transient, singleton and
-// callback scopes, constructor injection, and modules loaded from assemblies by file pattern.
+// callback scopes, named bindings, constructor injection, and modules loaded from assemblies by file pattern.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,11 @@ using Ninject.Planning.Bindings;
 
 namespace Ninject
 {
+    public class ActivationException : Exception
+    {
+        public ActivationException(string message) : base(message) { }
+    }
+
     public class StandardKernel
     {
         private readonly List<IBinding> _bindings = new List<IBinding>();
@@ -100,19 +105,19 @@ namespace Ninject
 
         private object Resolve(Type service, string name, bool throwIfNone)
         {
-            // Nothing is bound by name, so a request by name finds no binding.
-            var matching = name == null ? GetBindings(service).ToList() : new List<IBinding>();
+            // Without a name only unnamed bindings match; with a name only bindings of that name.
+            var matching = GetBindings(service).Where(b => b.Name == name).ToList();
             if (matching.Count == 0)
             {
                 if (!throwIfNone) return null;
-                throw new InvalidOperationException(string.Format("Error activating {0}{1}: no matching bindings are available.",
+                throw new ActivationException(string.Format("Error activating {0}{1}: no matching bindings are available.",
                     service.FullName, name == null ? "" : " named '" + name + "'"));
             }
             if (matching.Count > 1)
-                throw new InvalidOperationException(string.Format("Error activating {0}: more than one matching bindings are available.", service.FullName));
+                throw new ActivationException(string.Format("Error activating {0}: more than one matching bindings are available.", service.FullName));
 
             var binding = (Binding)matching[0];
-            var context = new Context(this, service);
+            var context = new Context(this, binding, service);
             var scope = binding.ScopeCallback == null ? null : binding.ScopeCallback(context);
             if (scope == null) return binding.Provide(context);
 
@@ -126,7 +131,7 @@ namespace Ninject
         {
             var ctor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null)
-                throw new InvalidOperationException(string.Format("Error activating {0}: no public constructor.", type.FullName));
+                throw new ActivationException(string.Format("Error activating {0}: no public constructor.", type.FullName));
             var args = ctor.GetParameters().Select(p => Get(p.ParameterType)).ToArray();
             return ctor.Invoke(args);
         }
@@ -138,18 +143,21 @@ namespace Ninject.Activation
     public interface IContext
     {
         StandardKernel Kernel { get; }
+        IBinding Binding { get; }
         Type Service { get; }
     }
 
     internal class Context : IContext
     {
-        public Context(StandardKernel kernel, Type service)
+        public Context(StandardKernel kernel, IBinding binding, Type service)
         {
             Kernel = kernel;
+            Binding = binding;
             Service = service;
         }
 
         public StandardKernel Kernel { get; private set; }
+        public IBinding Binding { get; private set; }
         public Type Service { get; private set; }
     }
 }
@@ -229,6 +237,7 @@ namespace Ninject.Planning.Bindings
     public interface IBinding
     {
         Type Service { get; }
+        string Name { get; }
     }
 
     internal class Binding : IBinding
@@ -239,6 +248,7 @@ namespace Ninject.Planning.Bindings
         }
 
         public Type Service { get; private set; }
+        public string Name { get; set; }
 
         /// <summary>
         /// Gives the instance for a request; for an open generic service the target is closed with the requested arguments.

@@ -23,6 +23,7 @@ namespace Ninject.Syntax
 
     public interface IBindingNamedWithOrOnSyntax<T>
     {
+        IBindingWhenInNamedWithOrOnSyntax<T> Named(string name);
     }
 
     public interface IBindingWhenInNamedWithOrOnSyntax<T> : IBindingInSyntax<T>, IBindingNamedWithOrOnSyntax<T>
@@ -78,6 +79,12 @@ namespace Ninject.Syntax
         {
             return InScope(c => c.Kernel);
         }
+
+        public IBindingWhenInNamedWithOrOnSyntax<T> Named(string name)
+        {
+            _binding.Name = name;
+            return this;
+        }
     }
 }
 
@@ -85,13 +92,13 @@ namespace Ninject.Modules
 {
     public abstract class NinjectModule
     {
-        private StandardKernel _kernel;
+        public StandardKernel Kernel { get; private set; }
 
         public abstract void Load();
 
         internal void OnLoad(StandardKernel kernel)
         {
-            _kernel = kernel;
+            Kernel = kernel;
             Load();
         }
 
@@ -108,7 +115,7 @@ namespace Ninject.Modules
         private Binding NewBinding(Type service)
         {
             var binding = new Binding(service);
-            _kernel.AddBinding(binding);
+            Kernel.AddBinding(binding);
             return binding;
         }
     }
