@@ -14,11 +14,6 @@ using Ninject.Planning.Bindings;
 
 namespace Ninject
 {
-    public class ActivationException : Exception
-    {
-        public ActivationException(string message) : base(message) { }
-    }
-
     public class StandardKernel
     {
         private readonly List<IBinding> _bindings = new List<IBinding>();
@@ -110,14 +105,14 @@ namespace Ninject
             if (matching.Count == 0)
             {
                 if (!throwIfNone) return null;
-                throw new ActivationException(string.Format("Error activating {0}{1}: no matching bindings are available.",
+                throw new InvalidOperationException(string.Format("Error activating {0}{1}: no matching bindings are available.",
                     service.FullName, name == null ? "" : " named '" + name + "'"));
             }
             if (matching.Count > 1)
-                throw new ActivationException(string.Format("Error activating {0}: more than one matching bindings are available.", service.FullName));
+                throw new InvalidOperationException(string.Format("Error activating {0}: more than one matching bindings are available.", service.FullName));
 
             var binding = (Binding)matching[0];
-            var context = new Context(this, binding, service);
+            var context = new Context(this, service);
             var scope = binding.ScopeCallback == null ? null : binding.ScopeCallback(context);
             if (scope == null) return binding.Provide(context);
 
@@ -131,7 +126,7 @@ namespace Ninject
         {
             var ctor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
             if (ctor == null)
-                throw new ActivationException(string.Format("Error activating {0}: no public constructor.", type.FullName));
+                throw new InvalidOperationException(string.Format("Error activating {0}: no public constructor.", type.FullName));
             var args = ctor.GetParameters().Select(p => Get(p.ParameterType)).ToArray();
             return ctor.Invoke(args);
         }
@@ -143,21 +138,18 @@ namespace Ninject.Activation
     public interface IContext
     {
         StandardKernel Kernel { get; }
-        IBinding Binding { get; }
         Type Service { get; }
     }
 
     internal class Context : IContext
     {
-        public Context(StandardKernel kernel, IBinding binding, Type service)
+        public Context(StandardKernel kernel, Type service)
         {
             Kernel = kernel;
-            Binding = binding;
             Service = service;
         }
 
         public StandardKernel Kernel { get; private set; }
-        public IBinding Binding { get; private set; }
         public Type Service { get; private set; }
     }
 }

@@ -6,14 +6,6 @@ using Ninject.Syntax;
 
 namespace Ninject.Syntax
 {
-    public interface IBindingToSyntax<T>
-    {
-        IBindingWhenInNamedWithOrOnSyntax<T> ToSelf();
-        IBindingWhenInNamedWithOrOnSyntax<T> To<TImplementation>() where TImplementation : T;
-        IBindingWhenInNamedWithOrOnSyntax<T> To(Type implementation);
-        IBindingWhenInNamedWithOrOnSyntax<T> ToMethod(Func<IContext, T> method);
-    }
-
     public interface IBindingInSyntax<T>
     {
         IBindingNamedWithOrOnSyntax<T> InScope(Func<IContext, object> scope);
@@ -23,33 +15,30 @@ namespace Ninject.Syntax
 
     public interface IBindingNamedWithOrOnSyntax<T>
     {
-        IBindingWhenInNamedWithOrOnSyntax<T> Named(string name);
+        BindingBuilder<T> Named(string name);
     }
 
-    public interface IBindingWhenInNamedWithOrOnSyntax<T> : IBindingInSyntax<T>, IBindingNamedWithOrOnSyntax<T>
-    {
-    }
-
-    internal class BindingBuilder<T> : IBindingToSyntax<T>, IBindingWhenInNamedWithOrOnSyntax<T>
+    /// <summary>What Bind returns: the target of the binding is chosen, then its scope and name.</summary>
+    public class BindingBuilder<T> : IBindingInSyntax<T>, IBindingNamedWithOrOnSyntax<T>
     {
         private readonly Binding _binding;
 
-        public BindingBuilder(Binding binding)
+        internal BindingBuilder(Binding binding)
         {
             _binding = binding;
         }
 
-        public IBindingWhenInNamedWithOrOnSyntax<T> ToSelf()
+        public BindingBuilder<T> ToSelf()
         {
             return To(_binding.Service);
         }
 
-        public IBindingWhenInNamedWithOrOnSyntax<T> To<TImplementation>() where TImplementation : T
+        public BindingBuilder<T> To<TImplementation>() where TImplementation : T
         {
             return To(typeof(TImplementation));
         }
 
-        public IBindingWhenInNamedWithOrOnSyntax<T> To(Type implementation)
+        public BindingBuilder<T> To(Type implementation)
         {
             _binding.Provide = c => c.Kernel.Create(implementation.IsGenericTypeDefinition
                 ? implementation.MakeGenericType(c.Service.GetGenericArguments())
@@ -57,7 +46,7 @@ namespace Ninject.Syntax
             return this;
         }
 
-        public IBindingWhenInNamedWithOrOnSyntax<T> ToMethod(Func<IContext, T> method)
+        public BindingBuilder<T> ToMethod(Func<IContext, T> method)
         {
             _binding.Provide = c => method(c);
             return this;
@@ -80,7 +69,7 @@ namespace Ninject.Syntax
             return InScope(c => c.Kernel);
         }
 
-        public IBindingWhenInNamedWithOrOnSyntax<T> Named(string name)
+        public BindingBuilder<T> Named(string name)
         {
             _binding.Name = name;
             return this;
@@ -92,22 +81,22 @@ namespace Ninject.Modules
 {
     public abstract class NinjectModule
     {
-        public StandardKernel Kernel { get; private set; }
+        private StandardKernel _kernel;
 
         public abstract void Load();
 
         internal void OnLoad(StandardKernel kernel)
         {
-            Kernel = kernel;
+            _kernel = kernel;
             Load();
         }
 
-        public IBindingToSyntax<T> Bind<T>()
+        public BindingBuilder<T> Bind<T>()
         {
             return new BindingBuilder<T>(NewBinding(typeof(T)));
         }
 
-        public IBindingToSyntax<object> Bind(Type service)
+        public BindingBuilder<object> Bind(Type service)
         {
             return new BindingBuilder<object>(NewBinding(service));
         }
@@ -115,7 +104,7 @@ namespace Ninject.Modules
         private Binding NewBinding(Type service)
         {
             var binding = new Binding(service);
-            Kernel.AddBinding(binding);
+            _kernel.AddBinding(binding);
             return binding;
         }
     }

@@ -123,7 +123,7 @@ namespace Telerik.Windows.Controls
 
     public class RadRangeBaseValueChangedEventArgs : EventArgs
     {
-        public RadRangeBaseValueChangedEventArgs(double? oldValue, double? newValue)
+        internal RadRangeBaseValueChangedEventArgs(double? oldValue, double? newValue)
         {
             OldValue = oldValue;
             NewValue = newValue;

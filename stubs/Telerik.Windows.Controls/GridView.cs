@@ -38,7 +38,7 @@ namespace Telerik.Windows.Controls.GridView
 
     public class RowDetailsVisibilityChangingEventArgs : EventArgs
     {
-        public RowDetailsVisibilityChangingEventArgs(DataGridRow row)
+        internal RowDetailsVisibilityChangingEventArgs(DataGridRow row)
         {
             Row = row;
         }
@@ -55,7 +55,7 @@ namespace Telerik.Windows.Controls
 
     public class SelectionChangeEventArgs : EventArgs
     {
-        public SelectionChangeEventArgs(IList addedItems)
+        internal SelectionChangeEventArgs(IList addedItems)
         {
             AddedItems = addedItems;
         }

@@ -309,7 +309,7 @@ namespace Telerik.Windows.Controls
 
     public class PreviewEditorKeyEventArgs : EventArgs
     {
-        public PreviewEditorKeyEventArgs(Key key)
+        internal PreviewEditorKeyEventArgs(Key key)
         {
             Key = key;
         }

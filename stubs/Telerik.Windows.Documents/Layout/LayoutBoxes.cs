@@ -80,7 +80,7 @@ namespace Telerik.Windows.Documents.Layout
 
     public class InlineLayoutBox : LayoutBox
     {
-        public InlineLayoutBox(Inline inline)
+        internal InlineLayoutBox(Inline inline)
         {
             AssociatedInline = inline;
         }
@@ -99,7 +99,7 @@ namespace Telerik.Windows.Documents.Layout
     /// <summary>The box of a paragraph mark or a tab.</summary>
     public class FormattingSymbolLayoutBox : InlineLayoutBox
     {
-        public FormattingSymbolLayoutBox(Inline inline, char formattingSymbol) : base(inline)
+        internal FormattingSymbolLayoutBox(Inline inline, char formattingSymbol) : base(inline)
         {
             FormattingSymbol = formattingSymbol;
         }
@@ -109,7 +109,7 @@ namespace Telerik.Windows.Documents.Layout
 
     public class SpanLayoutBox : InlineLayoutBox
     {
-        public SpanLayoutBox(Span span) : base(span)
+        internal SpanLayoutBox(Span span) : base(span)
         {
         }
 
@@ -118,7 +118,7 @@ namespace Telerik.Windows.Documents.Layout
 
     public class ImageLayoutBox : InlineLayoutBox
     {
-        public ImageLayoutBox(ImageInline image) : base(image)
+        internal ImageLayoutBox(ImageInline image) : base(image)
         {
         }
 
@@ -127,7 +127,7 @@ namespace Telerik.Windows.Documents.Layout
 
     public class FloatingBlockLayoutBox : LayoutBox
     {
-        public FloatingBlockLayoutBox(Inline floatingBlock)
+        internal FloatingBlockLayoutBox(Inline floatingBlock)
         {
             AssociatedFloatingBlock = floatingBlock;
         }
@@ -137,7 +137,7 @@ namespace Telerik.Windows.Documents.Layout
 
     public class SectionLayoutBox : LayoutBox
     {
-        public SectionLayoutBox(Section section)
+        internal SectionLayoutBox(Section section)
         {
             AssociatedSection = section;
         }

@@ -109,14 +109,12 @@ namespace Telerik.Windows.Documents.Model
     {
         private readonly DocumentElement _owner;
 
-        public DocumentElementCollection(DocumentElement owner)
+        internal DocumentElementCollection(DocumentElement owner)
         {
             _owner = owner;
         }
 
         public int Count => _owner.ChildList.Count;
-
-        public T this[int index] => (T)_owner.ChildList[index];
 
         public T First => (T)_owner.ChildList.FirstOrDefault();
 
@@ -142,14 +140,9 @@ namespace Telerik.Windows.Documents.Model
             return _owner.RemoveChild(item);
         }
 
-        public int IndexOf(T item)
-        {
-            return _owner.ChildList.IndexOf(item);
-        }
-
         private int IndexOfExisting(T existing)
         {
-            var index = IndexOf(existing);
+            var index = _owner.ChildList.IndexOf(existing);
             if (index < 0) throw new ArgumentException("The element is not in this collection.", nameof(existing));
             return index;
         }
@@ -168,7 +161,7 @@ namespace Telerik.Windows.Documents.Model
 
     public class SectionCollection : DocumentElementCollection<Section>
     {
-        public SectionCollection(DocumentElement owner) : base(owner) { }
+        internal SectionCollection(DocumentElement owner) : base(owner) { }
     }
 
     public class Section : DocumentElement

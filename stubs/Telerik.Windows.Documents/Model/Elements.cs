@@ -20,8 +20,8 @@ namespace Telerik.Windows.Documents.Model
 
     public class Span : Inline
     {
-        public static readonly StylePropertyDefinition FontFamilyProperty = new StylePropertyDefinition("FontFamily");
-        public static readonly StylePropertyDefinition FontSizeProperty = new StylePropertyDefinition("FontSize");
+        public static readonly StylePropertyDefinition FontFamilyProperty = new StylePropertyDefinition();
+        public static readonly StylePropertyDefinition FontSizeProperty = new StylePropertyDefinition();
 
         public string Text { get; set; }
 
@@ -191,12 +191,9 @@ namespace Telerik.Windows.Documents.Model
     /// <summary>Names a style property that a style definition can carry (see StyleDefinition.SetPropertyValue).</summary>
     public class StylePropertyDefinition
     {
-        public StylePropertyDefinition(string name)
+        internal StylePropertyDefinition()
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     public class StyleDefinition
@@ -211,7 +208,7 @@ namespace Telerik.Windows.Documents.Model
         {
             if (property == Span.FontFamilyProperty) SpanProperties.FontFamily = (FontFamily)value;
             else if (property == Span.FontSizeProperty) SpanProperties.FontSize = (double)value;
-            else throw new ArgumentException("Unknown style property " + property?.Name, nameof(property));
+            else throw new ArgumentException("Unknown style property", nameof(property));
         }
     }
 

@@ -15,7 +15,6 @@ namespace Telerik.Windows.Documents.Model
     {
         private DocumentSelection _selection;
         private DocumentPosition _caretPosition;
-        private int _updateLevel;
 
         public SectionCollection Sections => new SectionCollection(this);
 
@@ -37,14 +36,13 @@ namespace Telerik.Windows.Documents.Model
         /// <summary>Page size of new sections, in device-independent pixels (A4).</summary>
         public Size SectionDefaultPageSize { get; set; } = new Size(793.7, 1122.5);
 
+        /// <summary>The stand-in has no layout to hold back while the tree changes.</summary>
         public void BeginUpdate()
         {
-            _updateLevel++;
         }
 
         public void EndUpdate()
         {
-            if (_updateLevel > 0) _updateLevel--;
         }
 
         /// <summary>The stand-in has no layout, so there is nothing to measure.</summary>
@@ -131,11 +129,10 @@ namespace Telerik.Windows.Documents.Model
 
     public class ListManager
     {
-        private readonly Dictionary<int, DocumentList> _lists = new Dictionary<int, DocumentList>();
-
+        /// <summary>No list is defined in the stand-in's documents, so there is none to find.</summary>
         public DocumentList GetDocumentListById(int id)
         {
-            return _lists.TryGetValue(id, out var list) ? list : null;
+            return null;
         }
     }
 

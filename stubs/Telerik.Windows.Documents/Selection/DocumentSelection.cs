@@ -54,10 +54,6 @@ namespace Telerik.Windows.Documents.Selection
     {
         internal readonly List<SelectionRange> Items = new List<SelectionRange>();
 
-        public int Count => Items.Count;
-
-        public SelectionRange this[int index] => Items[index];
-
         public SelectionRange First => Items.FirstOrDefault();
 
         public SelectionRange Last => Items.LastOrDefault();

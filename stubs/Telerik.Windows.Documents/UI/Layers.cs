@@ -25,7 +25,7 @@ namespace Telerik.Windows.Documents.UI
     /// <summary>Shows a document inside its owner, the rich text box.</summary>
     public class DocumentPresenter
     {
-        public DocumentPresenter(IDocumentEditorPresenterContainer owner)
+        internal DocumentPresenter(IDocumentEditorPresenterContainer owner)
         {
             Owner = owner;
         }
@@ -84,7 +84,7 @@ namespace Telerik.Windows.Documents.UI.Layers
 
     public class UILayerUpdateContext
     {
-        public UILayerUpdateContext(DocumentPresenter presenter)
+        internal UILayerUpdateContext(DocumentPresenter presenter)
         {
             Presenter = presenter;
         }

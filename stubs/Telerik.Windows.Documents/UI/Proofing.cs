@@ -29,14 +29,11 @@ namespace Telerik.Windows.Documents.Proofing
 
 namespace Telerik.Windows.Documents.Fixed
 {
-    /// <summary>A PDF document to show, read from a URI.</summary>
+    /// <summary>A PDF document to show; the stand-in viewer shows none, so the URI is not kept.</summary>
     public class PdfDocumentSource
     {
         public PdfDocumentSource(Uri uri)
         {
-            Uri = uri;
         }
-
-        public Uri Uri { get; }
     }
 }
