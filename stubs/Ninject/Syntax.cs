@@ -9,8 +9,6 @@ namespace Ninject.Syntax
     public interface IBindingInSyntax<T>
     {
         IBindingNamedWithOrOnSyntax<T> InScope(Func<IContext, object> scope);
-        IBindingNamedWithOrOnSyntax<T> InTransientScope();
-        IBindingNamedWithOrOnSyntax<T> InSingletonScope();
     }
 
     public interface IBindingNamedWithOrOnSyntax<T>

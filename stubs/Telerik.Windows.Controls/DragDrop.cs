@@ -20,9 +20,9 @@ namespace Telerik.Windows.Controls
     {
         public static readonly string Key = typeof(TreeViewDragDropOptions).FullName;
 
-        public RadTreeViewItem DragSourceItem { get; set; }
+        public RadTreeViewItem DragSourceItem { get; }
 
-        public RadTreeViewItem DropTargetItem { get; set; }
+        public RadTreeViewItem DropTargetItem { get; }
 
         public DropPosition DropPosition { get; set; }
 

@@ -14,7 +14,8 @@ namespace Telerik.Windows.Documents.FormatProviders
 {
     public abstract class DocumentFormatProviderBase
     {
-        public abstract IEnumerable<string> SupportedExtensions { get; }
+        /// <summary>The extension the provider is found by (see DocumentFormatProvidersManager), or null.</summary>
+        internal virtual string Extension => null;
 
         public virtual RadDocument Import(Stream input)
         {
@@ -44,11 +45,10 @@ namespace Telerik.Windows.Documents.FormatProviders
             Providers.Add(provider);
         }
 
-        /// <summary>The registered provider for the extension (with or without the dot), or null.</summary>
+        /// <summary>The registered provider for the extension (without the dot), or null.</summary>
         public static DocumentFormatProviderBase GetProviderByExtension(string extension)
         {
-            var ext = extension.TrimStart('.');
-            return Providers.LastOrDefault(p => p.SupportedExtensions.Any(e => string.Equals(e.TrimStart('.'), ext, StringComparison.OrdinalIgnoreCase)));
+            return Providers.LastOrDefault(p => string.Equals(p.Extension, extension, StringComparison.OrdinalIgnoreCase));
         }
     }
 }
@@ -59,8 +59,6 @@ namespace Telerik.Windows.Documents.FormatProviders.Txt
 
     public class TxtFormatProvider : DocumentFormatProviderBase
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".txt" };
-
         /// <summary>The text of the document's spans, a line per paragraph.</summary>
         public string Export(RadDocument document)
         {
@@ -90,7 +88,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Rtf
 
     public class RtfFormatProvider : DocumentFormatProviderBase
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".rtf" };
+        internal override string Extension => "rtf";
 
         public RtfImportSettings ImportSettings { get; set; }
     }
@@ -102,7 +100,6 @@ namespace Telerik.Windows.Documents.FormatProviders.Html
 
     public class HtmlFormatProvider : DocumentFormatProviderBase
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".html", ".htm" };
     }
 }
 
@@ -112,7 +109,6 @@ namespace Telerik.Windows.Documents.FormatProviders.Pdf
 
     public class PdfFormatProvider : DocumentFormatProviderBase
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".pdf" };
     }
 }
 
@@ -122,7 +118,6 @@ namespace Telerik.Windows.Documents.FormatProviders.OpenXml.Docx
 
     public class DocxFormatProvider : DocumentFormatProviderBase
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".docx" };
     }
 }
 
@@ -161,7 +156,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Xaml
 
     public class XamlFormatProvider : DocumentFormatProviderBase, ITextBasedDocumentFormatProvider
     {
-        public override IEnumerable<string> SupportedExtensions => new[] { ".xaml" };
+        internal override string Extension => "xaml";
 
         public XamlExportSettings ExportSettings { get; set; }
 

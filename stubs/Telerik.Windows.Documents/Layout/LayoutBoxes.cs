@@ -56,9 +56,9 @@ namespace Telerik.Windows.Documents.Layout
 
     public class LineInfo
     {
-        public float BaselineOffset { get; set; }
+        public float BaselineOffset { get; }
 
-        public float Height { get; set; }
+        public float Height { get; }
     }
 
     public class ParagraphLineSegmentInfo
@@ -67,15 +67,15 @@ namespace Telerik.Windows.Documents.Layout
 
     public class LayoutBox
     {
-        public RectangleF ControlBoundingRectangle { get; set; }
+        public RectangleF ControlBoundingRectangle { get; }
 
-        public float BaselineOffset { get; set; }
+        public float BaselineOffset { get; }
 
-        public bool IsRtl { get; set; }
+        public bool IsRtl { get; }
 
-        public LineInfo LineInfo { get; set; } = new LineInfo();
+        public LineInfo LineInfo { get; } = new LineInfo();
 
-        public ParagraphLineSegmentInfo LineSegmentInfo { get; set; }
+        public ParagraphLineSegmentInfo LineSegmentInfo { get; }
     }
 
     public class InlineLayoutBox : LayoutBox

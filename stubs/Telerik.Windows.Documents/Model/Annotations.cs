@@ -58,9 +58,9 @@ namespace Telerik.Windows.Documents.Model
 
     public class HyperlinkInfo
     {
-        public string NavigateUri { get; set; }
+        public string NavigateUri { get; }
 
-        public bool IsAnchor { get; set; }
+        public bool IsAnchor { get; }
     }
 
     public class HyperlinkRangeStart : AnnotationRangeStart

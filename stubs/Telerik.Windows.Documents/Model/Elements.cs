@@ -127,7 +127,7 @@ namespace Telerik.Windows.Documents.Model
 
     public class TableWidthUnit
     {
-        public double Value { get; set; }
+        public double Value { get; }
     }
 
     public class Table : Block
@@ -224,7 +224,7 @@ namespace Telerik.Windows.Documents.Model
 
         public bool Strikethrough { get; set; }
 
-        public object UnderlineDecoration { get; set; } = new NoneLineDecoration();
+        public object UnderlineDecoration { get; } = new NoneLineDecoration();
     }
 
     public class ParagraphProperties

@@ -34,7 +34,7 @@ namespace Telerik.Windows.Documents.Model
         public DocumentProtectionSettings ProtectionSettings { get; } = new DocumentProtectionSettings();
 
         /// <summary>Page size of new sections, in device-independent pixels (A4).</summary>
-        public Size SectionDefaultPageSize { get; set; } = new Size(793.7, 1122.5);
+        public Size SectionDefaultPageSize { get; } = new Size(793.7, 1122.5);
 
         /// <summary>The stand-in has no layout to hold back while the tree changes.</summary>
         public void BeginUpdate()
@@ -138,7 +138,7 @@ namespace Telerik.Windows.Documents.Model
 
     public class DocumentList
     {
-        public ListStyle Style { get; set; }
+        public ListStyle Style { get; }
     }
 
     public static class RadDocumentDefaultStyles
@@ -176,9 +176,9 @@ namespace Telerik.Windows.Documents.Lists
 
     public class ListLevelStyle
     {
-        public ListNumberingFormat NumberingFormat { get; set; }
+        public ListNumberingFormat NumberingFormat { get; }
 
-        public int StartingIndex { get; set; }
+        public int StartingIndex { get; }
     }
 
     public class ListStyle
