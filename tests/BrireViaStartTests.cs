@@ -1,9 +1,17 @@
+using System;
 using Xunit;
 
 namespace BrireVia.Tests
 {
     public class BrireViaStartTests
     {
+        [Fact]
+        public void The_program_carries_a_version_for_the_update_check()
+        {
+            // Sign-in forces an update when the newest version-control version is newer than this.
+            Assert.Equal(new Version(1, 0, 0, 0), typeof(Global).Assembly.GetName().Version);
+        }
+
         [Fact]
         public void An_open_project_or_document_keeps_its_one_tab()
         {

@@ -112,7 +112,7 @@ namespace BrireVia.Tests
         }
 
         [Fact]
-        public void Log_writes_each_level_through_log4net()
+        public void Log_writes_the_four_levels_through_log4net_and_drops_others()
         {
             var hierarchy = (Hierarchy)LogManager.GetRepository(typeof(Log).Assembly);
             var logger = (Logger)LogManager.GetLogger(typeof(Log)).Logger;
@@ -128,7 +128,7 @@ namespace BrireVia.Tests
                 Log.WriteLog(LogLevel.Warning, "Grid", "empty");
 
                 var events = memory.GetEvents().Where(e => e.LoggerName == typeof(Log).FullName).ToList();
-                Assert.Equal(new[] { Level.Error, Level.Trace, Level.Warn }, events.Select(e => e.Level).ToArray());
+                Assert.Equal(new[] { Level.Error, Level.Warn }, events.Select(e => e.Level).ToArray());
                 Assert.Equal("(Loader) :: failed", events[0].RenderedMessage);
                 Assert.Same(error, events[0].ExceptionObject);
             }

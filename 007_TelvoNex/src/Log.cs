@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using log4net;
-using log4net.Core;
 
 namespace TelvoNex
 {
@@ -20,6 +19,7 @@ namespace TelvoNex
         {
             // Example: source "Loader", message "done" gives "(Loader) :: done".
             var formattedMessage = string.Format("({0}) :: {1}", source, message);
+            // Levels other than the four handled are silently not logged.
             switch (level)
             {
                 case LogLevel.Debug:
@@ -46,9 +46,7 @@ namespace TelvoNex
                     else
                         log.Warn(formattedMessage);
                     break;
-                case LogLevel.Trace:
-                    log.Logger.Log(typeof(Log), Level.Trace, formattedMessage, e);
-                    break;
+           
             }
         }
 

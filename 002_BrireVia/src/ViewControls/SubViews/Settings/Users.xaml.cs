@@ -55,8 +55,8 @@ namespace BrireVia.ViewControls.SubViews.Settings
                 var db = new SmartDbContext();
                 var vcdb = new VcDbContext();
                 var usr = db.Users.FirstOrDefault(t => t.ID == item.Id);
-                DeleteUserFromVersionControl(usr, vcdb);
                 usr.IsDeleted = true;
+                DeleteUserFromVersionControl(usr, vcdb);
                 db.SaveChanges();
                 Global.RefreshUsersRoles();
             }
@@ -69,7 +69,7 @@ namespace BrireVia.ViewControls.SubViews.Settings
             var db = new SmartDbContext();
             var vcdb = new VcDbContext();
             var usr = db.Users.FirstOrDefault(t => t.ID == item.Id);
-            var usrOld = usr;
+            var usrOld = new User { User_Name = usr.User_Name, User_Pass = usr.User_Pass };
             // The dialog gets the same user entity and both contexts, so its edits are tracked by
             // this db and saved by the SaveChanges call below.
             var addEditUser = new AddEditUser(ref usr, ref db, ref vcdb);
