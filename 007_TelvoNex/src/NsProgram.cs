@@ -10,7 +10,8 @@ namespace TelvoNex
     public static class NsProgram
     {
         /// <summary>
-        /// Every project with its responsible user (the project's owner) and its dates.
+        /// Every project with its responsible user (the project's owner), its dates and the counts
+        /// of its parts (groups) and members not marked deleted.
         /// </summary>
         public static List<NsProjectItem> GetProjectsList()
         {
@@ -25,6 +26,8 @@ namespace TelvoNex
                     finish_date = p.finish_date,
                     plan_finish_date = p.plan_finish_date,
                     keywords = p.keywords,
+                    partsCount = p.PriemoneGroups.Count(g => !g.IsDeleted),
+                    usersCount = p.j_project_users.Count(u => !u.IsDeleted),
                     Owner = p.Owner,
                     responsible_user = p.Owner
                 }).ToList();
