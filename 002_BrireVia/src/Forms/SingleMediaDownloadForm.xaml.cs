@@ -9,14 +9,15 @@ using TelvoNex.Helpers.Base;
 namespace BrireVia.Forms
 {
   /// <summary>
-  /// Downloads one PartsMedia item (its file, or its thumbnail when isThumb is set) to the given
-  /// path and opens it with the program the system assigns to its type.
+  /// Downloads one PartsMedia item's file to the given path and opens it with the program the
+  /// system assigns to its type. With allowParallel set (callers that open several files at once),
+  /// the download does not take the one-transfer-at-a-time flag Global.IsMediaDownloadUploadWorking.
   /// </summary>
   public partial class SingleMediaDownloadForm : NsWindowBase
   {
     private readonly string _path = string.Empty;
     private readonly int _id;
-    private readonly bool _isThumb;
+    private readonly bool _allowParallel;
     private bool _working = false;
     private readonly System.ComponentModel.BackgroundWorker _bw = new System.ComponentModel.BackgroundWorker
     {
@@ -25,23 +26,20 @@ namespace BrireVia.Forms
     private readonly SqlFsHelper _helper = new SqlFsHelper();
     public bool Success = false;
 
-    public SingleMediaDownloadForm(string path, int id, bool isThumb)
+    public SingleMediaDownloadForm(string path, int id, bool allowParallel)
     {
       InitializeComponent();
       form.Closed += form_Closed;
       _path = path;
       _id = id;
-      _isThumb = isThumb;
+      _allowParallel = allowParallel;
     }
 
     private async Task DownloadMedia()
     {
       _helper.ProgressEvent += helper_ProgressEvent;
       _helper.CompleteSuccessEvent += helper_CompleteSuccessEvent;
-      if (_isThumb)
-        await _helper.ReadMediaThumbFile(System.IO.Path.GetFileName(_path), _path, _id);
-      else
-        await _helper.ReadMediaFile(_path, _id);
+      await _helper.ReadMediaFile(_path, _id);
     }
 
     private void helper_CompleteSuccessEvent(bool success)
@@ -87,13 +85,15 @@ namespace BrireVia.Forms
         return;
       _working = true;
       _bw.DoWork += (s, args) => DownloadMedia();
-      Global.IsMediaDownloadUploadWorking = true;
+      if (!_allowParallel)
+        Global.IsMediaDownloadUploadWorking = true;
       _bw.RunWorkerAsync();
     }
 
     private void form_Closed(object sender, EventArgs e)
     {
-      Global.IsMediaDownloadUploadWorking = false;
+      if (!_allowParallel)
+        Global.IsMediaDownloadUploadWorking = false;
     }
 
     private void cancel_Click(object sender, RoutedEventArgs e)

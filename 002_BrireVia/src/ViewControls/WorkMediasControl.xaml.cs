@@ -358,9 +358,10 @@ namespace BrireVia.ViewControls
 
                                 cmd.ExecuteNonQuery();
 
-                                // This removes the locally cached copy, named by the GUID plus the
-                                // original extension under LastMediaPath. The refresh below then
-                                // has to fetch the media again instead of showing a stale file.
+                                // This removes the locally cached copies, named by the GUID plus the
+                                // original extension and by the GUID plus "_thmb.png" under
+                                // LastMediaPath. The refresh below then has to fetch the media
+                                // again instead of showing a stale file or thumbnail.
                                 // File.Delete does not throw when the file is already gone.
                                 DeleteMediaFile(item, media.FileName, media.GUID.ToString());
 
@@ -388,6 +389,7 @@ namespace BrireVia.ViewControls
             if (!string.IsNullOrEmpty(mediaPathFile))
             {
                 File.Delete(mediaPathFile);
+                File.Delete($"{Global.LastMediaPath}\\{guid}_thmb.png");
             }
         }
 

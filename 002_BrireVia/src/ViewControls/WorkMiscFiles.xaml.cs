@@ -286,7 +286,8 @@ namespace BrireVia.ViewControls
                     DocText = pm.MediaDocText,
                     FileName = pm.FileName,
                     MediaTypeCode = pm.MediaType,
-                    ThumbData = pm.Thumbnail
+                    ThumbData = pm.Thumbnail,
+                    Guid = pm.GUID
                 }).FirstOrDefault();
 
                 if (media != null)
@@ -361,8 +362,10 @@ namespace BrireVia.ViewControls
                                 cmd.Parameters.AddWithValue("@Thumbnail", meta.ThumbData);
                                 cmd.ExecuteNonQuery();
 
-                                // The gallery is reloaded only after the update succeeds. A
-                                // failure is logged and the view keeps its old data.
+                                // The gallery is reloaded only after the update succeeds, without
+                                // the cached thumbnail, so the new one is fetched. A failure is
+                                // logged and the view keeps its old data.
+                                File.Delete($"{Global.LastPresMediaPath}\\{media.Guid}_thmb.png");
                                 UpdateFiles();
 
                             }

@@ -274,7 +274,7 @@ namespace BrireVia.ViewControls
 
                 var media = (from m in dc.PartsMedias
                              where m.ID == item.Id
-                             select new { m.ID, m.MediaName, m.MediaDescription, m.MediaDocText, m.FileName, m.MediaType, m.Thumbnail }).FirstOrDefault();
+                             select new { m.ID, m.MediaName, m.MediaDescription, m.MediaDocText, m.FileName, m.MediaType, m.Thumbnail, m.GUID }).FirstOrDefault();
                 if (media != null)
                 {
 
@@ -351,7 +351,9 @@ namespace BrireVia.ViewControls
                                 cmd.Parameters.AddWithValue("@Thumbnail", m.ThumbData);
                                 cmd.ExecuteNonQuery();
                                 // Reloading here reopens the download form and rebuilds the whole
-                                // gallery, so the edited title and thumbnail appear.
+                                // gallery without the cached thumbnail, so the edited title and
+                                // thumbnail appear.
+                                File.Delete($"{Global.LastPresMediaPath}\\{media.GUID}_thmb.png");
                                 UpdatePresentations();
 
                             }

@@ -877,6 +877,12 @@ namespace BrireVia.ViewControls
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
             _needToSave = true;
+            // Each answer's radio button sits in its own panel, so checking one answer clears the
+            // others of the same question here.
+            var answer = ((FrameworkElement)sender).DataContext as CLRTestAnswer;
+            var question = questionsList.SelectedItem as CLRTestQuestion;
+            foreach (CLRTestAnswer other in question.Answers.Where(t => t != answer))
+                other.IsCorrectRadio = false;
         }
 
         private void remAnswer_Click(object sender, RoutedEventArgs e)
