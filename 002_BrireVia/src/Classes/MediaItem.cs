@@ -123,7 +123,7 @@ namespace BrireVia.Classes
 
         public override String ToString()
         {
-            return _source.ToString();
+            return _source != null ? _source.ToString() : (_path ?? string.Empty);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
