@@ -274,14 +274,16 @@ namespace BrireVia.Forms
             _bw.DoWork += (s, args) =>
             {
                 if (_downloadByPartId)
-                    DownloadMediasByPartId();
+                    DownloadMediasByPartId().GetAwaiter().GetResult();
                 if (_downloadByIds)
-                    DownloadFullMediasByIds();
+                    DownloadFullMediasByIds().GetAwaiter().GetResult();
             };
             _bw.RunWorkerCompleted += (s, args) =>
             {
                 if (args.Error != null)
                 {
+                    Success = false;
+                    Close();
                 }
                 else
                 {
