@@ -273,7 +273,14 @@ namespace BrireVia.Forms
 
             // Splits the outline into runs of the same author, in outline order, into
             // _procededItems.
-            ProceedParts(null, GetItemsForProcessing());
+            try
+            {
+                ProceedParts(null, GetItemsForProcessing());
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             var imp = data["02"] as ViewControls.PartsCreationWizardViews.ImpItem;
             var group = _entityProject.PriemoneGroups.FirstOrDefault(t => t.id == imp.GroupId);
@@ -482,6 +489,7 @@ namespace BrireVia.Forms
             catch (Exception e)
             {
                 Log.WriteLog(LogLevel.Error, GetType().FullName + ".ProceedParts()", "Error", e);
+                throw;
             }
         }
     }
