@@ -588,7 +588,8 @@ namespace BrireVia
                     {
                         if (c.IsInternal == true)
                         {
-                            if (IpHelper.IsLanIp(IPAddress.Parse(c.ServerName)))
+                            IPAddress ip;
+                            if (IPAddress.TryParse(c.ServerName, out ip) && IpHelper.IsLanIp(ip))
                             {
                                 opt = c;
                                 break;
