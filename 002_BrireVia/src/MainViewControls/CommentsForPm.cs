@@ -72,15 +72,19 @@ namespace BrireVia.MainViewControls
         {
             if (comment.ChildComment != null && comment.ChildComment.Any())
             {
-                // Only the first child at each level is followed. A parent that sits under a later
-                // sibling is not found, and the method returns false.
-                if (comment.ChildComment[0].Guid == comm.ParentGuid)
+                // Every child at each level is followed until the parent is found. If none
+                // matches, the method returns false.
+                foreach (var child in comment.ChildComment)
                 {
-                    comment.ChildComment[0].ChildComment.Add(comm);
-                    return true;
+                    if (child.Guid == comm.ParentGuid)
+                    {
+                        child.ChildComment.Add(comm);
+                        return true;
+                    }
+                    if (AddCommentToChildInDocument(child, comm))
+                        return true;
                 }
-                else
-                    return AddCommentToChildInDocument(comment.ChildComment[0], comm);
+                return false;
             }
             else
                 return false;
