@@ -28,12 +28,14 @@ namespace BrireVia.MainViewControls
         }
 
         /// <summary>
-        /// Loaded can fire again each time the control is re-added to the tree. Each time it
-        /// switches back to the project manager guide, replacing whatever guide a help request had
-        /// chosen before.
+        /// Loaded can fire again each time the control is re-added to the tree. The project manager
+        /// guide is shown only when no guide has been chosen yet, so a guide picked by a help
+        /// request is kept.
         /// </summary>
         void HelpViewControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (pdfView.DocumentSource != null)
+                return;
             // The file path is built next to the executing assembly, not the working directory, so
             // the HelpDocs folder must be deployed beside the binary. Path.GetDirectoryName
             // returns no trailing separator, which is why the format string supplies the
