@@ -847,22 +847,8 @@ namespace BrireVia
 
             try
             {
-                // The temp folder is deleted before the unsaved-work prompt. Choosing Cancel keeps
-                // the window open, but the temp files are already gone. If the delete throws, the
-                // prompt is skipped and the window closes.
-                string path = Global.GetTmpFolder();
-                DirectoryInfo dInfo = new DirectoryInfo(path);
-                //remove readonly attribute to files that might be read-only
-                foreach (FileInfo file in dInfo.GetFiles("*", SearchOption.AllDirectories))
-                {
-                    // Directory.Delete with recursion fails on read-only files, so the attribute
-                    // is cleared on every file first.
-                    file.Attributes &= ~FileAttributes.ReadOnly;
-                }
-
-                //delete folder and contents
-                Directory.Delete(path, true);
-
+                // The unsaved-work prompt runs before the temp folder is deleted. Choosing Cancel
+                // keeps the window open and the temp files in place.
                 if (Global.ContainsUnsavedWork())
                 {
                     MessageBoxResult res =
@@ -881,8 +867,22 @@ namespace BrireVia
                     {
                         // Cancel keeps the window open and the views untouched.
                         e.Cancel = true;
+                        return;
                     }
                 }
+
+                string path = Global.GetTmpFolder();
+                DirectoryInfo dInfo = new DirectoryInfo(path);
+                //remove readonly attribute to files that might be read-only
+                foreach (FileInfo file in dInfo.GetFiles("*", SearchOption.AllDirectories))
+                {
+                    // Directory.Delete with recursion fails on read-only files, so the attribute
+                    // is cleared on every file first.
+                    file.Attributes &= ~FileAttributes.ReadOnly;
+                }
+
+                //delete folder and contents
+                Directory.Delete(path, true);
             }
             catch (Exception ex)
             {
