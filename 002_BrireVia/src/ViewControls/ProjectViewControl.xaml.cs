@@ -930,6 +930,9 @@ namespace BrireVia.ViewControls
             // The project is taken off the open list before the view is closed. Unsaved changes
             // are not saved here.
             Global.RemoveProjectFromList(_controlId);
+            Global.SaveAllUnsavedEvent -= Global_SaveAllUnsavedEvent;
+            Global.RefreshPartsEvent -= Global_RefreshPartsEvent;
+            Global.RefreshProjectBindingsEvent -= Global_RefreshProjectBindingsEvent;
             Global.CloseViewControl(_controlId);
         }
 
@@ -1035,7 +1038,7 @@ namespace BrireVia.ViewControls
                     {
                         Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                     "Getting member ro delete");
-                        var user = _entityProject.j_project_users.FirstOrDefault(t => t.id == currentMember.id);
+                        var user = _entityProject.j_project_users.FirstOrDefault(t => t == currentMember || (t.id != 0 && t.id == currentMember.id));
                         if(null != user)
                         {
                             Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
