@@ -60,7 +60,7 @@ namespace BrireVia.ViewControls.SubViews.Project
         }
 
         public static readonly DependencyProperty IsChangedProperty =
-            DependencyProperty.Register("IsChanged", typeof (bool), typeof (RibbonButtonsStates),
+            DependencyProperty.Register("IsChanged", typeof (bool), typeof (ProjectInfo),
                 new PropertyMetadata(false));
 
         #endregion
