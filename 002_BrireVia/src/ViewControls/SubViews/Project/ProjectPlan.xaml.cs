@@ -20,6 +20,7 @@ namespace BrireVia.ViewControls.SubViews.Project
         private List<GanttTaskItem> _tasks = new List<GanttTaskItem>();
         private readonly SYVORA.Project _project;
         private bool _needToRefresh = false;
+        private DateTime _placeholderDate;
         public ProjectPlan(ref SYVORA.Project project)
         {
             InitializeComponent();
@@ -54,6 +55,7 @@ namespace BrireVia.ViewControls.SubViews.Project
         {
             // The project row is always first at indent 0, and everything below is rebuilt from
             // the stored records on each call.
+            _placeholderDate = DateTime.Now;
             _tasks = new List<GanttTaskItem>()
             {
                 //Pridejem projekta
@@ -100,7 +102,7 @@ namespace BrireVia.ViewControls.SubViews.Project
                         FinishDate =
                             priemone.finish_date.HasValue
                                 ? priemone.finish_date.Value
-                                : (priemone.plan_finish_date.HasValue ? priemone.plan_finish_date.Value : DateTime.Now),
+                                : (priemone.plan_finish_date.HasValue ? priemone.plan_finish_date.Value : _placeholderDate),
                         AssignmentsString = priemone.Title,
                         Description = priemone.Title,
                         Id = priemone.id,
@@ -115,11 +117,11 @@ namespace BrireVia.ViewControls.SubViews.Project
                         {
                             Name = part.part_title,
                             IndentLevel = 3,
-                            StartDate = part.start_date.HasValue ? part.start_date.Value : DateTime.Now,
+                            StartDate = part.start_date.HasValue ? part.start_date.Value : _placeholderDate,
                             FinishDate =
                                 part.finish_date.HasValue
                                     ? part.finish_date.Value
-                                    : (part.plan_finish_date.HasValue ? part.plan_finish_date.Value : DateTime.Now),
+                                    : (part.plan_finish_date.HasValue ? part.plan_finish_date.Value : _placeholderDate),
                             AssignmentsString = part.part_title,
                             Description = part.part_title,
                             Id = part.ID,
@@ -179,7 +181,7 @@ namespace BrireVia.ViewControls.SubViews.Project
                             prie.start_date = task.StartDate;
                             if (prie.finish_date.HasValue)
                                 prie.finish_date = task.FinishDate;
-                            else
+                            else if (prie.plan_finish_date.HasValue || task.FinishDate != _placeholderDate)
                                 prie.plan_finish_date = task.FinishDate;
                         }
                         break;
@@ -188,10 +190,11 @@ namespace BrireVia.ViewControls.SubViews.Project
                         if (part != null)
                         {
                             part.part_title = task.Name;
-                            part.start_date = task.StartDate;
+                            if (part.start_date.HasValue || task.StartDate != _placeholderDate)
+                                part.start_date = task.StartDate;
                             if (part.finish_date.HasValue)
                                 part.finish_date = task.FinishDate;
-                            else
+                            else if (part.plan_finish_date.HasValue || task.FinishDate != _placeholderDate)
                                 part.plan_finish_date = task.FinishDate;
                         }
                         break;
