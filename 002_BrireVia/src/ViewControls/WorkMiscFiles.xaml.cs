@@ -359,7 +359,7 @@ namespace BrireVia.ViewControls
                                 cmd.Parameters.AddWithValue("@MediaName", meta.Name ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDescription", meta.Description ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDocText", meta.DocText ?? string.Empty);
-                                cmd.Parameters.AddWithValue("@Thumbnail", meta.ThumbData);
+                                cmd.Parameters.Add("@Thumbnail", SqlDbType.VarBinary).Value = (object)meta.ThumbData ?? DBNull.Value;
                                 cmd.ExecuteNonQuery();
 
                                 // The gallery is reloaded only after the update succeeds, without
