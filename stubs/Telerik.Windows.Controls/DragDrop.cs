@@ -12,6 +12,12 @@ namespace Telerik.Windows.Controls
         After
     }
 
+    public enum DropAction
+    {
+        Move,
+        None
+    }
+
     /// <summary>
     /// What a tree view drag carries: the dragged item, the item under the pointer and where the
     /// drop goes relative to it.
@@ -25,6 +31,11 @@ namespace Telerik.Windows.Controls
         public RadTreeViewItem DropTargetItem { get; }
 
         public DropPosition DropPosition { get; set; }
+
+        /// <summary>
+        /// What the drop does; None refuses it.
+        /// </summary>
+        public DropAction DropAction { get; set; }
 
         /// <summary>
         /// Redraws the drag preview for a changed DropPosition; the stand-in draws none.

@@ -318,10 +318,16 @@ namespace BrireVia.ViewControls
                 options.DropPosition = DropPosition.Inside;
                 options.UpdateDragVisual();
             }
+            else if (options.DragSourceItem.Item is MultiVideoWorkListDto          // Dragging Work list item
+                && options.DropTargetItem.Item is MultiVideoWorkItemListDto)       // Dropping on a Work item
+            {
+                options.DropAction = DropAction.None;
+                options.UpdateDragVisual();
+            }
         }
 
         /// <summary>
-        /// The drag-over hook only changes the preview. The drop position is corrected again here,
+        /// The drag-over hook changes the preview and blocks a work dropped onto a part. The drop position is corrected again here,
         /// with the same three rules, so the drop itself agrees with what was shown. Works stay
         /// top-level siblings. A part never nests inside another part. A part dropped just before
         /// or after a work goes inside that work.
