@@ -346,9 +346,9 @@ namespace BrireVia.ViewControls
                                 cmd.Parameters.AddWithValue("@MediaName", m.Name ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDescription", m.Description ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDocText", m.DocText ?? string.Empty);
-                                // Unlike the text fields, the thumbnail is passed as it stands,
-                                // without a null fallback.
-                                cmd.Parameters.AddWithValue("@Thumbnail", m.ThumbData);
+                                // A missing thumbnail is stored as a database NULL, typed as
+                                // binary so the column accepts it.
+                                cmd.Parameters.Add("@Thumbnail", SqlDbType.VarBinary).Value = (object)m.ThumbData ?? DBNull.Value;
                                 cmd.ExecuteNonQuery();
                                 // Reloading here reopens the download form and rebuilds the whole
                                 // gallery without the cached thumbnail, so the edited title and
