@@ -283,7 +283,7 @@ namespace BrireVia.ViewControls
 
         private void DeleteCommentFromRadDocument(xDocComment delComm)
         {
-            if (delComm == null)
+            if (delComm == null || !string.IsNullOrEmpty(delComm.ParentGuid))
                 return;
             // Undo history is turned off while the annotation is removed, so an undo in the editor
             // cannot bring back an annotation whose comment is already marked deleted.
