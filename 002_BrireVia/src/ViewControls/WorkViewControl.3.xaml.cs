@@ -266,7 +266,7 @@ namespace BrireVia.ViewControls
                     {
                         // If a block is rejected because of an image with a bad format or size,
                         // the whole paste is dropped and nothing is inserted. A rejection deeper
-                        // in the tree is ignored by the recursive call, though.
+                        // in the tree is passed up by the recursive call.
                         if (!HandlePastedContentInline(element, editor, document))
                             return;
                     }
@@ -293,7 +293,7 @@ namespace BrireVia.ViewControls
         /// <summary>
         /// Walks one element and its descendants. Images get a new media tag, and bookmarks and
         /// comments are removed so they are not carried into the target document. It returns false
-        /// only when this element itself is an image of a bad format or size.
+        /// when this element or any descendant is an image of a bad format or size.
         /// </summary>
         private bool HandlePastedContentInline(DocumentElement element, RadDocumentEditor editor, RadDocument pastedDoc)
         {
@@ -344,9 +344,10 @@ namespace BrireVia.ViewControls
             // Recursion
             if (element.Children.Any())
             {
-                foreach (var child in element.Children)
+                foreach (var child in element.Children.ToList())
                 {
-                    HandlePastedContentInline(child, editor, pastedDoc);
+                    if (!HandlePastedContentInline(child, editor, pastedDoc))
+                        return false;
                 }
             }
 
@@ -476,16 +477,12 @@ namespace BrireVia.ViewControls
                         var para = block as Paragraph;
 
 
-                        // Tag is dereferenced directly, so every top-level paragraph is expected
-                        // to carry a non-null tag.
-                        if (para.Tag.Contains("edit_"))
+                        // Paragraphs without a tag are left read-only.
+                        if (para.Tag != null && para.Tag.Contains("edit_"))
                         {
                             var info = new PermissionRangeInfo { Type = PermissionType.Editable, Name = "EditUser" };
                             var start = new Telerik.Windows.Documents.Model.PermissionRangeStart() { Info = info };
                             var end = new Telerik.Windows.Documents.Model.PermissionRangeEnd { Start = start };
-                            var infos = new List<PermissionRangeInfo> { info };
-
-                            radRichTextBox.InsertPermissionRange(infos);
 
                             // The start marker must come before the first inline so the whole
                             // paragraph lies inside the range. An empty paragraph gets just the

@@ -282,14 +282,6 @@ namespace Telerik.Windows.Controls
             OnContentChanged();
         }
 
-        /// <summary>Puts one permission range per info around the selection (or at the caret).</summary>
-        public void InsertPermissionRange(IEnumerable<PermissionRangeInfo> infos)
-        {
-            foreach (var info in infos)
-                _editor.InsertAnnotationRange(new PermissionRangeStart { Info = info }, new PermissionRangeEnd());
-            OnContentChanged();
-        }
-
         /// <summary>Starts a new section after the caret's section, holding one empty paragraph.</summary>
         public void InsertSectionBreak()
         {
