@@ -44,13 +44,24 @@ namespace BrireVia.ViewControls
                 var dto = RadDocumentMediaTagHelper.ToDto(inline.Tag);
                 string selectedMediaGuidString = dto != null ? dto.Guid : inline.Tag;
 
-                var param_SelectedMediaGuid = Guid.Parse(selectedMediaGuidString);
+                Guid param_SelectedMediaGuid;
+                if (!Guid.TryParse(selectedMediaGuidString, out param_SelectedMediaGuid))
+                {
+                    MessageBox.Show("Rinkmena nėra įkelta į serverį!", "Perspėjimas", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 // This is the record already placed in the document, the one whose thumbnail gets
                 // replaced. The record picked in the form only supplies the picture.
                 var selectedMediaInfo = (from pm in db.PartsMedias
                                          where pm.GUID == param_SelectedMediaGuid
                                          select new { Id = pm.ID, Type = pm.MediaType }).FirstOrDefault();
+
+                if (selectedMediaInfo == null)
+                {
+                    MessageBox.Show("Rinkmena nėra įkelta į serverį!", "Perspėjimas", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 var selMedia = form.SelectedMedia;
                 var selectedMediaReal = (from pm in db.PartsMedias
@@ -161,9 +172,8 @@ namespace BrireVia.ViewControls
                     }
 
                     var dto = RadDocumentMediaTagHelper.ToDto(guid);
-                    // If the tag is not a DTO, this falls back to the selected inline's own tag,
-                    // not to the value read above.
-                    string selectedMediaGuidString = dto != null ? dto.Guid : inline.Tag;
+                    // If the tag is not a DTO, this falls back to the value read above.
+                    string selectedMediaGuidString = dto != null ? dto.Guid : guid;
 
                     if (selectedMediaGuidString.IsNullOrEmpty()) return;
 
@@ -379,8 +389,9 @@ namespace BrireVia.ViewControls
                     return;
                 }
 
-                var dto = RadDocumentMediaTagHelper.ToDto(inline.Tag);
-                var guid = dto != null ? dto.Guid : inline.Tag;
+                var mediaTag = inline is FloatingImageBlock ? (inline as FloatingImageBlock).ImageInline.Tag : inline.Tag;
+                var dto = RadDocumentMediaTagHelper.ToDto(mediaTag);
+                var guid = dto != null ? dto.Guid : mediaTag;
 
                 // An empty tag, or one 10 characters long, is treated as media that has not been
                 // uploaded. It is rejected before Guid.Parse is reached.
@@ -427,7 +438,7 @@ namespace BrireVia.ViewControls
                             sqlCom.Parameters.AddWithValue("@MediaName", metaInfo.Name ?? string.Empty);
                             sqlCom.Parameters.AddWithValue("@MediaDescription", metaInfo.Description ?? string.Empty);
                             sqlCom.Parameters.AddWithValue("@MediaDocText", metaInfo.DocText ?? string.Empty);
-                            sqlCom.Parameters.AddWithValue("@Thumbnail", metaInfo.ThumbData);
+                            sqlCom.Parameters.Add("@Thumbnail", SqlDbType.VarBinary).Value = (object)metaInfo.ThumbData ?? DBNull.Value;
                             sqlCom.Parameters.AddWithValue("@ShowInWebText", metaInfo.ShowInWebText);
 
                             sqlCom.ExecuteNonQuery();
@@ -446,6 +457,7 @@ namespace BrireVia.ViewControls
                         catch (Exception ex)
                         {
                             Log.WriteLog(LogLevel.Error, "WorkViewControl.editMediaMetaBtn_Click()", "Klaida keliant media i duomenu baze", ex);
+                            MessageBox.Show("Klaida keliant media i duomenu baze", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                     }
                 }
