@@ -84,9 +84,10 @@ namespace Galvetix.Base.ListFiltering
                 }
                 else
                 {
-                    // No Convert here, so this only builds when the member type is a reference
-                    // type; other value types make Expression.Lambda throw.
-                    Expression<Func<T, object>> expression = Expression.Lambda<Func<T, object>>(parameter, entity);
+                    // Reference types are used as they are; other value types are boxed with
+                    // Convert so Expression.Lambda can build a Func<T, object>.
+                    Expression body = memberType.IsValueType ? Expression.Convert(parameter, typeof(object)) : parameter;
+                    Expression<Func<T, object>> expression = Expression.Lambda<Func<T, object>>(body, entity);
                     return AddOrderCondition<object>(query, expression, orderCondition, first);
                 }
             }
@@ -154,8 +155,9 @@ namespace Galvetix.Base.ListFiltering
             if (parameter == null)
                 throw new Exception("NoPropertyForFilter");
             
-            // The body is not converted to object, so this lambda only builds when the final
-            // property is a reference type.
+            // The body is converted to object only when the final property is a value type.
+            if (parameter.Type.IsValueType)
+                parameter = Expression.Convert(parameter, typeof(object));
             return Expression.Lambda<Func<T, object>>(parameter, entity);
         }
 
