@@ -93,6 +93,7 @@ namespace Galvetix.Base.Mappers.ObjToObjMapper
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
@@ -182,6 +183,7 @@ namespace Galvetix.Base.Mappers.ObjToObjMapper
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
@@ -196,7 +198,7 @@ namespace Galvetix.Base.Mappers.ObjToObjMapper
         public Action<TDest, TSrc> Action { get; private set; }
 
         /// <summary>
-        /// Unlike the other rules, exceptions here are not caught and stop the whole copy.
+        /// As in the sub-map rules, exceptions here are not swallowed and stop the whole copy.
         /// </summary>
         public void DoMap(TSrc src, TDest dest)
         {
