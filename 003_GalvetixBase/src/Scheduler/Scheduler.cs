@@ -71,10 +71,10 @@ namespace Galvetix.Base.Scheduler
             {
                 var scheduler = await StdSchedulerFactory.GetDefaultScheduler();
 
-                // GroupContains matches job groups by substring, so "main" also deletes jobs in
-                // "mainGroup". AddJob gives job and trigger one group name, and DeleteJob removes
+                // GroupEquals matches the job group name exactly, so "main" leaves jobs in
+                // "mainGroup" alone. AddJob gives job and trigger one group name, and DeleteJob removes
                 // a job's triggers with it.
-                var matcher = GroupMatcher<JobKey>.GroupContains(groupName);
+                var matcher = GroupMatcher<JobKey>.GroupEquals(groupName);
                 var jobKeys = await scheduler.GetJobKeys(matcher);
 
                 if (jobKeys.IsNullOrEmpty())
