@@ -18,6 +18,7 @@ namespace Galvetix.Base.Singleton
 
         private static readonly object SyncRoot = new object();
         private static volatile SingletonKernel _instance;
+        private static SingletonKernel _loading;
 
         #endregion
 
@@ -43,8 +44,10 @@ namespace Galvetix.Base.Singleton
                     {
                         if (_instance == null)
                         {
-                            _instance = new SingletonKernel();
+                            _loading = new SingletonKernel();
                             Load();
+                            _instance = _loading;
+                            _loading = null;
                         }
                     }
                 }
@@ -59,11 +62,11 @@ namespace Galvetix.Base.Singleton
             // there; otherwise in the base directory.
             if(String.IsNullOrEmpty(AppDomain.CurrentDomain.RelativeSearchPath))
             {
-                _instance.Load(GetAssembiesPath(AppDomain.CurrentDomain.BaseDirectory));
+                _loading.Load(GetAssembiesPath(AppDomain.CurrentDomain.BaseDirectory));
             }
             else
             {
-                _instance.Load(GetAssembiesPath(AppDomain.CurrentDomain.RelativeSearchPath));
+                _loading.Load(GetAssembiesPath(AppDomain.CurrentDomain.RelativeSearchPath));
             }
         }
 
