@@ -44,12 +44,12 @@ namespace Galvetix.Base.Utils
                         return null;
                     }
 
-                    // Only a string that lowers to exactly "true" gives true; "true,false" gives
-                    // false.
+                    // Only a string whose first comma-separated part lowers to exactly "true" gives
+                    // true; "true,false" gives true.
                     if (underLyingType == typeof (bool))
                     {
                         // form post return "true,false" as value so it is a string not bool value!!
-                        return (stringValue.ToLowerOrNull() == "true");
+                        return (stringValue.Split(',')[0].ToLowerOrNull() == "true");
                     }
 
                     if (underLyingType.IsEnum)
