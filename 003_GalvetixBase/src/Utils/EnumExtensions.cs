@@ -139,13 +139,14 @@ namespace Galvetix.Base.Utils
         }
 
         /// <summary>
-        /// Enum.IsDefined matches case-sensitively, so ignoreCase has no effect on which strings
-        /// pass; an unknown name gives null.
+        /// The name must match a member, with letter case ignored when ignoreCase is true;
+        /// an unknown name gives null.
         /// </summary>
         public static TEnum? ToEnum<TEnum>(this string strValue, bool ignoreCase = true)
             where TEnum : struct
         {
-            if (Enum.IsDefined(typeof(TEnum), strValue))
+            if (Enum.GetNames(typeof(TEnum)).Any(name => string.Equals(name, strValue,
+                    ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)))
                 return (TEnum)Enum.Parse(typeof(TEnum), strValue, ignoreCase);
 
             return null;
