@@ -112,9 +112,8 @@ namespace Galvetix.Base.Utils
             if (!enumType.IsEnum)
                 throw new ArgumentException(String.Format("{0} is not an Enum.", enumType.Name));
 
-            // A null intValue is checked as 0. If 0 is a declared member, that member is returned
-            // instead of defaultValue.
-            if (!Enum.IsDefined(enumType, intValue.GetValueOrDefault()))
+            // A null intValue returns defaultValue.
+            if (!intValue.HasValue || !Enum.IsDefined(enumType, intValue.GetValueOrDefault()))
                 return defaultValue;
 
             return (TEnumType)(object)intValue.GetValueOrDefault();
