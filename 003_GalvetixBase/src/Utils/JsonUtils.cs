@@ -73,13 +73,16 @@ namespace Galvetix.Base.Utils
 
             public override bool CanConvert(Type objectType)
             {
-                // Applies to every class type, including string, when added to a serializer.
-                return objectType.IsClass;
+                // Applies to every class type except string and collections, when added to a serializer.
+                return objectType.IsClass && objectType != typeof(string)
+                    && !typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType);
             }
             public override bool CanWrite { get { return false; } }
 
             public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer)
             {
+                if (reader.TokenType == JsonToken.Null)
+                    return null;
                 // The target type needs a public parameterless constructor.
                 var constructorInfo = objectType.GetConstructor(System.Type.EmptyTypes);
                 if(constructorInfo!=null)
