@@ -98,6 +98,7 @@ namespace Galvetix.Base.Utils
                     PropertyInfo p1 = returnobj.GetType().GetProperty(s1);
                     if (p1 == null) return null;
                     var value = p1.GetValue(returnobj, null);
+                    if (value == null) return null;
                     if (value.GetType().IsArray)
                     {
 
