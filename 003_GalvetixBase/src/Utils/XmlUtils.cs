@@ -36,7 +36,7 @@ namespace Galvetix.Base.Utils
         public static string XmlSerialize<T>(T data)
         {
             using (var stringStream = new MemoryStream())
-            using (XmlTextWriter xmlWriter = new XmlTextWriter(stringStream, Encoding.UTF8))
+            using (XmlTextWriter xmlWriter = new XmlTextWriter(stringStream, new UTF8Encoding(false)))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 serializer.Serialize(xmlWriter, data);
