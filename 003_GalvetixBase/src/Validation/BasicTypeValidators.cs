@@ -345,7 +345,7 @@ namespace Galvetix.Base.Validation
 
         public StringValidator IsPhone(bool allowNull)
         {
-            return this.Check(ValidationRules.IsMatchRegEx(this.value, allowNull, @"^([\+]370)(\d{8})|([8])(\d{8})$"), GetErrorMsg("PhoneNotValid"));
+            return this.Check(ValidationRules.IsMatchRegEx(this.value, allowNull, @"^(([\+]370)(\d{8})|([8])(\d{8}))$"), GetErrorMsg("PhoneNotValid"));
         }
     }
 
