@@ -9,20 +9,22 @@ namespace Galvetix.Base.Validation
 {
     /// <summary>
     /// Static checks for upload files by name extension, declared content type and leading bytes.
-    /// The byte check keeps its current signature list in shared static fields, so calls from
-    /// several threads at once can interfere.
+    /// The byte check keeps its current signature list in per-thread static fields, so calls from
+    /// several threads at once do not interfere.
     /// </summary>
     public static class FileValidator
     {
         /// <summary>
-        /// Signature list for the extension being tested. It is shared state that SetByteHeaders
+        /// Signature list for the extension being tested. It is per-thread state that SetByteHeaders
         /// overwrites.
         /// </summary>
+        [ThreadStatic]
         private static byte[][] _headers = new byte[0][];
         public static readonly FileExtention[] ValidImages = { FileExtention.BMP, FileExtention.JPEG, FileExtention.JPG, FileExtention.PNG, FileExtention.GIF };
         public static readonly FileExtention[] ValidVideos = { FileExtention.MP4, FileExtention.AVI, FileExtention.WMV, FileExtention.MOV };
         public static readonly FileExtention[] ValidAudios = { FileExtention.MP3 };
         public static readonly FileExtention[] ValidPresentation = { FileExtention.PPTX };
+        [ThreadStatic]
         private static Dictionary<int, byte[][]> _definedHeaders = new Dictionary<int, byte[][]>(2);
 
         /// <summary>
@@ -207,7 +209,7 @@ namespace Galvetix.Base.Validation
             switch (extension)
             {
                 case FileExtention.MOV:
-                    _headers = new[] { new byte[] { 0x00, 0x00, 0x00, 0x14, 0x66, 0x74, 0x20, 0x20 } };
+                    _headers = new[] { new byte[] { 0x00, 0x00, 0x00, 0x14, 0x66, 0x74, 0x79, 0x70, 0x71, 0x74, 0x20, 0x20 } };
                     break;
                 case FileExtention.F4V:
                     _headers = new[] { new byte[] { 0x00, 0x00, 0x00, 0x1C, 0x66, 0x74, 0x79, 0x70 } };
@@ -238,8 +240,9 @@ namespace Galvetix.Base.Validation
                 case FileExtention.MP4:
                     _headers = new[] 
                     {
-                        new byte[] { 0x00, 0x00, 0x00, 0x18 },
-                        new byte[] { 0x00, 0x00, 0x00, 0x1C }
+                        new byte[] { 0x00, 0x00, 0x00, 0x18, 0x66, 0x74, 0x79, 0x70 },
+                        new byte[] { 0x00, 0x00, 0x00, 0x1C, 0x66, 0x74, 0x79, 0x70 },
+                        new byte[] { 0x00, 0x00, 0x00, 0x20, 0x66, 0x74, 0x79, 0x70 }
                     };
                     break;
                 case FileExtention.MP3:
