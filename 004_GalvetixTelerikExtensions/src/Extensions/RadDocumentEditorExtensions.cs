@@ -256,10 +256,10 @@ namespace Galvetix.Telerik.Extensions.Extensions
             editor.RespectReadOnlyRanges = false;
             editor.Document.BeginUpdate();
 
-            var elements = editor.Document.EnumerateChildrenOfType<T>();
+            var elements = editor.Document.EnumerateChildrenOfType<T>().ToList();
             foreach (var element in elements)
             {
-                editor.Document.Children.Remove(element);
+                element.Parent.Children.Remove(element);
             }
 
             editor.Document.EndUpdate();
