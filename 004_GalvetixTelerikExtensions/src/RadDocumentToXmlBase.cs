@@ -507,11 +507,11 @@ namespace Galvetix.Telerik.Extensions
 			this._ottiList.Add(new RadDocumentOpenTagsTrackingItemDto(TagsTrackingTypeEnum.Keyword, keyId, str, "</keyword>"));
 
 			// The document selection is used to read the keyword's covered text and is cleared
-			// afterwards. Dictionary.Add throws if the same keyword tag appears twice in one part.
+			// afterwards. If the same keyword tag appears twice in one part, the later text is kept.
 			this._radDocumentEditor.Document.Selection.SelectAnnotationRange((KeywordAnnotationRangeStart)inline);
 			var txt = _radDocumentEditor.Document.Selection.GetSelectedText();
 			this._radDocumentEditor.Document.Selection.Clear();
-			this.CurrentPartKeywords.Add(inline.Tag, txt);
+			this.CurrentPartKeywords[inline.Tag] = txt;
 		}
 
 		private void HandleKeywordEnd(XmlDocument xDoc, XmlElement root, Paragraph paragraph, Inline inline, ref XmlCDataSection cdata, ref XmlElement part)
@@ -1116,7 +1116,7 @@ namespace Galvetix.Telerik.Extensions
 			}
 			else
 			{
-				currentElement.InnerText = AjustTextForHtml(span.Text);
+				currentElement.InnerText = span.Text;
 				// Each style tag is nested inside the previous one, and currentElement points at
 				// the innermost element. The outermost ancestor is serialized so every wrapper is
 				// kept. For example, a red bold italic span gives `<span style="color:#FF0000;
