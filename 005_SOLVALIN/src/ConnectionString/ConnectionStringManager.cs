@@ -130,8 +130,10 @@ namespace SOLVALIN.ConnectionString
                 var cTimeOut = array.FirstOrDefault(t => t.StartsWith("Connection Timeout"));
 
                 // Sets the public static IntegratedSecurity property, which persists for later
-                // non-config calls, while the string below still says integrated security=false.
-                if (!string.IsNullOrEmpty(array.FirstOrDefault(t => t.StartsWith("integrated security"))))
+                // non-config calls.
+                string integrated = array.FirstOrDefault(t => t.StartsWith("integrated security"));
+                bool useIntegrated = !string.IsNullOrEmpty(integrated) && !new[] { "false", "no" }.Contains(integrated.Split('=')[1].Trim().ToLowerInvariant());
+                if (useIntegrated)
                 {
                     IntegratedSecurity = true;
                 }
@@ -152,7 +154,7 @@ namespace SOLVALIN.ConnectionString
                 }
 
                 string connString =
-                    $"server={dataSource};integrated security=false;database={dataBase};user id={userId};password={password};Connect Timeout={timeOut}";
+                    $"server={dataSource};integrated security={useIntegrated};database={dataBase};user id={userId};password={password};Connect Timeout={timeOut}";
 
                 return new SqlConnectionStringBuilder(connString);
             }
