@@ -65,6 +65,7 @@ namespace SOLVALIN.ConnectionString
                     throw new Exception("No connection string found");
                 string userId = string.Empty,
                        password = string.Empty;
+                bool integratedSecurity = false;
                 string[] array = dbConnection.ConnectionString.Split(';');
                 // Index 2 assumes the segment holds two equals signs, as in an EF string where
                 // "provider connection string=" precedes "data source=". A plain "data source=x"
@@ -73,12 +74,12 @@ namespace SOLVALIN.ConnectionString
                 string dataSource = array.First(t => t.Contains("data source")).Split('=')[2],
                         dataBase = array.First(t => t.StartsWith("initial catalog")).Split('=')[1];
 
-                // Sets a static flag that is never reset and also affects later non-config calls,
-                // yet the string built below still says integrated security=false with empty
-                // credentials.
-                if (!string.IsNullOrEmpty(array.FirstOrDefault(t => t.StartsWith("integrated security"))))
+                // Integrated security applies only when its entry is enabled; otherwise the
+                // credentials are read from the configured string.
+                string integrated = array.FirstOrDefault(t => t.StartsWith("integrated security"));
+                if (!string.IsNullOrEmpty(integrated) && new[] { "true", "sspi", "yes" }.Contains(integrated.Split('=').Last().Trim().ToLowerInvariant()))
                 {
-                    _integratedSecurity = true;
+                    integratedSecurity = true;
                 }
                 else
                 {
@@ -88,7 +89,7 @@ namespace SOLVALIN.ConnectionString
 
                 // The config path drops other settings such as MultipleActiveResultSets, which
                 // only the fixed-settings path turns on.
-                string connString = string.Format("server={0};integrated security=false;database={1};user id={2};password={3}", dataSource, dataBase, userId, password);
+                string connString = string.Format("server={0};integrated security={4};database={1};user id={2};password={3}", dataSource, dataBase, userId, password, integratedSecurity);
                 return new SqlConnectionStringBuilder(connString);
             }
             else
