@@ -70,6 +70,7 @@ namespace SOLVALIN.WorkTest
                 _imageID = value;
                 OnPropertyChanged("ImageID");
                 SetState(CLRTAState.Edited);
+                if (Question != null) TriggerQuestionIsValid(Question);
             }
         }
 
@@ -81,6 +82,7 @@ namespace SOLVALIN.WorkTest
             { 
                 _audioID = value;
                 SetState(CLRTAState.Edited);
+                if (Question != null) TriggerQuestionIsValid(Question);
                 OnPropertyChanged("AudioID");
             }
         }
@@ -93,6 +95,7 @@ namespace SOLVALIN.WorkTest
             { 
                 _videoID = value;
                 SetState(CLRTAState.Edited);
+                if (Question != null) TriggerQuestionIsValid(Question);
                 OnPropertyChanged("VideoID");
             }
         }
