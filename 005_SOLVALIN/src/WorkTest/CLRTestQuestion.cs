@@ -67,6 +67,7 @@ namespace SOLVALIN.WorkTest
                 _imageID = value;
                 this.State = CLRTQState.Edited;
                 OnPropertyChanged("ImageID");
+                OnPropertyChanged("IsValid");
             }
         }
 
@@ -79,6 +80,7 @@ namespace SOLVALIN.WorkTest
                 _audioID = value;
                 this.State = CLRTQState.Edited;
                 OnPropertyChanged("AudioID");
+                OnPropertyChanged("IsValid");
             }
         }
 
@@ -91,6 +93,7 @@ namespace SOLVALIN.WorkTest
                 _videoID = value;
                 this.State = CLRTQState.Edited;
                 OnPropertyChanged("VideoID");
+                OnPropertyChanged("IsValid");
             }
         }
 
@@ -111,6 +114,8 @@ namespace SOLVALIN.WorkTest
                     item.IsCorrectCheck = false;
                 }
                 this.State = CLRTQState.Edited;
+                OnPropertyChanged("QuestionTypeID");
+                OnPropertyChanged("IsValid");
             }
         }
 
