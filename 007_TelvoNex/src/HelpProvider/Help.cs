@@ -149,7 +149,7 @@ namespace TelvoNex.HelpProvider
                 var keyword = GetKeyword(sender);
                 if (!string.IsNullOrEmpty(keyword))
                     return keyword;
-                return FindKeyword(VisualTreeHelper.GetParent(sender));
+                return FindKeyword(GetParentElement(sender));
             }
             return null;
         }
@@ -161,9 +161,16 @@ namespace TelvoNex.HelpProvider
                 var helpFileLocation = GetFilename(sender);
                 if (!string.IsNullOrEmpty(helpFileLocation))
                     return helpFileLocation;
-                return FindFilename(VisualTreeHelper.GetParent(sender));
+                return FindFilename(GetParentElement(sender));
             }
             return null;
+        }
+
+        private static DependencyObject GetParentElement(DependencyObject d)
+        {
+            if (d is Visual || d is System.Windows.Media.Media3D.Visual3D)
+                return VisualTreeHelper.GetParent(d);
+            return LogicalTreeHelper.GetParent(d);
         }
     }
 }
