@@ -82,10 +82,8 @@ namespace TelvoNex
                         log.Warn(formattedMessage);
                     break;
             }
-            // The exception is passed only as a format argument that the message has no
-            // placeholder for, so the console shows the message without the exception. Braces in
-            // the message can make this throw FormatException.
-            Console.WriteLine(formattedMessage, e);
+            // The message is written as is, followed by the exception when one is given.
+            Console.WriteLine(null != e ? formattedMessage + Environment.NewLine + e : formattedMessage);
         }
 
     }
