@@ -162,6 +162,18 @@ namespace TelvoNex
                     }
                     catch (Exception e)
                     {
+                        if (!_cancelToken.IsCancellationRequested)
+                        {
+                            try
+                            {
+                                db.DocFiles.Remove(docFile);
+                                db.SaveChanges();
+                            }
+                            catch
+                            {
+                                //Ignored
+                            }
+                        }
                         Log.WriteLog(LogLevel.Error, "SqlFsHelper.WriteDocFile()", "Klaida irasinejant dokumenta.", e);
                         ReportComplete(false);
                     }
@@ -382,7 +394,7 @@ namespace TelvoNex
                                     if(ProgressEvent != null) customSqlStream.ProgressEvent += ProgressEvent;
                                     try
                                     {
-                                        await customSqlStream.CopyToAsync(outFs);
+                                        await customSqlStream.CopyToAsync(outFs, 81920, _cancelToken.Token);
                                     }
                                     finally
                                     {
@@ -391,6 +403,7 @@ namespace TelvoNex
                                         // whether the copy ended normally or threw.
                                         if (_cancelToken.IsCancellationRequested)
                                         {
+                                            outFs.Dispose();
                                             if (File.Exists(filePath)) File.Delete(filePath);
                                         }
                                     }
@@ -436,20 +449,19 @@ namespace TelvoNex
                 db.SaveChanges();
                 // Thumbnails are written before the main content. For images the source is read
                 // from the local upload path, so the file must still exist at this point.
-                await CreateThumbnail(media, fileName, fileToUploadPath, db);
                 using (var connection = new SqlConnection(_connStringBuilder.ToString()))
                 {
                     try
                     {
+                        await CreateThumbnail(media, fileName, fileToUploadPath, db);
                         await connection.OpenAsync();
                         using (var command = new SqlCommand("UPDATE [PartsMedia] SET FileContent = @bindata WHERE ID = @id", connection))
                         {
                             command.CommandTimeout = 3600;
                             command.Parameters.AddWithValue("@id", media.ID);
-                            // The file is opened for ReadWrite, although it is only read while
-                            // uploading. A file opened read-only elsewhere can make this open
-                            // fail.
-                            using (var inputFileStream = File.Open(fileToUploadPath, FileMode.Open, FileAccess.ReadWrite))
+                            // The file is opened for reading only, and other programs may keep it
+                            // open while uploading.
+                            using (var inputFileStream = File.Open(fileToUploadPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
                                 using (var customSqlFileStream = new CustomSqlFileStream(inputFileStream, fileName))
                                 {
@@ -478,6 +490,18 @@ namespace TelvoNex
                     }
                     catch (Exception e)
                     {
+                        if (!_cancelToken.IsCancellationRequested)
+                        {
+                            try
+                            {
+                                db.PartsMedias.Remove(media);
+                                db.SaveChanges();
+                            }
+                            catch
+                            {
+                                //Ignored
+                            }
+                        }
                         Log.WriteLog(LogLevel.Error, "SqlFsHelper.WriteMediaFile()", "Klaida irasinejant media.", e);
                         ReportComplete(false);
                     }
