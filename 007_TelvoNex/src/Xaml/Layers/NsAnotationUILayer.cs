@@ -465,6 +465,8 @@ namespace TelvoNex.Xaml.Layers
         {
             // Relies on _editor and LastUpdateContext having been set by an earlier
             // UpdateUIViewPortOverride. If the caret moves before the first update, both are null.
+            if (this._editor == null)
+                return;
             this._editor.UpdateEditorLayout();
             this.UpdateViewPort(LastUpdateContext);
         }
