@@ -22,8 +22,8 @@ namespace TelvoNex.Xaml
         private readonly bool _useConfig;
         private readonly bool _downloadMedia;
         /// <summary>
-        /// Created lazily on first use and then reused, so later documents keep the first
-        /// document's folder and GUID.
+        /// Created lazily on first use and then reused; its folder and GUID are set for each
+        /// document.
         /// </summary>
         private NsXamlFormatProvider _xamlProvider;
         private readonly SYVORA.SmartDbContext _db;
@@ -78,11 +78,11 @@ namespace TelvoNex.Xaml
                 _xamlProvider = new NsXamlFormatProvider
                                     {
                                         UseConfig = _useConfig,
-                                        DownloadMedia = _downloadMedia,
-                                        DocumentDir = docPath,
-                                        DocumentGuid = doc.GUID.ToString()
+                                        DownloadMedia = _downloadMedia
                                     };
             }
+            _xamlProvider.DocumentDir = docPath;
+            _xamlProvider.DocumentGuid = doc.GUID.ToString();
             return _xamlProvider;
         }
 
