@@ -4,19 +4,24 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 
 namespace RenraRo.DocumentParser
 {
     /// <summary>
-    /// Static parser. State set by one public call is read by later private calls, so concurrent
-    /// callers with different document ids or media links share that state.
+    /// Static parser. State set by one public call is read by later private calls; that state
+    /// follows the caller's execution flow, so concurrent callers each keep their own.
     /// </summary>
     public static class XmlToHtmlParser
     {
-        private static string MediaUrl { get; set; }
-        private static string MediaThumbnailUrl { get; set; }
-        private static bool IsPreview { get; set; }
+        private static readonly AsyncLocal<string> MediaUrlLocal = new AsyncLocal<string>();
+        private static readonly AsyncLocal<string> MediaThumbnailUrlLocal = new AsyncLocal<string>();
+        private static readonly AsyncLocal<bool> IsPreviewLocal = new AsyncLocal<bool>();
+
+        private static string MediaUrl { get { return MediaUrlLocal.Value; } set { MediaUrlLocal.Value = value; } }
+        private static string MediaThumbnailUrl { get { return MediaThumbnailUrlLocal.Value; } set { MediaThumbnailUrlLocal.Value = value; } }
+        private static bool IsPreview { get { return IsPreviewLocal.Value; } set { IsPreviewLocal.Value = value; } }
 
         /// <summary>
         /// Sets the preview flag that later media parsing reads; a document id of exactly "preview"
