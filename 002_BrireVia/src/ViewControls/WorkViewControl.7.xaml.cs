@@ -226,6 +226,8 @@ namespace BrireVia.ViewControls
         private void ClearWorkViewMemory()
         {
             Log.WriteLog(LogLevel.Debug, "WorkViewControl.ClearWorkViewMemory()", "Clearing...");
+            // A closed view must not save its released document on a later save-all.
+            Global.SaveAllUnsavedEvent -= Global_SaveAllUnsavedEvent;
             radRichTextBox = null;
             _lastActiveEditor = null;
             _documentEditor = null;
