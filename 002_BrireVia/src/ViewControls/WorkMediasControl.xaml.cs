@@ -353,7 +353,7 @@ namespace BrireVia.ViewControls
                                 cmd.Parameters.AddWithValue("@MediaName", meta.Name ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDescription", meta.Description ?? string.Empty);
                                 cmd.Parameters.AddWithValue("@MediaDocText", meta.DocText ?? string.Empty);
-                                cmd.Parameters.AddWithValue("@Thumbnail", (object)meta.ThumbData);
+                                cmd.Parameters.Add("@Thumbnail", SqlDbType.VarBinary).Value = (object)meta.ThumbData ?? DBNull.Value;
                                 cmd.Parameters.AddWithValue("@ShowInWebText", meta.ShowInWebText);
 
                                 cmd.ExecuteNonQuery();
