@@ -62,6 +62,8 @@ namespace BrireVia.Tests
             Assert.Equal("editor", b.UserID);
             Assert.Equal("pw1", b.Password);
             Assert.Equal(15, b.ConnectTimeout);
+            // The configured string turns integrated security off, so the SQL login is used.
+            Assert.False(b.IntegratedSecurity);
 
             Assert.Equal("No connection string found",
                 Assert.Throws<Exception>(() => ConnectionStringManager.GetSqlConnectionStringBuilder(true, "Missing")).Message);
@@ -116,6 +118,12 @@ namespace BrireVia.Tests
             var empty = new CLRTestQuestion { Number = 12 };
             Assert.False(empty.IsValid);
             Assert.Equal("Klausimas: Nr. 12. Teste negali būti tuščių klausimų.", empty.ErrorMessage);
+            // Media and a new type change what the rules read, so both raise IsValid.
+            var raised = new List<string>();
+            empty.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            empty.ImageID = 7;
+            empty.QuestionTypeID = CLRTestQuestionTypeEnum.SingleAnswer;
+            Assert.Equal(2, raised.Count(n => n == "IsValid"));
 
             var single = Question(CLRTestQuestionTypeEnum.SingleAnswer, "3", "4");
             Assert.False(single.IsValid);
@@ -151,10 +159,14 @@ namespace BrireVia.Tests
 
             a.SetState(CLRTAState.Unchanged);
             Assert.Equal(CLRTAState.Unchanged, a.GetState());
+            var raised = new List<string>();
+            q.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
             // Mono's WindowsBase runs no PropertyChangedCallback, so the edit goes through a plain
             // property here rather than Text.
             a.ImageID = 5;
             Assert.Equal(CLRTAState.Edited, a.GetState());
+            // An answer's media can make the question valid, so the question re-raises IsValid.
+            Assert.Contains("IsValid", raised);
             Assert.True(a.IsVisible);
             a.SetState(CLRTAState.Deleted);
             Assert.False(a.IsVisible);
