@@ -260,8 +260,9 @@ namespace TelvoNex.Helpers
                     break;
                 case FileExtention.MP4:
                     _headers = new[]{
-                                        new byte[]{0, 0, 0, 24},
-                                        new byte[]{0, 0, 0, 28}
+                                        new byte[]{0, 0, 0, 24, 102, 116, 121, 112},
+                                        new byte[]{0, 0, 0, 28, 102, 116, 121, 112},
+                                        new byte[]{0, 0, 0, 32, 102, 116, 121, 112}
                                     };
                     break;
                 case FileExtention.MP3:
