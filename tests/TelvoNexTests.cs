@@ -25,6 +25,7 @@ namespace BrireVia.Tests
         {
             Assert.True(FileHelpers.IsValidImage(new MemoryStream(Png)));
             Assert.False(FileHelpers.IsValidVideo(new MemoryStream(Png)));
+            Assert.True(FileHelpers.IsValidVideo(new MemoryStream(new byte[] { 0, 0, 0, 32, 102, 116, 121, 112, 105, 115, 111, 109 })));
             Assert.False(FileHelpers.IsValidImage(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
             Assert.False(FileHelpers.IsValidImage(new MemoryStream()));
             // GIF bytes are not an image for a document.
