@@ -97,7 +97,7 @@ namespace BrireVia.ViewControls
                     // in the document font size table, the same values
                     // HandleNotePasteFromTelerikClipboard applies to pasted spans.
                     _lastActiveEditor.FontFamily = new FontFamily("Times New Roman");
-                    _lastActiveEditor.FontSize = PlainTypeConverters.StringToDouble(DocumentHelpers.GetDocumentFontSizes()[$"{10}"]);
+                    _lastActiveEditor.FontSize = PlainTypeConverters.StringToDouble(DocumentHelpers.GetDocumentFontSizes()["10"]);
                     _lastActiveEditor.DocumentInheritsDefaultStyleSettings = true;
                     _lastActiveEditor.CommandExecuting -= noteEditor_CommandExecuting;
                     _lastActiveEditor.CommandExecuting += noteEditor_CommandExecuting;
@@ -219,7 +219,7 @@ namespace BrireVia.ViewControls
                             {
                                 var span = inline as Span;
                                 span.FontFamily = new FontFamily("Times New Roman");
-                                span.FontSize = PlainTypeConverters.StringToDouble(DocumentHelpers.GetDocumentFontSizes()[$"{10}"]);
+                                span.FontSize = PlainTypeConverters.StringToDouble(DocumentHelpers.GetDocumentFontSizes()["10"]);
                             }
                         }
                     }
