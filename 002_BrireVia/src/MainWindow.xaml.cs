@@ -892,13 +892,13 @@ namespace BrireVia
 
         #endregion
 
-        private void RadRibbonButton_Click_1(object sender, RoutedEventArgs e)
+        private void OpenDocForPMCommentBtn_Click(object sender, RoutedEventArgs e)
         {
             Global.OpenDocForPMComment();
 
         }
 
-        private void RadRibbonButton_Click_2(object sender, RoutedEventArgs e)
+        private void RefreshPMCommentBtn_Click(object sender, RoutedEventArgs e)
         {
             Global.RefreshPMComment();
 

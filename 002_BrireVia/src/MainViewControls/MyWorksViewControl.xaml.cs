@@ -995,10 +995,10 @@ namespace BrireVia.MainViewControls
 
                 var lWork = sDB.ListWorksViews.FirstOrDefault(t => t.Id == bp.Id);
 
-                var pastowlTitle = string.Empty;
+                var ownerRoleTitle = string.Empty;
                 var allOwnerRoles = sDB.OwnerRoles.ToList();
                 var plOwnR = allOwnerRoles.FirstOrDefault(t => t.Code == lWork.CurrentOwnerRole);
-                if (plOwnR != null) pastowlTitle = plOwnR.TitleLT;
+                if (plOwnR != null) ownerRoleTitle = plOwnR.TitleLT;
 
                 //Overtimed
                 bool overtimed = false;
@@ -1047,7 +1047,7 @@ namespace BrireVia.MainViewControls
                     plan_finish_date = lWork.PlanFinishDate,
                     finish_date = lWork.FinishDate,
                     AmountTitle = lWork.AmountTitle,
-                    State = pastowlTitle,
+                    State = ownerRoleTitle,
                     LocalFilePath = path,
                     Version = 0,
                     FileGuid = string.Empty,
@@ -1202,10 +1202,10 @@ namespace BrireVia.MainViewControls
                     part.LockedBy = NsUserInfo.Id;
                     var lWork = sDB.ListWorksViews.Where(t => t.Id == bp.Id).FirstOrDefault();
 
-                    var pastowlTitle = string.Empty;
+                    var ownerRoleTitle = string.Empty;
                     var allOwnerRoles = sDB.OwnerRoles.ToList();
                     var plOwnR = allOwnerRoles.Where(t => t.Code == lWork.CurrentOwnerRole).FirstOrDefault();
-                    if (plOwnR != null) pastowlTitle = plOwnR.TitleLT;
+                    if (plOwnR != null) ownerRoleTitle = plOwnR.TitleLT;
 
                     //Overtimed
                     bool overtimed = false;
@@ -1249,7 +1249,7 @@ namespace BrireVia.MainViewControls
                         plan_finish_date = lWork.PlanFinishDate,
                         finish_date = lWork.FinishDate,
                         AmountTitle = lWork.AmountTitle,
-                        State = pastowlTitle,
+                        State = ownerRoleTitle,
                         LocalFilePath = path,
                         Version = 0,
                         FileGuid = string.Empty,

@@ -82,7 +82,7 @@ namespace BrireVia.ViewControls
 
         private void CreateTab()
         {
-            var faileGroup = new RadRibbonGroup
+            var filesGroup = new RadRibbonGroup
             {
                 Header = "Veiksmai"
             };
@@ -106,7 +106,7 @@ namespace BrireVia.ViewControls
             if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author) uploadBtn.IsEnabled = false;
             if (_isReadOnly) uploadBtn.IsEnabled = false;
 
-            faileGroup.Items.Add(uploadBtn);
+            filesGroup.Items.Add(uploadBtn);
 
 
             var delBtn = new NsRadRibbonButton
@@ -125,7 +125,7 @@ namespace BrireVia.ViewControls
             if (_priemonePart.CurrentOwnerRoleState != OwnerRolesEnum.Author) delBtn.IsEnabled = false;
             if (_isReadOnly) delBtn.IsEnabled = false;
 
-            faileGroup.Items.Add(delBtn);
+            filesGroup.Items.Add(delBtn);
 
 
             var editMetaBtn = new NsRadRibbonButton
@@ -143,7 +143,7 @@ namespace BrireVia.ViewControls
             editMetaBtn.Click += editMetaBtn_Click;
             if (_isReadOnly) editMetaBtn.IsEnabled = false;
 
-            faileGroup.Items.Add(editMetaBtn);
+            filesGroup.Items.Add(editMetaBtn);
 
             var refreshBtn = new NsRadRibbonButton
             {
@@ -159,8 +159,8 @@ namespace BrireVia.ViewControls
             };
             refreshBtn.Click += refreshBtn_Click;
 
-            faileGroup.Items.Add(refreshBtn);
-            _tab.Items.Add(faileGroup);
+            filesGroup.Items.Add(refreshBtn);
+            _tab.Items.Add(filesGroup);
 
 
             var uzdarytiGroup = new RadRibbonGroup

@@ -382,9 +382,9 @@ namespace BrireVia.ViewControls
       if (radRichTextBox.Document.IsInAnnotationRange<CommentAnnotationRangeStart>(p, true))
       {
         // Only the innermost-first containing range is used when comments overlap.
-        var ninetyNineRadRichTextBox = radRichTextBox.Document.GetContainingAnnotationRanges<CommentAnnotationRangeStart>(p, false).FirstOrDefault();
-        if (ninetyNineRadRichTextBox == null || ninetyNineRadRichTextBox.End == null || ninetyNineRadRichTextBox.End.Start == null || ninetyNineRadRichTextBox.End.Start.Tag.IsNullOrEmpty()) return;
-        var tag = ninetyNineRadRichTextBox.End.Start.Tag;
+        var commentAnnotation = radRichTextBox.Document.GetContainingAnnotationRanges<CommentAnnotationRangeStart>(p, false).FirstOrDefault();
+        if (commentAnnotation == null || commentAnnotation.End == null || commentAnnotation.End.Start == null || commentAnnotation.End.Start.Tag.IsNullOrEmpty()) return;
+        var tag = commentAnnotation.End.Start.Tag;
         // The tag's first segment and last two segments are wrapped around the comment's own GUID.
         // A tag with three or fewer segments holds no GUID and is ignored. For example,
         // "x-a-b-c-y-z" yields "a-b-c".

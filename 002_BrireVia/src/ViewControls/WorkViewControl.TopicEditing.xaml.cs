@@ -258,8 +258,8 @@ namespace BrireVia.ViewControls
               //jeigu ne pirmas paragrafas šioje sekcijoje, įterpiame prieš ankstesnį paragrafą
               if (count > 0)
               {
-                var endNote2 = previous != null ? previous.EnumerateChildrenOfType<ReadOnlyRangeEnd>().LastOrDefault() : null;
-                if (endNote2 != null && previous is Telerik.Windows.Documents.Model.Paragraph)
+                var readOnlyEnd = previous != null ? previous.EnumerateChildrenOfType<ReadOnlyRangeEnd>().LastOrDefault() : null;
+                if (readOnlyEnd != null && previous is Telerik.Windows.Documents.Model.Paragraph)
                 {
 
                   // Read-only checks are switched off for the split below and switched back on

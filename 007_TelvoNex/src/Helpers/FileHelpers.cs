@@ -371,7 +371,7 @@ namespace TelvoNex.Helpers
                 theStream.Read(header, 0, header.Length);
                 theStream.Seek(0, SeekOrigin.Begin);
                 // True when at least one pattern matches.
-                var insightSuccess = _definedHeaders[0].Count(p =>
+                var isValid = _definedHeaders[0].Count(p =>
                 {
                     // The index is declared inside the lambda, so it restarts at 0 for each
                     // pattern.
@@ -381,7 +381,7 @@ namespace TelvoNex.Helpers
                     // starting 255, 216.
                     return p.Length <= header.Length && p.Count(b => b == header[i++]) == p.Length;
                 }) > 0;
-                return insightSuccess;
+                return isValid;
             }
             return false;
         }

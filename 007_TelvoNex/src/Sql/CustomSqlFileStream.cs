@@ -10,25 +10,25 @@ namespace TelvoNex.Sql {
             // Retries the compare-and-swap until no other thread has changed the delegate between
             // the read and the swap.
             add {
-                CompleteSuccessHandler handler2;
+                CompleteSuccessHandler expected;
                 var completeSuccessEvent = _completeSuccessEvent;
                 do {
-                    handler2 = completeSuccessEvent;
-                    var handler3 = (CompleteSuccessHandler) Delegate.Combine(handler2, value);
+                    expected = completeSuccessEvent;
+                    var updated = (CompleteSuccessHandler) Delegate.Combine(expected, value);
                     completeSuccessEvent = System.Threading.Interlocked.CompareExchange(ref _completeSuccessEvent,
-                                                                                        handler3, handler2);
-                } while (completeSuccessEvent != handler2);
+                                                                                        updated, expected);
+                } while (completeSuccessEvent != expected);
             }
 
             remove {
-                CompleteSuccessHandler handler2;
+                CompleteSuccessHandler expected;
                 var completeSuccessEvent = _completeSuccessEvent;
                 do {
-                    handler2 = completeSuccessEvent;
-                    var handler3 = (CompleteSuccessHandler) Delegate.Remove(handler2, value);
+                    expected = completeSuccessEvent;
+                    var updated = (CompleteSuccessHandler) Delegate.Remove(expected, value);
                     completeSuccessEvent = System.Threading.Interlocked.CompareExchange(ref _completeSuccessEvent,
-                                                                                        handler3, handler2);
-                } while (completeSuccessEvent != handler2);
+                                                                                        updated, expected);
+                } while (completeSuccessEvent != expected);
             }
         }
 
@@ -48,25 +48,25 @@ namespace TelvoNex.Sql {
 
         public event ProgressHandler ProgressEvent {
             add {
-                ProgressHandler handler2;
+                ProgressHandler expected;
                 var progressHandler = _progressHandler;
                 do {
-                    handler2 = progressHandler;
-                    var handler3 = (ProgressHandler)Delegate.Combine(handler2, value);
+                    expected = progressHandler;
+                    var updated = (ProgressHandler)Delegate.Combine(expected, value);
                     progressHandler = System.Threading.Interlocked.CompareExchange(ref _progressHandler,
-                                                                                        handler3, handler2);
-                } while (progressHandler != handler2);
+                                                                                        updated, expected);
+                } while (progressHandler != expected);
             }
 
             remove {
-                ProgressHandler handler2;
+                ProgressHandler expected;
                 var progressHandler = _progressHandler;
                 do {
-                    handler2 = progressHandler;
-                    var handler3 = (ProgressHandler) Delegate.Remove(handler2, value);
+                    expected = progressHandler;
+                    var updated = (ProgressHandler) Delegate.Remove(expected, value);
                     progressHandler = System.Threading.Interlocked.CompareExchange(ref _progressHandler,
-                                                                                        handler3, handler2);
-                } while (progressHandler != handler2);
+                                                                                        updated, expected);
+                } while (progressHandler != expected);
             }
         }      
 
