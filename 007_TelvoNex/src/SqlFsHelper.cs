@@ -520,9 +520,9 @@ namespace TelvoNex
         /// </summary>
         private async Task CreateImageThumbnail(PartsMedia media, string fileToUploadPath, SmartDbContext db, bool fromDb = false)
         {
-            await CreateImageThumbnailBySize(media, fileToUploadPath, db, 120, fromDb);
-            await CreateImageThumbnailBySize(media, fileToUploadPath, db, 180, fromDb);
-            await CreateImageThumbnailBySize(media, fileToUploadPath, db, 240, fromDb);
+            await CreateImageThumbnailBySize(media, fileToUploadPath, db, ImageUtils.ThumbnailSizeSmall, fromDb);
+            await CreateImageThumbnailBySize(media, fileToUploadPath, db, ImageUtils.ThumbnailSizeMedium, fromDb);
+            await CreateImageThumbnailBySize(media, fileToUploadPath, db, ImageUtils.ThumbnailSizeLarge, fromDb);
         }
 
         private async Task CreateImageThumbnailBySize(PartsMedia media, string fileToUploadPath, SmartDbContext db, int height, bool fromDb = false)
@@ -571,13 +571,13 @@ namespace TelvoNex
             string sql;
             switch (height)
             {
-                case 120:
+                case ImageUtils.ThumbnailSizeSmall:
                     sql = "UPDATE [PartsMedia] SET Thumbnail = @bindata WHERE ID = @id";
                     break;
-                case 180:
+                case ImageUtils.ThumbnailSizeMedium:
                     sql = "UPDATE [PartsMedia] SET ThumbnailMedium = @bindata WHERE ID = @id";
                     break;
-                case 240:
+                case ImageUtils.ThumbnailSizeLarge:
                     sql = "UPDATE [PartsMedia] SET ThumbnailLarge = @bindata WHERE ID = @id";
                     break;
                 // Any height other than the three listed writes to the small Thumbnail column.
