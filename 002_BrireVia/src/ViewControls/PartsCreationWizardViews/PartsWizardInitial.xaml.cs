@@ -88,12 +88,12 @@ namespace BrireVia.ViewControls.PartsCreationWizardViews
             // Repeated calls overwrite the entry, since Add throws on a key already present.
             if (CascadeData.ContainsKey("01"))
             {
-                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews._01_Initial.UpdateData()", "Renew update");
+                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews.PartsWizardInitial.UpdateData()", "Renew update");
                 CascadeData["01"] = "Begin";
             }
             else
             {
-                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews._01_Initial.UpdateData()", "Add new data");
+                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews.PartsWizardInitial.UpdateData()", "Add new data");
                 CascadeData.Add("01", "Begin");
             }
         }

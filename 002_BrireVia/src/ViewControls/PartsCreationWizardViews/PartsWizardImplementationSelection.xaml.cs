@@ -130,18 +130,18 @@ namespace BrireVia.ViewControls.PartsCreationWizardViews
         private void impComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             AllowNext = impComboBox.SelectedItem == null ? false : true;
-            Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews._02_ImplementationSelection.impComboBox_SelectionChanged(...)",
+            Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews.PartsWizardImplementationSelection.impComboBox_SelectionChanged(...)",
                 $"Allow next = {AllowNext}");
 
             if (CascadeData.ContainsKey("02"))
             {
-                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews._02_ImplementationSelection.impComboBox_SelectionChanged(...)", "Renew data");
+                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews.PartsWizardImplementationSelection.impComboBox_SelectionChanged(...)", "Renew data");
                 // Holds the chosen ImpItem for later steps, or null once the selection is cleared.
                 CascadeData["02"] = impComboBox.SelectedItem;
             }
             else
             {
-                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews._02_ImplementationSelection.impComboBox_SelectionChanged(...)", "Adding new");
+                Log.WriteLog(LogLevel.Trace, "BrireVia.ViewControls.PartsCreationWizardViews.PartsWizardImplementationSelection.impComboBox_SelectionChanged(...)", "Adding new");
                 CascadeData.Add("02", impComboBox.SelectedItem);
             }
             UpdateData();
