@@ -1038,7 +1038,7 @@ namespace BrireVia.ViewControls
                     {
                         Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
                                     "Getting member ro delete");
-                        var user = _entityProject.j_project_users.FirstOrDefault(t => t == currentMember || (t.id != 0 && t.id == currentMember.id));
+                        var user = _entityProject.j_project_users.FirstOrDefault(t => t == currentMember);
                         if(null != user)
                         {
                             Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.removeMemberBtn_Click(...)",
