@@ -1696,6 +1696,7 @@ namespace BrireVia.ViewControls
                     var newPartEntity = new PriemonePart
                     {   
                         CurrentOwnerRole = "PM",
+                        part_code = Guid.NewGuid(),
                         AuthorRightInt = 20
                     };
 
