@@ -813,6 +813,14 @@ namespace BrireVia.ViewControls
                         Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
                                     string.Format("Panel tag is {0}", selectedPanel.Tag));
 
+                        // When leaving a plan view that flagged changes, a global binding refresh
+                        // is raised before switching to any panel. This reloads the group list
+                        // here through Global_RefreshProjectBindingsEvent.
+                        if (subViewContainer.Content is ProjectPlan)
+                        {
+                            if ((subViewContainer.Content as ProjectPlan).NeedToRefresh) Global.RefreshProjectBindings();
+                        }
+
                         if (selectedPanel.Tag.Equals("LearningParts"))
                         {
                             Log.WriteLog(LogLevel.Info, "BrireVia.ViewControls.ProjectViewControl.menuStackPanel_IsVisibleChanged(...)",
@@ -862,14 +870,6 @@ namespace BrireVia.ViewControls
                                 if (selectedItem == "ProjectPlan")
                                 {
                                     ((_subControls[selectedItem] as ProjectPlan)).Refresh();
-                                }
-
-                                // When leaving a plan view that flagged changes, a global binding
-                                // refresh is raised before switching. This reloads the group list
-                                // here through Global_RefreshProjectBindingsEvent.
-                                if (subViewContainer.Content is ProjectPlan)
-                                {
-                                    if ((subViewContainer.Content as ProjectPlan).NeedToRefresh) Global.RefreshProjectBindings();
                                 }
 
                                 subViewContainer.Content = _subControls[selectedItem];
