@@ -29,5 +29,15 @@ namespace BrireVia.Tests
             Global.ClearViewsList();
             Assert.Equal(0, Global.CustomTabsCount());
         }
+
+        [Fact]
+        public void Views_dropped_at_logout_no_longer_answer_global_events()
+        {
+            int calls = 0;
+            Global.RefreshAllEvent += () => calls++;
+            Global.ClearViewsList();
+            Global.RefreshAll();
+            Assert.Equal(0, calls);
+        }
     }
 }

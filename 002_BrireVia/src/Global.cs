@@ -987,6 +987,10 @@ namespace BrireVia
             _viewControls = new List<IViewControl>();
             _docsList = new Dictionary<string, int>();
             _projectsList = new Dictionary<string, int>();
+            // The dropped views and the closing window drop their handlers of Global's events with
+            // them; the next window and its views subscribe anew, as does a login window made after.
+            foreach (var ev in typeof(Global).GetEvents())
+                typeof(Global).GetField(ev.Name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         #endregion

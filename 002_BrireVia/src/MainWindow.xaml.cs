@@ -888,6 +888,8 @@ namespace BrireVia
             {
                 Log.WriteLog(LogLevel.Error, "BrireVia.MainWindow.Window_Closing()", "Fail on window close.", ex);
             }
+            // A closed window no longer answers unhandled exceptions; the next window adds its own.
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
         }
 
         #endregion
