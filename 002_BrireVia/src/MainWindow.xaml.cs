@@ -883,6 +883,7 @@ namespace BrireVia
 
                 //delete folder and contents
                 Directory.Delete(path, true);
+                Global.LastMediaPath = Global.LastPreviewMediaPath = Global.LastPresMediaPath = string.Empty;
             }
             catch (Exception ex)
             {
