@@ -283,8 +283,7 @@ namespace BrireVia.Forms
             }
 
             var imp = data["02"] as ViewControls.PartsCreationWizardViews.ImpItem;
-            var group = _entityProject.PriemoneGroups.FirstOrDefault(t => t.id == imp.GroupId);
-            var imple = group.Priemones.FirstOrDefault(t => t.id == imp.Id);
+            var imple = imp.Imp;
 
             // New parts continue from the highest existing nr; with parts 1 and 4 present, new
             // parts get 5, 6 and so on.

@@ -73,7 +73,8 @@ namespace BrireVia.ViewControls.PartsCreationWizardViews
                         Title = $"{impGroup.Title} - {imp.Title}",
                         GroupId = impGroup.id,
                         GroupName = impGroup.Title,
-                        ImpOnlyTitle = imp.Title
+                        ImpOnlyTitle = imp.Title,
+                        Imp = imp
                     };
                     impItems.Add(impItem);
                 }
@@ -168,5 +169,9 @@ namespace BrireVia.ViewControls.PartsCreationWizardViews
         public int GroupId { get; set; }
         public string GroupName { get; set; }
         public string ImpOnlyTitle { get; set; }
+        /// <summary>
+        /// The chosen measure itself; unsaved groups and measures all have id 0.
+        /// </summary>
+        public SYVORA.Priemone Imp { get; set; }
     }
 }

@@ -111,8 +111,7 @@ namespace BrireVia.ViewControls.PartsCreationWizardViews
         /// </summary>
         private void BuildOutline()
         {
-            var group = _entityProject.PriemoneGroups.FirstOrDefault(t => t.id == _impItem.GroupId);
-            var imple = group.Priemones.FirstOrDefault(t => t.id == _impItem.Id);
+            var imple = _impItem.Imp;
             var readOnly = imple.PriemoneParts.Any(p => !p.IsDeleted);
 
             _authors = _entityProject.j_project_users.Where(t => t.IsAuthor && !t.IsDeleted)
