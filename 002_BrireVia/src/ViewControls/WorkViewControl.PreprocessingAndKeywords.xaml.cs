@@ -190,8 +190,8 @@ namespace BrireVia.ViewControls
 
           // Keys are the full helper strings built from the 10-character id, matching how
           // ImageInline and FloatingImageBlock tags are compared in PostProcessBlock. If no
-          // database row is found, the value is built from an empty GUID.
-          _postprocImages.Add(oldTag.ToString(), newTag.ToString());
+          // database row is found, the value is blank, so the tag is cleared there.
+          _postprocImages.Add(oldTag.ToString(), newGuid == "" ? "" : newTag.ToString());
 
           try
           {
