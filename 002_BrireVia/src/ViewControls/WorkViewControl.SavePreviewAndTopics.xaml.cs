@@ -650,8 +650,8 @@ namespace BrireVia.ViewControls
         {
             // Negative Id inserts at the selected topic's index in the top-level list, so it lands
             // before it; equal depth inserts right after it as a sibling at any nesting; greater
-            // depth appends it as the last child. A lower depth matches none of these branches and
-            // the tree is left unchanged.
+            // depth appends it as the last child; a lower depth (an unnumbered topic below a nested
+            // last topic) appends it to the top level, as the text puts it at the end.
             if (newNumber.Id < 0)
             {
                 InsertTopicToTopicTree(_document.PartsTopics, _document.PartsTopics.IndexOf(selectedTopic), newTopic);
@@ -664,6 +664,10 @@ namespace BrireVia.ViewControls
             {
                 selectedTopic.PartsTopics.Add(newTopic);
                 selectedTopic.IsExpanded = true;
+            }
+            else
+            {
+                _document.PartsTopics.Add(newTopic);
             }
         }
 
