@@ -551,11 +551,11 @@ namespace BrireVia.ViewControls
                     var mediaWindow = new MultipleMediaDownloadForm(list, _document.MediaPath, SOLVALIN.MediaWork.MediaDataDownloadTypeEnum.ForDocument);
                     mediaWindow.ShowDialog();
 
-                    // When the media download is cancelled, the lock and local work entry are
-                    // released and the control is closed, so no partly loaded document stays open.
+                    // When the media download is cancelled, the open ends without DataContext, so
+                    // the view reports that it did not load. A local copy, its entry and lock are
+                    // kept; the caller releases a fresh download.
                     if (mediaWindow.Cancel)
                     {
-                        CancelDocumentOpen();
                         return;
                     }
                     #endregion
@@ -631,41 +631,6 @@ namespace BrireVia.ViewControls
                 sw.Write(fileContent);
                 sw.Close();
             }
-        }
-
-        /// <summary>
-        /// Undoes a started open. It removes the local work record and its files, clears LockedBy
-        /// on the part so others can open it, then closes the view and cancels its background
-        /// tasks. A failure to delete files is logged but does not stop the unlock.
-        /// </summary>
-        private void CancelDocumentOpen()
-        {
-            SmartDbContext context = new SmartDbContext();
-            SmartLdbContext works = new SmartLdbContext();
-            Work work = works.Works.FirstOrDefault(t => t.PartID == _document.PartId);
-            if (work != null)
-            {
-                try
-                {
-                    DeleteDocumentFiles(work);
-                }
-                catch (Exception e)
-                {
-                    Log.WriteLog(LogLevel.Error, "WorkViewControl.closeBtn_Click()", $"{e.Message}");
-                }
-                works.Works.Remove(work);
-                works.SaveChanges();
-            }
-            PriemonePart pp = context.PriemoneParts.FirstOrDefault(t => t.ID == _document.PartId);
-            if (pp != null)
-            {
-                pp.LockedBy = null;
-                context.SaveChanges();
-            }
-            Global.RemoveDocFromList(_controlId);
-            Global.RefreshWorksList();
-            Global.CloseViewControl(_controlId);
-            _controlTaskTokenSource.Cancel();
         }
 
         /// <summary>

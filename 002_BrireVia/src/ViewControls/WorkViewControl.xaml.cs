@@ -147,6 +147,9 @@ namespace BrireVia.ViewControls
                 _xamlProvider.DocumentGuid = _document.FileGuid.ToString();
 
                 ImportDocument();
+                // ImportDocument sets DataContext only on success; otherwise (e.g. the media download
+                // was cancelled) the open ends here and LoadSuccess stays false.
+                if (DataContext == null) return;
 
                 GlobalStopwatch.RestartStopwatch();
                 // The layout is updated before the editor is built, so RadDocumentEditor wraps the
