@@ -83,6 +83,8 @@ namespace BrireVia.ViewControls
                     // Saving in the drawn image's own RawFormat keeps the bytes in the encoding
                     // that the Draw result carries.
                     defPlayImage.Save(ms, defPlayImage.RawFormat);
+                    // The stream is rewound after Save so the inline reads the picture from the start.
+                    ms.Position = 0;
 
                     // The new inline keeps the old tag, so the document still refers to the same
                     // media record after the picture changes.
