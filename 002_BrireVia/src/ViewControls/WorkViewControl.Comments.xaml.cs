@@ -468,6 +468,9 @@ namespace BrireVia.ViewControls
 
         private void OnDocumentLoadedFocusComment(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again each time the tab is shown, so the jump unsubscribes itself and
+            // runs once, for the open.
+            this.radRichTextBox.Loaded -= this.OnDocumentLoadedFocusComment;
             this.FindCommentInTree(this._commentToJumpTo, 0);
             // FindCommentInTree adds entries from the clicked comment upward, so depth 0 is the
             // comment itself and the highest depth is its top-level ancestor. Ordering by depth
