@@ -309,10 +309,8 @@ namespace BrireVia.ViewControls
                     return false;
                 }
 
-				// Passing false to ValidateImageSizeForGui is taken as the raw-data form of the
-				// check, while the file-drop path passes true with a file path.
-				if (element is ImageInline && !ImgHelper.ValidateImageSizeForGui((element as ImageInline).RawData, false) ||
-                    element is FloatingImageBlock && (element as FloatingImageBlock).ImageInline != null && !ImgHelper.ValidateImageSizeForGui((element as FloatingImageBlock).ImageInline.RawData, false))
+				if (element is ImageInline && !ImgHelper.ValidateImageSizeForGui((element as ImageInline).RawData, true) ||
+                    element is FloatingImageBlock && (element as FloatingImageBlock).ImageInline != null && !ImgHelper.ValidateImageSizeForGui((element as FloatingImageBlock).ImageInline.RawData, true))
                 {
                     return false;
                 }
