@@ -412,9 +412,8 @@ namespace BrireVia.ViewControls
         
         private void radRichTextBox_PreviewEditorKeyDown(object sender, PreviewEditorKeyEventArgs e)
         {
-            // Only the left Ctrl key is checked, so right Ctrl+S does not save from inside the
-            // editor.
-            if (Keyboard.IsKeyDown(Key.LeftCtrl))
+            // Either Ctrl key with S saves from inside the editor.
+            if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
                 switch (e.Key)
                 {
