@@ -223,8 +223,8 @@ namespace BrireVia.ViewControls
         
         private void HandleKeyDownEvent(object sender, KeyEventArgs e)
         {
-            // Ctrl+Shift+F12 toggles the XAML source view and the main menu. The Control-only mask
-            // below also matches this combination, so both blocks run on Ctrl+Shift+F12.
+            // Ctrl+Shift+F12 toggles the XAML source view and the main menu; only Ctrl+F12 without
+            // Shift reaches the tools group toggle below.
             if ((e.Key == Key.F12) && ((Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == (ModifierKeys.Control | ModifierKeys.Shift))) 
             {
                 // A new XamlDataProvider is built on each toggle, so it serializes the document's
@@ -237,8 +237,7 @@ namespace BrireVia.ViewControls
                 radRichTextBoxMainMenu.Visibility = (radRichTextBoxMainMenu.Visibility == Visibility.Collapsed)
                     ? Visibility.Visible : Visibility.Collapsed;
             }
-            
-            if ((e.Key == Key.F12) && ((Keyboard.Modifiers & (ModifierKeys.Control)) == (ModifierKeys.Control)))
+            else if ((e.Key == Key.F12) && ((Keyboard.Modifiers & (ModifierKeys.Control)) == (ModifierKeys.Control)))
             {
                 // This assumes the ribbon group to toggle is the last item of the tab. If the last
                 // item is not a RadRibbonGroup, the key does nothing.
