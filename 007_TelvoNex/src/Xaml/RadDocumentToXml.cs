@@ -22,10 +22,11 @@ namespace TelvoNex.Xaml
         private readonly bool _useConfig;
         private readonly bool _downloadMedia;
         /// <summary>
-        /// Created lazily on first use and then reused; its folder and GUID are set for each
-        /// document.
+        /// A provider handed in by the caller keeps the caller's folder and GUID; one created here
+        /// lazily on first use is reused and gets each document's folder and GUID.
         /// </summary>
         private NsXamlFormatProvider _xamlProvider;
+        private readonly bool _isCallerProvider;
         private readonly SYVORA.SmartDbContext _db;
         private int _partId;
 
@@ -42,6 +43,7 @@ namespace TelvoNex.Xaml
             _downloadMedia = downloadMedia;
             _db = new SYVORA.SmartDbContext(useConfig);
             _xamlProvider = xamlProvider;
+            _isCallerProvider = xamlProvider != null;
         }
 
         public string ToXmlString(SYVORA.DocFile doc, string docPath)
@@ -73,6 +75,7 @@ namespace TelvoNex.Xaml
 
         private NsXamlFormatProvider GetXamlProvider(SYVORA.DocFile doc, string docPath)
         {
+            if (_isCallerProvider) return _xamlProvider;
             if (_xamlProvider == null)
             {
                 _xamlProvider = new NsXamlFormatProvider
