@@ -180,6 +180,10 @@ namespace BrireVia.ViewControls
             try
             {
                 GlobalStopwatch.RestartStopwatch();
+                // The provider is shared by every open view, so this view's folder and GUID are set
+                // right before each export.
+                _xamlProvider.DocumentDir = docFolderPath;
+                _xamlProvider.DocumentGuid = _document.FileGuid.ToString();
                 using (Stream stream =  File.Open(newPath, FileMode.Create))
                 {
                     _xamlProvider.Export(radRichTextBox.Document, stream);

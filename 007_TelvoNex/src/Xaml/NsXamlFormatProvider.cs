@@ -16,16 +16,15 @@ namespace TelvoNex.Xaml
 {
     /// <summary>
     /// Telerik XAML provider that writes embedded images out to a per-document media folder on
-    /// export and reads them back on import. All settings are static, so every instance shares one
-    /// folder, GUID and download flag.
+    /// export and reads them back on import. All settings are static and shared by every instance,
+    /// so each user sets its folder and GUID right before its own import or export.
     /// </summary>
     public class NsXamlFormatProvider : XamlFormatProvider
     {
         private const double IMAGE_WITH_LIST_HEIGHT = 120;
 
         /// <summary>
-        /// Static backing fields: setting a property on one instance changes it for all instances,
-        /// including ones already in use.
+        /// Static backing fields: the last folder and GUID set, by any instance, are the ones used.
         /// </summary>
         private static bool _useConfig = false;
         private static string _docDir;
