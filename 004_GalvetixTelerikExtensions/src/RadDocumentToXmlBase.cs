@@ -1009,8 +1009,8 @@ namespace Galvetix.Telerik.Extensions
 				}
 			}
 
-			// Opening a paragraph clears the flag. Closing code sets it again, so the next span or
-			// media starts a new div.
+			// Opening a paragraph clears the flag. Closing code, and a table wrapper written whole,
+			// set it again, so the next span or media starts a new div.
 			this.IsNewPatargraph = false;
 
 			return newP;
@@ -1478,9 +1478,11 @@ namespace Galvetix.Telerik.Extensions
 			}
 
 			// The table is returned inside a paragraph div that also carries the ns_table_wrap
-			// class, so the wrapper and not the bare table is what gets serialized.
+			// class, so the wrapper and not the bare table is what gets serialized. The wrapper is
+			// written whole, so the next span or media opens a new div.
 			var cEl = CreateNewParagraphElement(xDoc);
 			cEl.Attributes["class"].Value += " ns_table_wrap";
+			this.IsNewPatargraph = true;
 
 			cEl.AppendChild(mainEl);
 
