@@ -185,10 +185,9 @@ namespace TelvoNex.Xaml.Layers
             }
             if (!(currentRectangle != RectangleF.Empty))
                 return;
-            // Flushes the last open rectangle. It is called without the extra enlargement used for
-            // flushes inside the loop, so the final image rectangle is drawn smaller than the
-            // others.
-            AddNextBlock(geometryGroup, ref pathGeometry, ref currentRectangle);
+            // Flushes the last open rectangle with the same enlargement as the flushes inside the
+            // loop.
+            AddNextBlock(geometryGroup, ref pathGeometry, ref currentRectangle, true);
         }
 
         private void ValidateFloatingImageInlines()
@@ -280,7 +279,7 @@ namespace TelvoNex.Xaml.Layers
             }
             if (!(currentRectangle != RectangleF.Empty))
                 return;
-            AddNextBlock(geometryGroup, ref pathGeometry, ref currentRectangle);
+            AddNextBlock(geometryGroup, ref pathGeometry, ref currentRectangle, true);
         }
 
         private void MarkAnnotations()
