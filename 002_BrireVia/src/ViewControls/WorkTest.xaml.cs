@@ -588,6 +588,13 @@ namespace BrireVia.ViewControls
                 closeForm.ShowDialog();
                 if(closeForm.Approved)
                 {
+                    // A save that fails leaves the view open, registered and subscribed.
+                    if (closeForm.State == SaveState.Save)
+                    {
+                        this.DoSave();
+                        if (!_isValid)
+                            return;
+                    }
                     Global.RemoveDocFromList(this._controlId);
                     // A closed test must not write its discarded edits on a later save-all.
                     Global.SaveAllUnsavedEvent -= Global_SaveAllUnsavedEvent;
@@ -644,9 +651,7 @@ namespace BrireVia.ViewControls
                             MessageBox.Show("Dokumento pakeitimai neišsaugoti. Serverio versija atrakinta redagavimui", "Pranešimas", MessageBoxButton.OK, MessageBoxImage.Information);
                             break;
                         case SaveState.Save:
-                            // DoSave validates; if it fails the control is still closed and the
-                            // unsaved state is not reported here.
-                            this.DoSave();
+                            // Saved above, before the view was released.
                             Global.CloseViewControl(this._controlId);
                             MessageBox.Show("Dokumentas išsaugotas Jūsų kompiuteryje. Serverio versija užrakinta. Dokumentą redagavimui atsidarysite tik šitame kompiuteryje", "Pranešimas", MessageBoxButton.OK, MessageBoxImage.Information);
                             break;
