@@ -714,8 +714,7 @@ namespace BrireVia.ViewControls
                         return;
                     }
                 }
-                // _isValid is set before writing, so a failure during SaveChanges still leaves it
-                // true.
+                // A write that throws sets it back to false in the catch below.
                 _isValid = true;
                 var dbIds = new
                 {
@@ -864,6 +863,7 @@ namespace BrireVia.ViewControls
             }
             catch (Exception ex)
             {
+                _isValid = false;
                 Log.WriteLog(LogLevel.Error, "BrireVia.ViewControls.WorkTest.DoSave()", string.Format("{0}",ex.Message));
             }
             
