@@ -904,11 +904,12 @@ namespace BrireVia.ViewControls
                 _answersDel.Add(answer);
             // After a removal the remaining answers are renumbered 1, 2, 3... in their current
             // order, e.g. orders 1, 3, 4 become 1, 2, 3. SkipUpdateOnOrderChange stops
-            // RadNumericUpDown_ValueChanged from treating these assignments as user swaps.
+            // RadNumericUpDown_ValueChanged from treating these assignments as user swaps; it is set
+            // only where the order changes, as only those raise ValueChanged to clear it.
             short skaiciavimas = 1;
             foreach (CLRTestAnswer a in question.Answers.OrderBy(t => t.Order))
             {
-                a.SkipUpdateOnOrderChange = true;
+                a.SkipUpdateOnOrderChange = a.Order != skaiciavimas;
                 a.Order = skaiciavimas;
                 skaiciavimas++;
             }
