@@ -42,14 +42,13 @@ namespace BrireVia.Forms
         private void insertBtn_Click(object sender, RoutedEventArgs e)
         {
             var medData = mediaSelectionCtrl.SelectedMedia();
+            _isSelected = medData != null;
             if (medData != null)
             {
                 _selectedMedia = new SelectedMediaStr {Id = medData.Id, Type = medData.Type, Name = medData.Title};
-                _isSelected = true;
             }
 
-            // The event fires even when nothing is selected, and IsSelected keeps its value from
-            // an earlier pick.
+            // The event fires even when nothing is selected; IsSelected is then false.
             if (MediaInsertSelectedEvent != null) MediaInsertSelectedEvent(this);
         }
 
