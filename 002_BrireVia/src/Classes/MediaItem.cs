@@ -20,8 +20,8 @@ namespace BrireVia.Classes
         private bool _isUsedInOlderVersion;
 
         /// <summary>
-        /// Never throws: a failure at any step is logged, and fields not yet assigned keep their
-        /// defaults (empty title, Picture type).
+        /// Never throws: id, path, title and type are kept first; a failure after them is logged
+        /// and leaves the picture unloaded.
         /// </summary>
         public MediaItem(ViewMediaData data)
         {
@@ -29,6 +29,8 @@ namespace BrireVia.Classes
             {
                 _id = data.Id;
                 _path = data.ImagePath;
+                _title = data.ImageTitle;
+                _type = data.Type;
                 // Requires an absolute path or URI; a relative string throws and lands in the
                 // catch below.
                 _source = new Uri(_path);
@@ -49,8 +51,6 @@ namespace BrireVia.Classes
                 _image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                 _image.UriSource = _source;
                 _image.EndInit();
-                _title = data.ImageTitle;
-                _type = data.Type;
             }
             catch (Exception ex)
             {
