@@ -973,6 +973,12 @@ namespace BrireVia.MainViewControls
         /// </summary>
         private void OpenTestRO(MyWorksItem bp)
         {
+            if (Global.IsDocInList(bp.Id))
+            {
+                string tabId = Global.GetDocControlId(bp.Id);
+                if (tabId != null) Global.SelectTab(tabId);
+                return;
+            }
             try
             {
                 SmartLdbContext ldb = new SmartLdbContext();
@@ -1158,6 +1164,12 @@ namespace BrireVia.MainViewControls
         /// </summary>
         private void OpenTest(MyWorksItem bp)
         {
+            if (Global.IsDocInList(bp.Id))
+            {
+                string tabId = Global.GetDocControlId(bp.Id);
+                if (tabId != null) Global.SelectTab(tabId);
+                return;
+            }
             SmartLdbContext ldb = new SmartLdbContext();
             var sDB = new SmartDbContext(false);
 
