@@ -995,7 +995,7 @@ namespace BrireVia.MainViewControls
                 // is opened for editing through OpenTest.
                 if (part.LockedBy == NsUserInfo.Id && part.LockedBy != null)
                 {
-                    System.Windows.MessageBox.Show("Testas yra atrakintas šio vartotojo, peržiūra negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
+                    System.Windows.MessageBox.Show("Testas yra užrakintas šio vartotojo, peržiūra negalima", "Klaida", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
 
