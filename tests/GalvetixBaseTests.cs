@@ -119,6 +119,9 @@ namespace BrireVia.Tests
             var onDay = new DefaultFilterField<Person>("Born")
                 .ApplyFilterCondition(people, new FilterCondition { Condition = Condition.EqualDate, Value = "1980-03-02 12:00" });
             Assert.Equal(new[] { "Ona", "Tomas" }, onDay.Select(p => p.Name));
+            var afterDay = new DefaultFilterField<Person>("Born")
+                .ApplyFilterCondition(people, new FilterCondition { Condition = Condition.GreaterDate, Value = "1980-03-02" });
+            Assert.Equal(new[] { "Jonas" }, afterDay.Select(p => p.Name));
 
             var older = new SimpleFilterField<Person>("Years", "Age")
                 .ApplyFilterCondition(people, new FilterCondition { Condition = Condition.Greater, Value = "25" });

@@ -349,7 +349,7 @@ namespace Galvetix.Base.ListFiltering
                     }
                     else if (filterCondition.Condition == Condition.GreaterDate)
                     {
-                        expr = Expression.GreaterThan(parameter, GetConstantExpression(dateTimeValue, paramType));
+                        expr = Expression.GreaterThanOrEqual(parameter, GetConstantExpression(dateTimeValue.AddDays(1), paramType));
                     }
                     else if (filterCondition.Condition == Condition.GreaterEqualDate)
                     {
