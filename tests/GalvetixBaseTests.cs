@@ -151,6 +151,17 @@ namespace BrireVia.Tests
         }
 
         [Fact]
+        public void XmlDataExtractor_reads_the_root_children_of_a_document_with_a_declaration()
+        {
+            var extractor = new XmlDataExtractor();
+            Assert.True(extractor.PrepareDoc("<?xml version=\"1.0\"?><root><a>1</a></root>"));
+            Assert.Equal(1, extractor.GetNInt("a"));
+
+            Assert.True(extractor.PrepareDoc(XmlUtils.XmlSerialize(new PersonDto { FullName = "Ona", Years = 40 })));
+            Assert.Equal("Ona", extractor.GetString("FullName"));
+        }
+
+        [Fact]
         public void Object_provider_resolves_the_base_module_bindings_through_the_kernel()
         {
             var binDir = Path.GetDirectoryName(new Uri(typeof(ObjectProvider).Assembly.CodeBase).LocalPath);

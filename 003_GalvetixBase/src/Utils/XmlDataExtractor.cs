@@ -23,8 +23,7 @@ namespace Galvetix.Base.Utils
             return true;
         }
         /// <summary>
-        /// Keeps the children of the document's first child node. If that node is an XML
-        /// declaration or a comment, it has no children and false is returned.
+        /// Keeps the children of the document's root element.
         /// </summary>
         public bool PrepareDoc(String tekstas)
         {
@@ -132,7 +131,7 @@ namespace Galvetix.Base.Utils
                 return false;
             else
             {
-                node = node.FirstChild;
+                node = (node as XmlDocument)?.DocumentElement ?? node.FirstChild;
                 if (node == null || node.ChildNodes.Count == 0)
                     return false;
                 else
