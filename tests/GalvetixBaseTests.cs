@@ -150,6 +150,22 @@ namespace BrireVia.Tests
             Assert.Throws<Exception>(() => mapper.Map<Address, PersonDto>(new Address()));
         }
 
+        public class Parcel
+        {
+            public PersonDto To { get; set; }
+        }
+
+        [Fact]
+        public void A_sub_map_creates_the_missing_nested_destination_object()
+        {
+            var mapper = new ObjObjMapper();
+            mapper.CreateMap<Address, PersonDto>().BothWays(a => a.City, d => d.City);
+            mapper.CreateMap<Person, Parcel>().ForRightSubMap(p => p.To, p => p.Home);
+
+            var parcel = mapper.Map<Person, Parcel>(new Person { Home = new Address { City = "Vilnius" } });
+            Assert.Equal("Vilnius", parcel.To?.City);
+        }
+
         [Fact]
         public void XmlDataExtractor_reads_the_root_children_of_a_document_with_a_declaration()
         {

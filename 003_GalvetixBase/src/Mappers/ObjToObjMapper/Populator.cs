@@ -39,7 +39,7 @@ namespace Galvetix.Base.Mappers.ObjToObjMapper
 
     /// <summary>
     /// Copies a nested object by running the registered map into the object the destination
-    /// property already holds.
+    /// property already holds, or into a new one when it is null.
     /// </summary>
     public class SinglePropertySubMap<TDest, TSrc, TD, TS> : ISinglePropertyMap<TDest, TSrc>
     {
@@ -82,10 +82,10 @@ namespace Galvetix.Base.Mappers.ObjToObjMapper
 
 
                 // A null source clears the destination property; otherwise the existing
-                // destination object is filled in place, and if it is null the nested map gets
-                // null.
+                // destination object is filled in place, and if it is null a new one is created
+                // first.
                 if (rawSrcVal != null)
-                    Mapper.Map(rawSrcVal, rawDestVal);
+                    Mapper.Map(rawSrcVal, rawDestVal ??= Activator.CreateInstance<TD>());
                 else
                     rawDestVal = default(TD);
 
