@@ -178,6 +178,14 @@ namespace BrireVia.Tests
         }
 
         [Fact]
+        public void GetPropertyValue_gives_null_for_an_index_into_a_collection_that_is_not_a_list()
+        {
+            var owner = new { Name = "owner", Kids = (ICollection<Person>)new HashSet<Person> { new Person { Name = "Ona" } } };
+            Assert.Null(ObjectUtils.GetPropertyValue(owner, "Kids[0].Name"));
+            Assert.Equal("Ona", ObjectUtils.GetPropertyValue(new { Kids = new List<Person>(owner.Kids) }, "Kids[0].Name"));
+        }
+
+        [Fact]
         public void Object_provider_resolves_the_base_module_bindings_through_the_kernel()
         {
             var binDir = Path.GetDirectoryName(new Uri(typeof(ObjectProvider).Assembly.CodeBase).LocalPath);

@@ -107,12 +107,13 @@ namespace Galvetix.Base.Utils
                     }
                     else
                     {
-                        // A value that is neither array nor IList leaves returnobj unchanged.
+                        // A value that is neither array nor IList gives null.
                         System.Collections.IList list = value as System.Collections.IList;
                         if (list != null)
                         {
                             returnobj = list[index1];
                         }
+                        else return null;
                     }
 
 
