@@ -167,6 +167,27 @@ namespace BrireVia.Tests
         }
 
         [Fact]
+        public void Validator_messages_name_the_field_or_value_their_text_expects()
+        {
+            var errors = new ValidationDictionary();
+            var validator = new NsValidator();
+            validator.Check("ana", "Mail").IsEmail(false).Output(errors);
+            validator.Check("12a", "Code").IsNumeric().Output(errors);
+            validator.Check(7, "Age").IsNotModified(6).Output(errors);
+            validator.Check((int?)7, "Room").IsNull().Output(errors);
+            validator.Check(3, "Kids").IsValid(false).Output(errors);
+            validator.Check(new MemoryStream(Encoding.ASCII.GetBytes("plain text")), "Photo").IsValid(new[] { FileExtention.PNG, FileExtention.JPG }).Output(errors);
+
+            var messages = errors.GetValidationDictionary();
+            Assert.Equal("'ana' не является E-mail", messages["Mail"]);
+            Assert.Equal("Строка '12a' имеет неверный формат номера", messages["Code"]);
+            Assert.Equal("Нельзя обновлять поле 'Age'", messages["Age"]);
+            Assert.Equal("'Room' должно оставаться пустым", messages["Room"]);
+            Assert.Equal("Неверное значение в 'Kids'", messages["Kids"]);
+            Assert.Equal("Неверный формат файла, допустимые форматы: PNG, JPG", messages["Photo"]);
+        }
+
+        [Fact]
         public void XmlDataExtractor_reads_the_root_children_of_a_document_with_a_declaration()
         {
             var extractor = new XmlDataExtractor();

@@ -91,11 +91,11 @@ namespace Galvetix.Base.Validation
         }
 
         /// <summary>
-        /// The default message is formatted with the current value and the property name.
+        /// The default message names the property.
         /// </summary>
         public virtual BasicTypeValidatorBase<T> IsValid(bool isValid)
         {
-            return Check(isValid, this.GetErrorMsg("WrongValueIn").FormatString(value, propertyName));
+            return Check(isValid, this.GetErrorMsg("WrongValueIn").FormatString(propertyName));
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace Galvetix.Base.Validation
 
         public StringValidator IsNotModified(string oldValue)
         {
-            return this.Check(ValidationRules.AreEqual(this.value, oldValue), this.GetErrorMsg("CanNotUpdateField"));
+            return this.Check(ValidationRules.AreEqual(this.value, oldValue), this.GetErrorMsg("CanNotUpdateField").FormatString(propertyName));
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Galvetix.Base.Validation
             if (allowNull && value.IsNullOrEmpty())
                 return Check(true);
 
-            return this.Check(ValidationRules.IsNumeric(this.value), GetErrorMsg("StringNotNumeric"));
+            return this.Check(ValidationRules.IsNumeric(this.value), GetErrorMsg("StringNotNumeric").FormatString(value));
         }
 
         public StringValidator IsNumericWithinRange(bool checkMinBound, bool checkMaxBound, Double min, Double max)
@@ -316,7 +316,7 @@ namespace Galvetix.Base.Validation
 
         public StringValidator IsEmail(bool allowNull)
         {
-            return this.Check(ValidationRules.IsEmail(this.value, allowNull),GetErrorMsg("EmailNotValid"));
+            return this.Check(ValidationRules.IsEmail(this.value, allowNull),GetErrorMsg("EmailNotValid").FormatString(value));
         }
 
         public StringValidator IsUrl(bool allowNull)
@@ -345,7 +345,7 @@ namespace Galvetix.Base.Validation
 
         public StringValidator IsPhone(bool allowNull)
         {
-            return this.Check(ValidationRules.IsMatchRegEx(this.value, allowNull, @"^(([\+]370)(\d{8})|([8])(\d{8}))$"), GetErrorMsg("PhoneNotValid"));
+            return this.Check(ValidationRules.IsMatchRegEx(this.value, allowNull, @"^(([\+]370)(\d{8})|([8])(\d{8}))$"), GetErrorMsg("PhoneNotValid").FormatString(value));
         }
     }
 
@@ -398,7 +398,7 @@ namespace Galvetix.Base.Validation
 
         public IntValidator IsNotModified(int oldValue)
         {
-            return this.Check(this.value == oldValue, this.GetErrorMsg("CanNotUpdateField"));
+            return this.Check(this.value == oldValue, this.GetErrorMsg("CanNotUpdateField").FormatString(propertyName));
         }
 
         public IntValidator Greater(Int32 i)
@@ -763,12 +763,12 @@ namespace Galvetix.Base.Validation
 
         public NullableIntValidator IsNotModified(Int32? oldValue) {
             // Nulls are compared as 0, so changing between null and 0 counts as unmodified.
-            return this.Check<NullableIntValidator>(ValidationRules.AreEqual(this.value.GetValueOrDefault(), oldValue.GetValueOrDefault()), this.GetErrorMsg("CanNotUpdateField"));
+            return this.Check<NullableIntValidator>(ValidationRules.AreEqual(this.value.GetValueOrDefault(), oldValue.GetValueOrDefault()), this.GetErrorMsg("CanNotUpdateField").FormatString(propertyName));
         }
 
         public NullableIntValidator IsNull()
         {
-            return this.Check<NullableIntValidator>(!this.value.HasValue, this.GetErrorMsg("MustBeEmpty"));
+            return this.Check<NullableIntValidator>(!this.value.HasValue, this.GetErrorMsg("MustBeEmpty").FormatString(propertyName));
         }
 
         public IntValidator IsOneOf(Array valueList)
@@ -827,12 +827,12 @@ namespace Galvetix.Base.Validation
         public NullableDateTimeValidator IsNotModified(DateTime? oldValue)
         {
             // Nulls are compared as default(DateTime), so null and that default count as equal.
-            return this.Check<NullableDateTimeValidator>(ValidationRules.AreEqual(this.value.GetValueOrDefault(), oldValue.GetValueOrDefault()), this.GetErrorMsg("CanNotUpdateField"));
+            return this.Check<NullableDateTimeValidator>(ValidationRules.AreEqual(this.value.GetValueOrDefault(), oldValue.GetValueOrDefault()), this.GetErrorMsg("CanNotUpdateField").FormatString(propertyName));
         }
 
         public NullableDateTimeValidator IsNull()
         {
-            return this.Check<NullableDateTimeValidator>(!this.value.HasValue, this.GetErrorMsg("MustBeEmpty"));
+            return this.Check<NullableDateTimeValidator>(!this.value.HasValue, this.GetErrorMsg("MustBeEmpty").FormatString(propertyName));
         }
 
     }
