@@ -490,7 +490,9 @@ namespace TelvoNex
                     }
                     catch (Exception e)
                     {
-                        if (!_cancelToken.IsCancellationRequested)
+                        // Every failed or cancelled upload removes the row, unless the finally
+                        // above already did.
+                        if (db.Entry(media).State != System.Data.Entity.EntityState.Detached)
                         {
                             try
                             {
