@@ -246,13 +246,13 @@ namespace TelvoNex
             // Null or empty names and names without an extension fall back to the generic file
             // icon.
             if (fileName.IsNullOrEmpty()) return _fileTmhbUri;
-            string ext = Path.GetExtension(fileName);
+            string ext = Path.GetExtension(fileName).ToLower();
             if (ext.IsNullOrEmpty()) return _fileTmhbUri;
             string[] wordExt = {".doc", ".docx"};
             string[] excelExt = {".xls", ".xlsx"};
             string[] pdfExt = {".pdf"};
             string[] txtExt = {".txt"};
-            // Extension matching is case-sensitive, so ".DOC" gets the generic icon.
+            // Extensions are matched in lower case, so ".DOC" gets the Word icon too.
             if (wordExt.Contains(ext))
             {
                 return _docTmhbUri;            
