@@ -201,6 +201,18 @@ namespace TelvoNex
                     }
                     catch (Exception ex)
                     {
+                        // Closing rolls the appends back and frees the row, which is then removed
+                        // too, so a failed upload leaves no empty version.
+                        cn.Close();
+                        try
+                        {
+                            db.ProgramVersions.Remove(entity);
+                            db.SaveChanges();
+                        }
+                        catch
+                        {
+                            //Ignored
+                        }
                         Log.WriteLog(LogLevel.Error, "SqlVcFsHelper.WriteMediaFile()", "Klaida irasinejant media.", ex);
                         ReportComplete(false);
                         return;
