@@ -1122,34 +1122,21 @@ namespace BrireVia.MainViewControls
                 sDB.SaveChanges();
                 ldb.SaveChanges();
 
-                if (!Global.IsDocInList(work.PartID))
-                {
+                var wh = new SYVORA.WorkflowHistory();
+                wh.PartID = bp.Id;
+                wh.UserID = NsUserInfo.Id;
+                wh.InRole = part.CurrentOwnerRole;
+                wh.ToRole = part.CurrentOwnerRole;
+                wh.Comments = "Atidaryta peržiūrai";
+                wh.ActionDateTime = DateTime.Now;
+                wh.Approve = true;
+                sDB.WorkflowHistories.Add(wh);
+                sDB.SaveChanges();
 
-                    var wh = new SYVORA.WorkflowHistory();
-                    wh.PartID = bp.Id;
-                    wh.UserID = NsUserInfo.Id;
-                    wh.InRole = part.CurrentOwnerRole;
-                    wh.ToRole = part.CurrentOwnerRole;
-                    wh.Comments = "Atidaryta peržiūrai";
-                    wh.ActionDateTime = DateTime.Now;
-                    wh.Approve = true;
-                    sDB.WorkflowHistories.Add(wh);
-                    sDB.SaveChanges();
-
-                    var workControl = new BrireVia.ViewControls.WorkTest(work, true);
-                    var ctrlId = Global.AddCustomViewControl(workControl);
-                    Global.AddDocToList(ctrlId, work.PartID);
-                    Global.ShowCustomControl(ctrlId);
-
-                }
-                else
-                {
-                    string tabId = Global.GetDocControlId(work.PartID);
-                    if (tabId != null)
-                    {
-                        Global.SelectTab(tabId);
-                    }
-                }
+                var workControl = new BrireVia.ViewControls.WorkTest(work, true);
+                var ctrlId = Global.AddCustomViewControl(workControl);
+                Global.AddDocToList(ctrlId, work.PartID);
+                Global.ShowCustomControl(ctrlId);
             }
             catch (Exception ex)
             {
@@ -1181,21 +1168,10 @@ namespace BrireVia.MainViewControls
                 var smartLocWork = ldb.Works.Where(ld => ld.PartID == bp.Id).OrderByDescending(ld => ld.ID).FirstOrDefault();
                 if (smartLocWork != null)
                 {
-                    if (!Global.IsDocInList(smartLocWork.PartID))
-                    {
-                        var workControl = new BrireVia.ViewControls.WorkTest(smartLocWork, false);
-                        var ctrlId = Global.AddCustomViewControl(workControl);
-                        Global.AddDocToList(ctrlId, smartLocWork.PartID);
-                        Global.ShowCustomControl(ctrlId);
-                    }
-                    else
-                    {
-                        string tabId = Global.GetDocControlId(smartLocWork.PartID);
-                        if (tabId != null)
-                        {
-                            Global.SelectTab(tabId);
-                        }
-                    }
+                    var workControl = new BrireVia.ViewControls.WorkTest(smartLocWork, false);
+                    var ctrlId = Global.AddCustomViewControl(workControl);
+                    Global.AddDocToList(ctrlId, smartLocWork.PartID);
+                    Global.ShowCustomControl(ctrlId);
                 }
                 else
                 {
@@ -1324,33 +1300,21 @@ namespace BrireVia.MainViewControls
                     sDB.SaveChanges();
                     ldb.SaveChanges();
 
-                    if (!Global.IsDocInList(work.PartID))
-                    {
+                    var wh = new SYVORA.WorkflowHistory();
+                    wh.PartID = bp.Id;
+                    wh.UserID = NsUserInfo.Id;
+                    wh.InRole = part.CurrentOwnerRole;
+                    wh.ToRole = part.CurrentOwnerRole;
+                    wh.Comments = "Atidaryta redagavimui";
+                    wh.ActionDateTime = DateTime.Now;
+                    wh.Approve = true;
+                    sDB.WorkflowHistories.Add(wh);
+                    sDB.SaveChanges();
 
-                        var wh = new SYVORA.WorkflowHistory();
-                        wh.PartID = bp.Id;
-                        wh.UserID = NsUserInfo.Id;
-                        wh.InRole = part.CurrentOwnerRole;
-                        wh.ToRole = part.CurrentOwnerRole;
-                        wh.Comments = "Atidaryta redagavimui";
-                        wh.ActionDateTime = DateTime.Now;
-                        wh.Approve = true;
-                        sDB.WorkflowHistories.Add(wh);
-                        sDB.SaveChanges();
-
-                        var workControl = new BrireVia.ViewControls.WorkTest(work, false);
-                        var ctrlId = Global.AddCustomViewControl(workControl);
-                        Global.AddDocToList(ctrlId, work.PartID);
-                        Global.ShowCustomControl(ctrlId);
-                    }
-                    else
-                    {
-                        string tabId = Global.GetDocControlId(work.PartID);
-                        if (tabId != null)
-                        {
-                            Global.SelectTab(tabId);
-                        }
-                    }
+                    var workControl = new BrireVia.ViewControls.WorkTest(work, false);
+                    var ctrlId = Global.AddCustomViewControl(workControl);
+                    Global.AddDocToList(ctrlId, work.PartID);
+                    Global.ShowCustomControl(ctrlId);
                 }
                 else
                 {
@@ -1362,21 +1326,10 @@ namespace BrireVia.MainViewControls
                         var smartLocWork = ldb.Works.Where(ld => ld.PartID == bp.Id).OrderByDescending(ld => ld.ID).FirstOrDefault();
                         if (smartLocWork != null)
                         {
-                            if (!Global.IsDocInList(smartLocWork.PartID))
-                            {
-                                var workControl = new BrireVia.ViewControls.WorkTest(smartLocWork, false);
-                                var ctrlId = Global.AddCustomViewControl(workControl);
-                                Global.AddDocToList(ctrlId, smartLocWork.PartID);
-                                Global.ShowCustomControl(ctrlId);
-                            }
-                            else
-                            {
-                                string tabId = Global.GetDocControlId(smartLocWork.PartID);
-                                if (tabId != null)
-                                {
-                                    Global.SelectTab(tabId);
-                                }
-                            }
+                            var workControl = new BrireVia.ViewControls.WorkTest(smartLocWork, false);
+                            var ctrlId = Global.AddCustomViewControl(workControl);
+                            Global.AddDocToList(ctrlId, smartLocWork.PartID);
+                            Global.ShowCustomControl(ctrlId);
                         }
                         else
                         {
