@@ -1122,16 +1122,7 @@ namespace BrireVia.MainViewControls
                 sDB.SaveChanges();
                 ldb.SaveChanges();
 
-                var wh = new SYVORA.WorkflowHistory();
-                wh.PartID = bp.Id;
-                wh.UserID = NsUserInfo.Id;
-                wh.InRole = part.CurrentOwnerRole;
-                wh.ToRole = part.CurrentOwnerRole;
-                wh.Comments = "Atidaryta peržiūrai";
-                wh.ActionDateTime = DateTime.Now;
-                wh.Approve = true;
-                sDB.WorkflowHistories.Add(wh);
-                sDB.SaveChanges();
+                AddOpenedHistory(sDB, part, "Atidaryta peržiūrai");
 
                 var workControl = new BrireVia.ViewControls.WorkTest(work, true);
                 var ctrlId = Global.AddCustomViewControl(workControl);
@@ -1300,16 +1291,7 @@ namespace BrireVia.MainViewControls
                     sDB.SaveChanges();
                     ldb.SaveChanges();
 
-                    var wh = new SYVORA.WorkflowHistory();
-                    wh.PartID = bp.Id;
-                    wh.UserID = NsUserInfo.Id;
-                    wh.InRole = part.CurrentOwnerRole;
-                    wh.ToRole = part.CurrentOwnerRole;
-                    wh.Comments = "Atidaryta redagavimui";
-                    wh.ActionDateTime = DateTime.Now;
-                    wh.Approve = true;
-                    sDB.WorkflowHistories.Add(wh);
-                    sDB.SaveChanges();
+                    AddOpenedHistory(sDB, part, "Atidaryta redagavimui");
 
                     var workControl = new BrireVia.ViewControls.WorkTest(work, false);
                     var ctrlId = Global.AddCustomViewControl(workControl);
