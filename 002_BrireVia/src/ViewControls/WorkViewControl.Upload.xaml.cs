@@ -195,13 +195,13 @@ namespace BrireVia.ViewControls
                 return false;
             }
 
-            var part = db.PriemoneParts.FirstOrDefault(t => t.ID == _document.PartId && t.LockedBy == SystemInfo.NsUserInfo.Id);
-            if (part != null && !isPreview)
+            var part = db.PriemoneParts.FirstOrDefault(t => t.ID == _document.PartId);
+            if (part.LockedBy == SystemInfo.NsUserInfo.Id && !isPreview)
                 part.LockedBy = null;
             
-            // Runs even when part is null, so this throws if the part is not locked by the current
-            // user; the lock is only cleared when isPreview is false, so a preview upload keeps
-            // the lock.
+            // The uploaded version is recorded even when the part is no longer locked by the
+            // current user; only this user's lock is cleared, and only when isPreview is false,
+            // so a preview upload keeps the lock.
             part.apimtysTipasID = 3;
             part.TopicTreeID = this.BuildTopicTree(part);
 
