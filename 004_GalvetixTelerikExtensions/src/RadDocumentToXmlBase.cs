@@ -550,9 +550,8 @@ namespace Galvetix.Telerik.Extensions
 			var str = string.Format("<footnote class=\"ns_footnote ns_footnote_{1}\" data-footnote=\"{0}\" data-id=\"{1}\">",
 				 WebUtility.HtmlEncode(GetFootnoteHtml(((FootnoteRangeStart)inline).Note.Body)), WebUtility.HtmlEncode(keyId));
 			cdata.Value += str;
-			// Footnotes are tracked under the Keyword type. Keyword ends and footnote ends
-			// therefore both close the newest Keyword-type entry, whichever one it is.
-			this._ottiList.Add(new RadDocumentOpenTagsTrackingItemDto(TagsTrackingTypeEnum.Keyword, keyId, str, "</footnote>"));
+			// Tracked under their own type, so a keyword end never closes a footnote or the reverse.
+			this._ottiList.Add(new RadDocumentOpenTagsTrackingItemDto(TagsTrackingTypeEnum.Footnote, keyId, str, "</footnote>"));
 		}
 
 		private void HandleFootnoteEnd(XmlDocument xDoc, XmlElement root, Paragraph paragraph, Inline inline, ref XmlCDataSection cdata, ref XmlElement part)
@@ -560,7 +559,7 @@ namespace Galvetix.Telerik.Extensions
 			if (((FootnoteRangeEnd)inline).Start == null)
 				return;
 
-			var obj = this._ottiList.LastOrDefault(p => p.TagType == TagsTrackingTypeEnum.Keyword);
+			var obj = this._ottiList.LastOrDefault(p => p.TagType == TagsTrackingTypeEnum.Footnote);
 			if (obj != null)
 			{
 				if (cdata == null)

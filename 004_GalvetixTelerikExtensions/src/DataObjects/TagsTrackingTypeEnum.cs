@@ -5,10 +5,7 @@ namespace Galvetix.Telerik.Extensions.DataObjects
         HyperlingExt = 10,
         HyperlingInt = 20,
         Keyword = 30,
-        /// <summary>
-        /// Shares 30 with Keyword, so parsing or ToString of 30 cannot tell them apart.
-        /// </summary>
-        Footnote = 30,
+        Footnote = 50,
         Bookmark = 40
     }
 }
