@@ -33,10 +33,16 @@ namespace BrireVia.MainViewControls
       
       InitializeComponent ();
 
-      // Reassigns the fields after InitializeComponent; the XAML event hookup stays on the
-      // controls created in XAML, not on these arguments.
+      // The passed controls take the places of those created in XAML, and the date range
+      // picked in the shown works control refreshes the shown project figures.
+      var grid = (Grid)Content;
+      grid.Children.Clear();
       StatsWorksControl    = statsWorksCtrl ;
       StatsProjectsControl = statsProjectsCtrl;
+      Grid.SetRow(statsProjectsCtrl, 1);
+      grid.Children.Add(statsWorksCtrl);
+      grid.Children.Add(statsProjectsCtrl);
+      statsWorksCtrl.DateIntervalSelectionChangedEvent += StatsWorksCtrl_DateIntervalSelectionChangedEvent;
        Help.SetKeyword(this, "statistika");
     }
 
